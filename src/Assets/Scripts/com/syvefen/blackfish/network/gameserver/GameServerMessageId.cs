@@ -1,0 +1,81 @@
+namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
+{
+	/// <summary>
+	/// Only UpdateObjects is pinned; every other id follows from its position, so add members only
+	/// at the end.
+	/// </summary>
+	public enum GameServerMessageId
+	{
+		UpdateObjects = 1,
+		PlayerIdentity,
+		CreateObject,
+		RemoveObject,
+		StartCountdown,
+		StartGame,
+		RaceFinished,
+		LevelId,
+		PlayerJumped,
+		HeartPickup,
+		PlayerUsedPowerup,
+		SetPlayerHealth,
+		SetPlayerDead,
+		PlayerRespawned,
+		PlayerFinished,
+		Ping,
+		SetClock,
+		CorrigatePosition,
+		SetSpeed,
+		ConfusePlayer,
+		SetPosition,
+		EggHuntEliminate,
+		EggHuntReward,
+		PlayPreraceAnimation,
+		PlayPostraceAnimation,
+		UdpPort,
+		CustomGameSessionId,
+		Kicked,
+		CustomGameReady,
+		ToggleRandomPlayers,
+		HostLeftGame,
+		CustomGameUnavailable,
+		PlayerUsedPassive,
+		UnlockedAward,
+		Chat,
+		CustomGameFull,
+		CustomGameAlreadyStarted,
+		/// <summary>
+		/// Heartbeat here is 38, unlike 37 in SocialServerMessageId; the two enums number
+		/// separately.
+		/// </summary>
+		Heartbeat,
+		Handshake,
+		Pong,
+		ChatStartTyping,
+		ChatStopTyping,
+		CrazyMode,
+		PowerUpUpgradeOffer,
+		PowerUpUpgradeResult,
+		DelegateBot,
+		EnableHeartPickup,
+		UpdateSkullCount,
+		NewMostWanted,
+		DelegatePirateHunter,
+		StartedAiming,
+		StoppedAiming,
+		BouncePlayer,
+		FinishedNotifyServer,
+		FinishedServerResponse,
+		BarrelRoll,
+		EnableCoinPickup,
+		CoinPickup,
+		CreateEvent,
+		GhostShipShoots,
+		DailyChallengeHighlight,
+		ChangeScene,
+		DailyChallengeCompleted,
+		CreatePlayerEvent,
+		EventOffer,
+		AcceptOffer,
+		AdministratorRejoin
+	}
+}

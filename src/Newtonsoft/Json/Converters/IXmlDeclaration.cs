@@ -1,0 +1,25 @@
+namespace Newtonsoft.Json.Converters
+{
+	internal interface IXmlDeclaration : IXmlNode
+	{
+		/// <summary>
+		/// Version is read-only, while Encoding and Standalone can be set.
+		/// </summary>
+		string Version
+		{
+			get;
+		}
+
+		string Encoding
+		{
+			get;
+			set;
+		}
+
+		string Standalone
+		{
+			get;
+			set;
+		}
+	}
+}

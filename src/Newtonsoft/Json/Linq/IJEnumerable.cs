@@ -1,0 +1,16 @@
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Newtonsoft.Json.Linq
+{
+	public interface IJEnumerable<T> : IEnumerable, IEnumerable<T> where T : JToken
+	{
+		/// <summary>
+		/// Indexing by key returns a JToken sequence whatever T is.
+		/// </summary>
+		IJEnumerable<JToken> this[object key]
+		{
+			get;
+		}
+	}
+}
