@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using Assets.Scripts.com.syvefen.blackfish.config;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
 using Assets.Scripts.com.syvefen.blackfish;
-using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.broadcast;
 using Assets.Scripts.com.syvefen.blackfish.network.gameserver;
 using Assets.Scripts.com.syvefen.blackfish.utils;
 using Assets.Scripts.com.syvefen.blackfish.ui;

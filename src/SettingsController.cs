@@ -3,12 +3,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using Assets.Scripts.com.syvefen.blackfish.utils;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.response;
-using Assets.Scripts.com.syvefen.blackfish.utils.gesture;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.request;
-using Assets.Scripts.com.syvefen.blackfish.config.data.store;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.response.secure;
 using Assets.Scripts.com.syvefen.blackfish.config;
+using Assets.Scripts.com.syvefen.blackfish.ui;
 
 /// <summary>
 /// Drives the settings screen and its account, username, logout and credits sub-panels; only one

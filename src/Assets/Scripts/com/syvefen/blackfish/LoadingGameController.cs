@@ -4,8 +4,6 @@ using UnityEngine.UI;
 using Assets.Scripts.com.syvefen.blackfish.ads;
 using Assets.Scripts.com.syvefen.blackfish.config;
 using Assets.Scripts.com.syvefen.blackfish.network.gameserver;
-using Assets.Scripts.com.syvefen.blackfish.network.protocol;
-using Assets.Scripts.com.syvefen.blackfish.network.protocol.packets;
 using Assets.Scripts.com.syvefen.blackfish.utils;
 
 namespace Assets.Scripts.com.syvefen.blackfish

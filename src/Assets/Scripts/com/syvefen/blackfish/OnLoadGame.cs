@@ -26,6 +26,7 @@ namespace Assets.Scripts.com.syvefen.blackfish
         public void Awake()
         {
             Debug.Log("-- LOADING GAME DEPENDENCIES --");
+            DontDestroyOnLoad(gameObject);
             _loadingText = GameObject.Find("Canvas/DailyChallengeContainer/BarContainer/Text").GetComponent<Text>();
             _loadingBarFillImage = GameObject.Find("Canvas/DailyChallengeContainer/BarContainer/BarProgress").GetComponent<Image>();
             // Needs the application config, which is created on first use through Singleton if
@@ -113,6 +114,7 @@ namespace Assets.Scripts.com.syvefen.blackfish
             GameObject _pooledObjects = Resources.Load<GameObject>("Prefabs/Ingame/FX/PooledObjects");
             // The pool is given the instance, not the prefab asset.
             GameObject _instantiated = Instantiate(_pooledObjects); 
+            DontDestroyOnLoad(_instantiated);
             PoolObject m_Pool = PoolObject.Singleton();
             m_Pool.Init(_instantiated);
         }

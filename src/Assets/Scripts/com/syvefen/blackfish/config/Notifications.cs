@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.com.syvefen.blackfish.dataobject;
 using UnityEngine;
 using UTNotifications;
 using Newtonsoft.Json;

@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
 using Assets.Scripts.com.syvefen.blackfish.analytics;
 using System;
-using Assets.Scripts.com.syvefen.blackfish.config.playerConfig;
-using Assets.Scripts.com.syvefen.blackfish.gui.state.store;
-using Assets.Scripts.com.syvefen.blackfish.gui.store;
 
 namespace Assets.Scripts.com.syvefen.blackfish.iap
 {

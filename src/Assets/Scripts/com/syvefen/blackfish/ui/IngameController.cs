@@ -1,14 +1,11 @@
 namespace Assets.Scripts.com.syvefen.blackfish.ui
 {
-    using Assets.Scripts.main;
     using Assets.Scripts.com.syvefen.blackfish.utils;
     using UnityEngine;
     using UnityEngine.UI;
     using Assets.Scripts.com.syvefen.blackfish.config;
-    using Assets.Scripts.com.syvefen.blackfish.entities.ships;
     using Assets.Scripts.com.syvefen.blackfish.network.gameserver;
     using System.Collections.Generic;
-    using Assets.Scripts.com.syvefen.blackfish.states;
 
     public class IngameController : MonoBehaviour
     {

@@ -2,10 +2,8 @@ using System;
 using UnityEngine;
 using Assets.Scripts.com.syvefen.blackfish.utils;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.response;
-using Assets.Scripts.com.syvefen.blackfish.utils.gesture;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.request;
-using Assets.Scripts.com.syvefen.blackfish.config.data.store;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.response.secure;
 using Assets.Scripts.com.syvefen.blackfish.config;
 

@@ -8,6 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.utils
 		OK,
 		SHORT,
 		LONG,
-		INVALIDCHAR
+		INVALIDCHAR,
+		VALID = OK
 	}
 }

@@ -16,6 +16,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 		[Newtonsoft.Json.JsonProperty(PropertyName = "4")]
 		Bronze = 4,
 		[Newtonsoft.Json.JsonProperty(PropertyName = "5")]
-		Wood = 5
+		Wood = 5,
+		[Newtonsoft.Json.JsonProperty(PropertyName = "-1")]
+		None = -1
 	}
 }

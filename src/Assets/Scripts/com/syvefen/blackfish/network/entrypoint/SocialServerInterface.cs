@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
-using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.data;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.request;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.request.secure;
 using Assets.Scripts.com.syvefen.blackfish.network.socket;

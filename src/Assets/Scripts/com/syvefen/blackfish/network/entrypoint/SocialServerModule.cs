@@ -32,6 +32,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
         [SerializeField]
         private String _overriddenAddress = String.Empty;
 
+        [SerializeField]
+        private String _overriddenPOSTAddress = String.Empty;
+
         private Coroutine _disconnectCoroutine;
 
         public static bool keepSocialConnectionAlive = false;
@@ -62,6 +65,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
             if (_overrideEntryPointAddress)
             {
                 entrypointConnection.TargetAddress = _overriddenAddress;
+                entrypointConnection.TargetPOSTAddress = _overriddenPOSTAddress;
             }
 
             entrypointConnection.SetHTTPComponentReference(gameObject.AddComponent<DirtyHTTPSocket>());

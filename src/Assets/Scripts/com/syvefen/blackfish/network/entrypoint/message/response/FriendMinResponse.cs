@@ -1,4 +1,3 @@
-using Assets.Scripts.com.syvefen.blackfish.network.command;
 using Newtonsoft.Json;
 
 namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.response {
