@@ -18,16 +18,16 @@ using UnityEngine.UI;
 
 public static class Program
 {
-    private static string _server = "127.0.0.1";
-    private static int _postPort = 6690;
+    public static string Server = "127.0.0.1";
+    public static int PostPort = 6690;
 
     public static int Main(string[] args)
     {
         for (int i = 0; i + 1 < args.Length; i += 2)
         {
-            if (args[i] == "--server") _server = args[i + 1];
+            if (args[i] == "--server") Server = args[i + 1];
             else if (args[i] == "--prefs") EngineHost.PlayerPrefsPath = args[i + 1];
-            else if (args[i] == "--post-port") _postPort = int.Parse(args[i + 1]);
+            else if (args[i] == "--post-port") PostPort = int.Parse(args[i + 1]);
         }
         EngineHost.SceneBuilder = BuildScene;
         EngineHost.LoadFirstScene(0);
@@ -54,6 +54,7 @@ public static class Program
                 break;
             }
             EngineHost.Frame();
+            if (EngineHost.QuitRequested) break;
             int rest = 33 - (int)((clock.Elapsed.TotalSeconds - frameStart) * 1000);
             if (rest > 0) Thread.Sleep(rest);
         }
@@ -73,13 +74,13 @@ public static class Program
             social.transform.SetParent(shared.transform);
             var socialModule = social.AddComponent<SocialServerModule>();
             Set(socialModule, "_overrideEntryPointAddress", true);
-            Set(socialModule, "_overriddenAddress", _server);
-            Set(socialModule, "_overriddenPOSTAddress", "http://" + _server + ":" + _postPort + "/");
+            Set(socialModule, "_overriddenAddress", Server);
+            Set(socialModule, "_overriddenPOSTAddress", "http://" + Server + ":" + PostPort + "/");
             var game = new GameObject("Game Server Module");
             game.transform.SetParent(shared.transform);
             var gameModule = game.AddComponent<GameServerModule>();
             Set(gameModule, "_overrideGameServerAddress", true);
-            Set(gameModule, "_overriddenAddress", _server);
+            Set(gameModule, "_overriddenAddress", Server);
             shared.SetActive(true);
         }
         else if (scene == 1)

@@ -381,9 +381,7 @@ namespace UnityEngine
             GameObject src = original as GameObject ?? (original as Component)?._gameObject;
             if (src == null)
             {
-                MethodInfo clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
-                Object copy = (Object)clone.Invoke(original, null);
-                typeof(Object).GetField("_id", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(copy, NextId());
+                Object copy = (Object)original.MemberwiseCopy();
                 copy.name = original.name + "(Clone)";
                 return copy;
             }

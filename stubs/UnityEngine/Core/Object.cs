@@ -1,14 +1,13 @@
 // Stand-in for UnityEngine.Object: the base of scene objects and assets, with Unity's null semantics
 // (a destroyed object compares equal to null and is false as a bool), Destroy, Instantiate and
 // FindObjectsOfType.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class Object
     {
-        internal readonly int _id = Engine.NextId();
+        internal int _id = Engine.NextId();
         internal bool _destroyed;
         private string _name = "";
 
@@ -16,6 +15,14 @@ namespace UnityEngine
         {
             get { return _name; }
             set { _name = value ?? ""; }
+        }
+
+        internal Object MemberwiseCopy()
+        {
+            Object copy = (Object)MemberwiseClone();
+            copy._id = Engine.NextId();
+            copy._destroyed = false;
+            return copy;
         }
 
         internal static bool IsNull(Object o)

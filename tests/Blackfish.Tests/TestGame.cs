@@ -1,0 +1,81 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Assets.Scripts.com.syvefen.blackfish;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Blackfish.Tests
+{
+    /// <summary>
+    /// Starts the server stand-ins once per test run (on the ports the game's code fixes) and the
+    /// game as the host does, and runs frames. BLACKFISH_TEST_HOST picks another loopback address.
+    /// </summary>
+    internal static class TestGame
+    {
+        public static readonly string Host = Environment.GetEnvironmentVariable("BLACKFISH_TEST_HOST") ?? "127.0.0.1";
+        public static Options Servers;
+        public static SocialServer Social;
+        public static GameServer Game;
+
+        public static void StartServers()
+        {
+            if (Servers != null) return;
+            Servers = new Options { Host = Host, PostPort = 0, MatchSeconds = 20 };
+            (Social, Game) = global::Servers.Program.StartAll(Servers);
+        }
+
+        /// <summary>A new device (its own PlayerPrefs file) starting the game at scene 0.</summary>
+        public static string Boot(string prefsFile = null)
+        {
+            StartServers();
+            Reset();
+            prefsFile = prefsFile ?? Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
+            EngineHost.PlayerPrefsPath = prefsFile;
+            global::Program.Server = Host;
+            global::Program.PostPort = Servers.PostPort;
+            EngineHost.SceneBuilder = global::Program.BuildScene;
+            EngineHost.LoadFirstScene(0);
+            return prefsFile;
+        }
+
+        /// <summary>Runs frames until done() holds; false after the time is up.</summary>
+        public static bool RunUntil(Func<bool> done, double seconds = 20)
+        {
+            var clock = Stopwatch.StartNew();
+            while (clock.Elapsed.TotalSeconds < seconds)
+            {
+                EngineHost.Frame();
+                if (done()) return true;
+                Thread.Sleep(5);
+            }
+            return false;
+        }
+
+        public static void Run(double seconds)
+        {
+            RunUntil(() => false, seconds);
+        }
+
+        /// <summary>Clears the engine and the game's process-wide singletons and handler maps, as a new process would.</summary>
+        public static void Reset()
+        {
+            EngineHost.Quit();
+            EngineHost.Reset();
+            foreach (Type type in typeof(OnLoadGame).Assembly.GetTypes())
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+                {
+                    if (field.IsLiteral || type.IsGenericTypeDefinition) continue;
+                    if (field.Name == "singletonInstance" || field.Name == "_instance") field.SetValue(null, null);
+                    else if (field.GetValue(null) is System.Collections.IDictionary map && field.Name.EndsWith("EventMap")) map.Clear();
+                }
+            }
+        }
+    }
+}
