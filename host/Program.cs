@@ -85,9 +85,15 @@ public static class Program
         }
         else if (scene == 1)
         {
+            AccountPanels.Build();
+            StorePanels.BuildShop();
             var menu = new GameObject("Main Menu Controller");
             menu.tag = "Main Menu Controller";
             menu.AddComponent<MainMenuController>();
+        }
+        else if (scene == 2)
+        {
+            GameScene.Build();
         }
     }
 
@@ -118,6 +124,7 @@ public static class Program
                     EngineHost.Touch(verb, float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
                     break;
                 case "back": EngineHost.Back(); break;
+                case "notify": Notify(rest); break;
                 case "pause": EngineHost.Pause(true); break;
                 case "resume": EngineHost.Pause(false); break;
                 default: Console.WriteLine("unknown command: " + verb); break;
@@ -168,9 +175,18 @@ public static class Program
                 if (entry.eventID == EventTriggerType.PointerClick) entry.callback.Invoke(new BaseEventData());
     }
 
+    /// <summary>notify JSON: a push notification reaches the device with the JSON as its "custom" data.</summary>
+    private static void Notify(string custom)
+    {
+        var data = new System.Collections.Generic.Dictionary<string, string> { { "custom", custom } };
+        UTNotifications.Manager.Instance.Receive(new[] { new UTNotifications.ReceivedNotification { title = "Shiprekt", userData = data } });
+    }
+
     private static void Type(string rest)
     {
-        string[] parts = rest.Split(' ', 2);
+        // type PATH "TEXT" when the path or the text holds spaces
+        int quote = rest.IndexOf('"');
+        string[] parts = quote < 0 ? rest.Split(' ', 2) : new[] { rest.Substring(0, quote).Trim(), rest.Substring(quote + 1).TrimEnd('"') };
         GameObject target = GameObject.Find(parts[0]);
         if (target == null) { Console.WriteLine("not active: " + parts[0]); return; }
         target.GetComponent<InputField>().text = parts.Length > 1 ? parts[1] : "";
@@ -180,7 +196,7 @@ public static class Program
     {
         GameObject target = GameObject.Find(path);
         if (target == null) { Console.WriteLine(path + ": inactive or absent"); return; }
-        Console.WriteLine(path + ": " + Describe(target));
+        Console.WriteLine(path + ": " + Describe(target) + " at " + target.transform.position);
     }
 
     private static string Describe(GameObject go)
@@ -190,6 +206,12 @@ public static class Program
         if (label != null) text.Append("\"" + label.text + "\" ");
         CanvasGroup group = go.GetComponents<CanvasGroup>().FirstOrDefault();
         if (group != null) text.Append("alpha=" + group.alpha.ToString(CultureInfo.InvariantCulture) + " ");
+        Image image = go.GetComponents<Image>().FirstOrDefault();
+        if (image != null && image.sprite != null) text.Append("sprite=" + image.sprite.name + " ");
+        Button button = go.GetComponents<Button>().FirstOrDefault();
+        if (button != null && !button.interactable) text.Append("(not interactable) ");
+        MeshFilter meshFilter = go.GetComponents<MeshFilter>().FirstOrDefault();
+        if (meshFilter != null) text.Append("mesh=" + (meshFilter.mesh != null ? meshFilter.mesh.name : "none") + " ");
         if (!go.activeSelf) text.Append("(inactive) ");
         return text.ToString().TrimEnd();
     }

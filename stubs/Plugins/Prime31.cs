@@ -1,9 +1,11 @@
 // Stands in for the Prime31 IAP combo plug-in (Google Play / App Store billing). Billing stays
 // unpaid: product data is listed with a placeholder price, every purchase is declined and nothing
 // is restored. Only a test may set TestOnlyNextPurchaseSucceeds to let the next purchase through.
+// As on a device, the purchase result arrives on a later frame, not inside the purchase call.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Prime31
 {
@@ -75,7 +77,14 @@ namespace Prime31
 
         public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler)
         {
-            if (!TestOnlyNextPurchaseSucceeds)
+            bool paid = TestOnlyNextPurchaseSucceeds;
+            TestOnlyNextPurchaseSucceeds = false;
+            new GameObject("Prime31 Purchase").AddComponent<PurchaseResult>().Report = () => Complete(productId, paid, completionHandler);
+        }
+
+        private static void Complete(string productId, bool paid, Action<bool, string> completionHandler)
+        {
+            if (!paid)
             {
                 Console.WriteLine("Prime31 IAP: purchase of " + productId + " declined (unpaid)");
                 if (completionHandler != null)
@@ -84,7 +93,6 @@ namespace Prime31
                 }
                 return;
             }
-            TestOnlyNextPurchaseSucceeds = false;
             string orderId = "test." + Guid.NewGuid().ToString("N");
             string token = Guid.NewGuid().ToString("N");
             GooglePurchase purchase = new GooglePurchase
@@ -107,6 +115,23 @@ namespace Prime31
         {
             // Nothing was ever bought, so no product id is reported.
             Console.WriteLine("Prime31 IAP: restore found no purchases");
+        }
+    }
+
+    /// <summary>Runs a purchase result on the frame after the purchase call, then goes.</summary>
+    public class PurchaseResult : MonoBehaviour
+    {
+        public Action Report;
+
+        private void Update()
+        {
+            Action report = Report;
+            Report = null;
+            Destroy(gameObject);
+            if (report != null)
+            {
+                report();
+            }
         }
     }
 

@@ -1,8 +1,12 @@
-// Stands in for the UTNotifications plug-in (local and push notifications). Registration hands
-// out a token made on this machine; scheduled notifications are kept in a list and printed;
-// Receive lets the host or a test deliver notifications as the plug-in would.
+// Stands in for the UTNotifications plug-in (local and push notifications). Registration hands out
+// this device's token (from its device id); scheduled notifications are kept in a list and printed,
+// and stay pending between runs of the same device (a file beside its PlayerPrefs file), as the
+// phone keeps them; Receive lets the host or a test deliver notifications as the plug-in would.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using UnityEngine;
 
 namespace UTNotifications
 {
@@ -34,7 +38,6 @@ namespace UTNotifications
         public readonly List<ScheduledNotification> Scheduled = new List<ScheduledNotification>();
 
         private static Manager _instance;
-        private readonly string _registrationId = Guid.NewGuid().ToString("N");
 
         public static Manager Instance
         {
@@ -50,10 +53,13 @@ namespace UTNotifications
 
         public bool Initialize(bool willHandleReceivedNotifications, int startId)
         {
-            Console.WriteLine("UTNotifications: initialized");
+            Scheduled.Clear();
+            if (File.Exists(StorePath()))
+                Scheduled.AddRange(JsonConvert.DeserializeObject<List<ScheduledNotification>>(File.ReadAllText(StorePath())));
+            Console.WriteLine("UTNotifications: initialized, " + Scheduled.Count + " pending");
             if (OnSendRegistrationId != null)
             {
-                OnSendRegistrationId("Local", _registrationId);
+                OnSendRegistrationId("Local", "device-" + SystemInfo.deviceUniqueIdentifier);
             }
             return true;
         }
@@ -62,6 +68,7 @@ namespace UTNotifications
         {
             Scheduled.RemoveAll(n => n.id == id);
             Scheduled.Add(new ScheduledNotification { triggerInSeconds = triggerInSeconds, title = title, text = text, id = id, dueUtc = DateTime.UtcNow.AddSeconds(triggerInSeconds) });
+            Save();
             Console.WriteLine("UTNotifications: scheduled #" + id + " in " + triggerInSeconds + "s: " + title + ": " + text);
         }
 
@@ -69,6 +76,17 @@ namespace UTNotifications
         {
             Console.WriteLine("UTNotifications: cancelled " + Scheduled.Count + " notification(s)");
             Scheduled.Clear();
+            Save();
+        }
+
+        private static string StorePath()
+        {
+            return Path.ChangeExtension(EngineHost.PlayerPrefsPath, ".notifications.json");
+        }
+
+        private void Save()
+        {
+            File.WriteAllText(StorePath(), JsonConvert.SerializeObject(Scheduled));
         }
 
         // Host/test hook: deliver notifications as if they had arrived on the device.

@@ -17,8 +17,12 @@ namespace Servers
         public List<string> Banned = new List<string>();
         /// <summary>Lowest supported build sent in the challenge ("s"); 0 = none (23).</summary>
         public int ForceUpdateVersion;
+        /// <summary>Coins a new account starts with.</summary>
+        public int StartCoins = 200;
+        /// <summary>Length of a league week in seconds (weekly prizes, push 90); 0 = calendar weeks ending Monday 00:00 UTC.</summary>
+        public int WeekSeconds;
 
-        /// <summary>--host, --social-port, --post-port, --game-port, --match-seconds, --ban NAME, --force-update N.</summary>
+        /// <summary>--host, --social-port, --post-port, --game-port, --match-seconds, --ban NAME, --force-update N, --week-seconds S, --start-coins N.</summary>
         public static Options Parse(string[] args)
         {
             Options o = new Options();
@@ -35,6 +39,8 @@ namespace Servers
                     case "--match-seconds": o.MatchSeconds = float.Parse(value, CultureInfo.InvariantCulture); break;
                     case "--ban": o.Banned.Add(value); break;
                     case "--force-update": o.ForceUpdateVersion = int.Parse(value, CultureInfo.InvariantCulture); break;
+                    case "--start-coins": o.StartCoins = int.Parse(value, CultureInfo.InvariantCulture); break;
+                    case "--week-seconds": o.WeekSeconds = int.Parse(value, CultureInfo.InvariantCulture); break;
                     default: throw new ArgumentException("unknown option " + args[i]);
                 }
             }
@@ -51,7 +57,7 @@ namespace Servers
             catch (Exception e) when (e is ArgumentException || e is FormatException)
             {
                 Console.Error.WriteLine(e.Message);
-                Console.Error.WriteLine("usage: Servers [--host H] [--social-port N] [--post-port N] [--game-port N] [--match-seconds S] [--ban NAME]... [--force-update N]");
+                Console.Error.WriteLine("usage: Servers [--host H] [--social-port N] [--post-port N] [--game-port N] [--match-seconds S] [--ban NAME]... [--force-update N] [--week-seconds S] [--start-coins N]");
                 return 2;
             }
             StartAll(options);
@@ -65,7 +71,7 @@ namespace Servers
         /// <summary>Starts both servers on one Store; port 0 = any free port, the chosen ports are written back into the options.</summary>
         public static (SocialServer, GameServer) StartAll(Options o)
         {
-            Store store = new Store();
+            Store store = new Store { StartCoins = o.StartCoins };
             SocialServer social = new SocialServer(store, o);
             GameServer game = new GameServer(store, social, o);
             game.Start();

@@ -24,6 +24,9 @@ namespace Servers
         private readonly Dictionary<string, Connection> _online = new Dictionary<string, Connection>();
         private readonly Random _random = new Random();
         private TcpListener _listener;
+        private readonly DateTime _started = DateTime.UtcNow;
+        private DateTime _weekEnd;
+        private Timer _weekTimer;
         private HttpListener _http;
 
         private class Connection
@@ -41,6 +44,9 @@ namespace Servers
             _store = store;
             _options = options;
         }
+
+        /// <summary>The accounts this server holds (tests read and seed them; lock Store.Lock).</summary>
+        public Store Store { get { return _store; } }
 
         public void Start()
         {
@@ -61,6 +67,8 @@ namespace Servers
             _http.Start();
             new Thread(AcceptLoop) { IsBackground = true, Name = "social-accept" }.Start();
             new Thread(HttpLoop) { IsBackground = true, Name = "social-post" }.Start();
+            _weekEnd = NextWeek();
+            _weekTimer = new Timer(_ => { if (DateTime.UtcNow >= _weekEnd) { _weekEnd = NextWeek(); WeekEnded(); } }, null, 1000, 1000);
         }
 
         private static void Log(string line)
@@ -212,6 +220,10 @@ namespace Servers
                 if (p.League == before) return;
                 JObject change = new JObject { ["m"] = 80, ["p"] = p.PlayerId, ["l"] = LeagueState(p),
                     ["c"] = !wasPlaced ? 2 : p.League < before ? 0 : 1 };
+                // Moving up earns the new league's entry prizes (its last prize tier in awards.json),
+                // granted here; the client grants them too as it shows them ("z").
+                if (p.League < before && _store.LeaguePrizes.TryGetValue(p.League, out JArray tiers) && tiers.Count > 0)
+                    change["z"] = Grant(p, (JArray)tiers.Last);
                 if (p.Trophies != 72) change["r"] = p.Trophies; // "r" 72 would read as the banned error code
                 Push(p.PlayerId, change);
             }
@@ -350,6 +362,9 @@ namespace Servers
                     Send(conn, With(Reply(102), "p", RankedPlayer(Ranked().FirstOrDefault() ?? me)));
                     break;
                 case 91:
+                    me.LeagueRewards = null;
+                    Send(conn, Reply(91));
+                    break;
                 case 93:
                     if (m == 93) me.RatedApp = true;
                     Send(conn, Reply(m));
@@ -403,6 +418,7 @@ namespace Servers
             }
             conn.Player = p;
             _online[p.PlayerId] = conn;
+            p.PushToken = (string)msg.SelectToken("u.t") ?? p.PushToken;
             _store.RefreshDaily(p);
             p.State = 1;
             p.LastOnline = Store.NowMs();
@@ -435,7 +451,7 @@ namespace Servers
                 ["sa"] = p.PushA, ["sb"] = p.PushB, ["sc"] = p.PushC, ["ao"] = p.HasRenamed ? 1 : 0, ["b"] = p.Email ?? "",
                 ["v"] = new JObject { ["heyzap"] = 1.0 }, ["ar"] = p.VideosLeft, ["as"] = !p.RatedApp,
                 ["fc"] = p.GamesPlayed, ["fd"] = daily, ["fe"] = (long)(now.Date.AddDays(1) - now).TotalMilliseconds,
-                ["fm"] = LeagueState(p), ["bc"] = new JArray(p.EarnCoins), ["bd"] = p.VideosSeen,
+                ["fm"] = LeagueState(p), ["fn"] = p.LeagueRewards, ["bc"] = new JArray(p.EarnCoins), ["bd"] = p.VideosSeen,
                 ["be"] = p.Tier1Buys, ["bf"] = p.Tier2Buys, ["bg"] = p.Tier3Buys, ["bh"] = p.PrestigeBuys
             };
         }
@@ -480,6 +496,8 @@ namespace Servers
             else if (tier == 2) me.Tier2Buys++;
             else me.Tier3Buys++;
             int prestige = _store.Give(me, prize);
+            // A box above a ship's tier adds a prestige level per tier, as the client animates its stars.
+            if (_store.Ships.TryGetValue(prize, out ItemConfig ship) && tier > ship.tier) me.OwnedPrestige[prize] = prestige += tier - ship.tier;
             Send(conn, With(Reply(98), "s", prize, "p", prestige, "c", me.Coins));
         }
 
@@ -490,7 +508,8 @@ namespace Servers
 
         private void Prestige(Connection conn, PlayerRecord me, int ship)
         {
-            int error = !_store.Ships.ContainsKey(ship) || !me.OwnedPrestige.ContainsKey(ship) ? 26 : me.Coins < PrestigePrice ? 61 : 0;
+            // The starter ship 1000 never has prestige (the client shows none for it).
+            int error = ship == 1000 || !_store.Ships.ContainsKey(ship) || !me.OwnedPrestige.ContainsKey(ship) ? 26 : me.Coins < PrestigePrice ? 61 : 0;
             if (error != 0)
             {
                 Send(conn, Reply(100, error));
@@ -539,8 +558,11 @@ namespace Servers
                 "t", (long)(NextWeek() - DateTime.UtcNow).TotalSeconds, "s", LeagueState(me), "d", false);
         }
 
-        private static DateTime NextWeek()
+        /// <summary>The end of the league week: Monday 00:00 UTC, or every --week-seconds from the start.</summary>
+        private DateTime NextWeek()
         {
+            if (_options.WeekSeconds > 0)
+                return _started.AddSeconds(((long)(DateTime.UtcNow - _started).TotalSeconds / _options.WeekSeconds + 1) * _options.WeekSeconds);
             DateTime today = DateTime.UtcNow.Date;
             int days = ((int)DayOfWeek.Monday - (int)today.DayOfWeek + 7) % 7;
             return today.AddDays(days == 0 ? 7 : days);
@@ -572,6 +594,42 @@ namespace Servers
             return new JObject { ["fh"] = LeagueState(p), ["_id"] = p.PlayerId, ["u"] = p.Username, ["t"] = p.NameCode, ["r"] = p.Trophies };
         }
 
+        /// <summary>
+        /// The week's end: every placed player in the top three tiers of a league with prizes (places 1, 2-4, 5-10,
+        /// as the league list's headers I-III) gets that tier's prizes of awards.json, granted here and pushed as 90;
+        /// they stay as the login's "fn" until the client marks them seen (91).
+        /// </summary>
+        public void WeekEnded()
+        {
+            lock (_store.Lock)
+            {
+                foreach (IGrouping<int, PlayerRecord> league in Ranked().GroupBy(p => p.League).ToList())
+                {
+                    int place = 0;
+                    foreach (PlayerRecord p in league)
+                    {
+                        int tier = ++place <= 1 ? 0 : place <= 4 ? 1 : place <= 10 ? 2 : 3;
+                        if (!_store.LeaguePrizes.TryGetValue(p.League, out JArray tiers) || tier >= tiers.Count) continue;
+                        p.LeagueRewards = new JObject { ["l"] = LeagueState(p), ["p"] = Grant(p, (JArray)tiers[tier]) };
+                        if (p.Trophies != 72) p.LeagueRewards["r"] = p.Trophies; // "r" 72 would read as the banned error code
+                        Push(p.PlayerId, With((JObject)p.LeagueRewards.DeepClone(), "m", 90));
+                    }
+                }
+            }
+        }
+
+        /// <summary>Adds prizes to the account as the client does: coins, or an item it lacks (an owned item keeps its prestige).</summary>
+        private JArray Grant(PlayerRecord p, JArray prizes)
+        {
+            foreach (JToken prize in prizes)
+            {
+                int itemId = (int?)prize["itemId"] ?? 0;
+                if ((string)prize["type"] == "SOFT_CURRENCY") p.Coins += (int?)prize["amount"] ?? 0;
+                else if ((string)prize["type"] == "ITEM" && !p.OwnedPrestige.ContainsKey(itemId)) _store.Give(p, itemId);
+            }
+            return (JArray)prizes.DeepClone();
+        }
+
         // ---------------------------------------------------------------- payload helpers
 
         private static JObject Reply(int m, int error = 0)
@@ -587,7 +645,7 @@ namespace Servers
 
         private static JObject FriendData(PlayerRecord p)
         {
-            return new JObject { ["p"] = p.PlayerId, ["n"] = p.Username, ["t"] = p.NameCode, ["i"] = 0, ["u"] = false, ["f"] = 0, ["l"] = p.LastOnline };
+            return new JObject { ["p"] = p.PlayerId, ["n"] = p.Username, ["t"] = p.NameCode, ["i"] = 0, ["u"] = p.PushToken != null, ["f"] = 0, ["l"] = p.LastOnline };
         }
 
         private static JObject StateData(PlayerRecord p)
@@ -657,9 +715,9 @@ namespace Servers
                     if (string.Equals(newName, me.Username, StringComparison.OrdinalIgnoreCase)) return Reply(5, 15);
                     if (IsBanned(newName)) return Reply(5, 70);
                     if (!ValidName(newName)) return Reply(5, 1);
-                    int price = me.HasRenamed ? RenamePrice : 0; // the first rename (post-game offer) is free
-                    if (me.Coins < price) return Reply(5, 16);
-                    me.Coins -= price;
+                    // Settings takes 1000 off locally on success; post-game also handles "can't afford" (16)
+                    if (me.Coins < RenamePrice) return Reply(5, 16);
+                    me.Coins -= RenamePrice;
                     me.Username = newName;
                     me.NameCode = _store.NewNameCode(newName);
                     me.HasRenamed = true;

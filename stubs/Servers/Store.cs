@@ -31,10 +31,14 @@ namespace Servers
         public Dictionary<int, long> OwnedSince = new Dictionary<int, long>();
         public int GamesPlayed, Wins, Kills, Deaths, Suicides;
         public bool Placed, HasRenamed, RatedApp;
+        /// <summary>The last weekly league prizes not yet marked seen (91): {l, p, r}, sent as "fn" at login.</summary>
+        public JObject LeagueRewards;
         public int VideosLeft = 5, VideosSeen;
         public List<int> EarnCoins = new List<int>();
         public int Tier1Buys, Tier2Buys, Tier3Buys, PrestigeBuys;
         public int PushA = 1, PushB = 1, PushC = 1;
+        /// <summary>The device's push token from the last authentication ("u"."t"), null if none came.</summary>
+        public string PushToken;
         public HashSet<string> Friends = new HashSet<string>();
         /// <summary>Player ids that asked to be this player's friend.</summary>
         public List<string> Requests = new List<string>();
@@ -71,7 +75,7 @@ namespace Servers
         public Dictionary<int, int> Thresholds = new Dictionary<int, int>();
         /// <summary>League -> prize tiers (awards.json leaguePrizes), each a JSON array of LeaguePrize.</summary>
         public Dictionary<int, JArray> LeaguePrizes = new Dictionary<int, JArray>();
-        public const int StartCoins = 200;
+        public int StartCoins = 200;
         private readonly Random _random = new Random();
 
         public Store() : this(Path.Combine(AppContext.BaseDirectory, "Config")) { }

@@ -43,7 +43,13 @@ namespace UnityEngine
             string file = Path.Combine(EngineHost.ResourcesRoot, path);
             string json = File.Exists(file + ".json") ? file + ".json" : null;
             string txt = File.Exists(file + ".txt") ? file + ".txt" : null;
-            if (type == typeof(Object)) type = json == null && txt != null ? typeof(TextAsset) : typeof(GameObject);
+            if (type == typeof(Object))
+            {
+                // Unity returns the asset at the path, whatever its type: one already loaded there by type is it.
+                foreach (KeyValuePair<string, Object> known in Cache)
+                    if (known.Key.StartsWith(path + "|", StringComparison.Ordinal) && !Object.IsNull(known.Value)) return known.Value;
+                type = json == null && txt != null ? typeof(TextAsset) : typeof(GameObject);
+            }
             bool component = typeof(Component).IsAssignableFrom(type);
             string key = path + "|" + (component ? typeof(GameObject) : type).FullName;
             Object asset;

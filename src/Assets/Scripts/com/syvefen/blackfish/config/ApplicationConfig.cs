@@ -167,16 +167,15 @@ namespace Assets.Scripts.com.syvefen.blackfish.config
 
         /// <summary>
         /// Only keys that are absent are written, so values the player changed survive restarts.
-        /// GraphicSettings is assigned here only on the run where the "graphics" key is first
-        /// created.
+        /// GraphicSettings is read back from the "graphics" key.
         /// </summary>
         public void SetDefaultSettingValuesIfNotSet()
         {
             if (!PlayerPrefs.HasKey("graphics"))
             {
                 PlayerPrefs.SetInt("graphics", (int)GraphicsSetting.Medium);
-                GraphicSettings = GraphicsSetting.Medium;
             }
+            GraphicSettings = (GraphicsSetting)PlayerPrefs.GetInt("graphics");
 
             if (!PlayerPrefs.HasKey("chat"))
             {

@@ -1,10 +1,8 @@
 namespace Assets.Scripts.com.syvefen.blackfish.config
 {
     /// <summary>
-    /// Stored as an int under the "graphics" PlayerPrefs key. Starts at 1: ApplicationConfig sets
-    /// its GraphicSettings field only when it first writes that key, so on later runs the field
-    /// holds 0, which names no member, and the effect spawners (which cut back only on Low and
-    /// Medium) run in full.
+    /// Stored as an int under the "graphics" PlayerPrefs key; ApplicationConfig reads it into its
+    /// GraphicSettings field, which the effect spawners check.
     /// </summary>
     public enum GraphicsSetting
     {

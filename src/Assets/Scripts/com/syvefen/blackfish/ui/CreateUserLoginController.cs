@@ -232,7 +232,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui {
 		}
 
 		public void DeviceIdLoginResponse(SocialServerResponse message) {
-
+			LoginResponseFromServer(message);
 		}
 
 		public void Start() {

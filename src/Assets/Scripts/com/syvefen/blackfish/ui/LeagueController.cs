@@ -189,17 +189,15 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             _allRankingLists.Add(_myLeague);
 
             _eliteLeague = CreateLeagueListAndAttachListObject(
-                "Canvas UI/League UI/Background/FriendLeagueScrollRect",
+                "Canvas UI/League UI/Background/EliteLeagueScrollRect",
                 LeagueMode.EliteLeague,
                 "TOP 50",
                 SendElitePlayerDetailsRequest);
 
             _allRankingLists.Add(_eliteLeague);
 
-            // Note that the FRIENDS list is bound to the object named EliteLeagueScrollRect, and
-            // TOP 50 to FriendLeagueScrollRect.
             _friendLeague = CreateLeagueListAndAttachListObject(
-                "Canvas UI/League UI/Background/EliteLeagueScrollRect",
+                "Canvas UI/League UI/Background/FriendLeagueScrollRect",
                 LeagueMode.FriendLeague,
                 "FRIENDS",
                 SendFriendDetailsRequest);
@@ -374,9 +372,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             // while position 3 does not.
             int tier = GetTierForPosition(position);
             // A header is only added when the tier changes, so entries must arrive in ascending
-            // position order. _myLeagueTierInsert is never reset in the shown code, so a refreshed
-            // list that starts in the same tier as the last entry of the previous list gets no
-            // first header.
+            // position order. _myLeagueTierInsert is reset for each new list.
             if (_myLeagueTierInsert != tier)
             {
                 _myLeagueTierInsert = tier;
@@ -1200,6 +1196,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
         private void OnReceiveMyLeagueResponse(LeagueResponse leagueResponse)
         {
             ClearList(_myLeague);
+            _myLeagueTierInsert = -1;
 
             // The remaining time is stored even for an empty response, so the prizes panel
             // countdown stays current.
@@ -1324,9 +1321,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             // The sort puts lower enum values first, and within one league the higher rating goes
             // first. CreateFriendEntry then adds a header each time the league changes, so every
             // league gets exactly one header only because equal leagues sit next to each other.
+            rankedPlayers.ForEach(x => x.LeagueState = x.LeagueState ?? new LeagueState(League.Wood));
             rankedPlayers.Sort(delegate (RankedPlayerMin x, RankedPlayerMin y) {
-                // This reads x.LeagueState.League before CreateFriendEntry replaces a null
-                // LeagueState with Wood, so the null default only applies after sorting.
                 if (x.LeagueState.League == y.LeagueState.League)
                 {
                     // A plain subtraction, for example 1200 - 950 = 250, which is positive, so y

@@ -263,7 +263,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 			baseButtonText.text = buyValue;
 
 			// GetHighestAffordableTier is 1-based here. A value below the selected tier disables
-			// buying and hides the play button.
+			// buying and hides the play button; an affordable one shows it again.
 			if (tierIndex < (_prizeBoxIndex + 1))
 			{
 				buyButton.interactable = false;
@@ -273,6 +273,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 			else
 			{
 				buyButton.interactable = true;
+
+				retryButton.gameObject.SetActive(true);
 			}
 		}
 

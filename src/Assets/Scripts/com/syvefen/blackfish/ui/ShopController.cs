@@ -599,6 +599,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 					
 					_activeShipId = SocialServerInterface.Singleton().Data().GetActiveShipId ();
 					StartAtCorrectShip(_activeShipId);
+					UpdateButtons();
 					SetNumberOfShipsOwned ();
 					SetCamera ();
 					SetCorrectScrollListInteractable ();
