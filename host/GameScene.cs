@@ -29,6 +29,7 @@ public static class GameScene
         Make("Loading UI", null, canvas);
         Make("Friends UI", null, canvas);
         Make("FriendLobby UI", null, canvas);
+        Make("Chat UI", null, canvas); // lobby chat only: a player leaving mid-match ([35,3]) is dropped
 
         GameObject ingame = Active("Ingame UI", "IngameUI", canvas);
         ingame.AddComponent<CanvasGroup>();

@@ -85,6 +85,7 @@ public static class Program
         }
         else if (scene == 1)
         {
+            LobbyPanels.Build();
             AccountPanels.Build();
             StorePanels.BuildShop();
             var menu = new GameObject("Main Menu Controller");
@@ -166,7 +167,7 @@ public static class Program
     private static void Click(string path)
     {
         GameObject target = GameObject.Find(path);
-        if (target == null) { Console.WriteLine("not active: " + path); return; }
+        if (target == null || !target.activeInHierarchy) { Console.WriteLine("not active: " + path); return; }
         Button button = target.GetComponent<Button>();
         if (button != null) button.onClick.Invoke();
         EventTrigger trigger = target.GetComponent<EventTrigger>();
@@ -188,7 +189,7 @@ public static class Program
         int quote = rest.IndexOf('"');
         string[] parts = quote < 0 ? rest.Split(' ', 2) : new[] { rest.Substring(0, quote).Trim(), rest.Substring(quote + 1).TrimEnd('"') };
         GameObject target = GameObject.Find(parts[0]);
-        if (target == null) { Console.WriteLine("not active: " + parts[0]); return; }
+        if (target == null || !target.activeInHierarchy) { Console.WriteLine("not active: " + parts[0]); return; }
         target.GetComponent<InputField>().text = parts.Length > 1 ? parts[1] : "";
     }
 
@@ -208,6 +209,8 @@ public static class Program
         if (group != null) text.Append("alpha=" + group.alpha.ToString(CultureInfo.InvariantCulture) + " ");
         Image image = go.GetComponents<Image>().FirstOrDefault();
         if (image != null && image.sprite != null) text.Append("sprite=" + image.sprite.name + " ");
+        if (image != null && image.fillAmount < 1f) text.Append("fill=" + image.fillAmount.ToString("0.###", CultureInfo.InvariantCulture) + " ");
+        if (image != null && !image.enabled) text.Append("(hidden) ");
         Button button = go.GetComponents<Button>().FirstOrDefault();
         if (button != null && !button.interactable) text.Append("(not interactable) ");
         MeshFilter meshFilter = go.GetComponents<MeshFilter>().FirstOrDefault();

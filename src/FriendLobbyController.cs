@@ -175,17 +175,15 @@ public class FriendLobbyController : MonoBehaviour
         GameServerModule gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
         gameServerModule.CatchUpClientsConnectedBeforeMe();
         SocialServerInterface svrIf = SocialServerInterface.Singleton();
-        // Only game type 3 tells the friends UI that the game connection is live.
-        if (svrIf.TargetGameType == 3)
+        // Only a game type 3 connection that is still up tells the friends UI that the game
+        // connection is live; otherwise invites wait for this lobby's session id.
+        GameObject friendsUi = GameObject.Find("Canvas UI/Friends UI");
+        if (friendsUi != null)
         {
-            GameObject friendsUi = GameObject.Find("Canvas UI/Friends UI");
-            if (friendsUi != null)
+            FriendsController friendsController = friendsUi.GetComponent<FriendsController>();
+            if (friendsController != null)
             {
-                FriendsController friendsController = friendsUi.GetComponent<FriendsController>();
-                if (friendsController != null)
-                {
-                    friendsController.SetGameConnectionLive();
-                }
+                friendsController.GameServerConnectionIsUp = svrIf.TargetGameType == 3 && gameServerModule.IsConnected();
             }
         }
         Debug.Log("Client list size as we generate lobby scene: " + gameServerModule.GetHumanClients().Count);

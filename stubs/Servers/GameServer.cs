@@ -23,7 +23,7 @@ namespace Servers
         public int HeartPickups = 3, CoinPickups = 6;
         /// <summary>Seconds: quick-match wait for more players, scene load, countdown, pickup respawn.</summary>
         public double JoinSeconds = 1.5, LoadSeconds = 2, CountdownSeconds = 5, RearmSeconds = 15;
-        private const int QuickShips = 4, MaxFriendPlayers = 8, OfferCost = 25;
+        private const int QuickShips = 8, MaxFriendPlayers = 8, OfferCost = 25;
         // ApplicationConfig.TrophyPrizes: the client reverses "r" (sent best first) and gives index i this prize.
         private static readonly int[] TrophyPrizes = { 5, 6, 8, 10, 12, 14, 16, 20 };
         private static readonly int[] Relayed = { 1, 10, 11, 12, 13, 14, 51, 52, 53, 56, 58 };
@@ -388,7 +388,7 @@ namespace Servers
             Daily(s, kind, amount);
         }
 
-        /// <summary>Advances the player's daily challenges of this kind: [61,key,progress], and [63,key] on reaching the goal.</summary>
+        /// <summary>Advances the player's daily challenges of this kind: [61,key,progress], and [63,key] with the social push 46 on reaching the goal.</summary>
         private void Daily(GameShip s, string kind, int amount)
         {
             if (s.Bot || s.Record == null || amount <= 0) return;
@@ -401,6 +401,7 @@ namespace Servers
                 if (d.Value.Progress < c.goal) continue;
                 d.Value.Completed = 1;
                 s.Peer.Send(63, d.Key);
+                _social.DailyCompleted(s.Record.PlayerId, d.Key);
             }
         }
 

@@ -202,6 +202,12 @@ namespace Servers
             }
         }
 
+        /// <summary>Push 46 {t: 1 (daily challenge), i: key, s: stage}: one of the player's daily challenges is complete.</summary>
+        public void DailyCompleted(string playerId, int key)
+        {
+            lock (_store.Lock) Push(playerId, new JObject { ["m"] = 46, ["r"] = 0, ["t"] = 1, ["i"] = key, ["s"] = 1 });
+        }
+
         private void ChangeState(PlayerRecord p, int state)
         {
             p.State = state;

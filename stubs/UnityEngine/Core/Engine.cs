@@ -21,6 +21,7 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> Behaviours = new List<MonoBehaviour>();
         internal static readonly List<Collider> Colliders = new List<Collider>();
         internal static readonly List<Rigidbody> Bodies = new List<Rigidbody>();
+        internal static readonly List<Behaviour> Animations = new List<Behaviour>();
         internal static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         internal static readonly List<Object> PendingDestroy = new List<Object>();
         internal static int LoadedLevel, PendingLevel = -1, FrameCount;
@@ -105,6 +106,7 @@ namespace UnityEngine
             }
             if (c is Collider) Colliders.Add((Collider)c);
             if (c is Rigidbody) Bodies.Add((Rigidbody)c);
+            if (c is Animation || c is Animator) Animations.Add((Behaviour)c);
         }
 
         /// <summary>Pre-order walk of g's subtree: all of it, or only its active part.</summary>
@@ -138,6 +140,7 @@ namespace UnityEngine
                     if (co.Owner._gameObject == (object)g) co.Done = true;
             foreach (Component c in g._components.ToArray())
                 if (c is MonoBehaviour) ReconcileBehaviour((MonoBehaviour)c);
+                else if (now && c is Animation) ((Animation)c).Activated();
             foreach (Transform child in g._transform._children.ToArray()) Reconcile(child.gameObject);
         }
 
@@ -224,6 +227,7 @@ namespace UnityEngine
             Behaviours.RemoveAll(b => b._destroyed);
             Colliders.RemoveAll(c => c._destroyed);
             Bodies.RemoveAll(r => r._destroyed);
+            Animations.RemoveAll(a => a._destroyed);
             foreach (Coroutine co in Coroutines) if (co.Owner._destroyed) co.Done = true;
             Roots.RemoveAll(r => r._destroyed);
         }
@@ -293,6 +297,9 @@ namespace UnityEngine
             foreach (MonoBehaviour b in bs)
                 if (!b._destroyed && b._onNotified && b._started && b._cb.Update != null) Call(b, b._cb.Update);
             StepCoroutines();
+            foreach (Behaviour a in Animations.ToArray())
+                if (!a._destroyed && a._enabled && a._gameObject._activeNotified)
+                    if (a is Animation) ((Animation)a).Tick(); else ((Animator)a).Tick();
             foreach (MonoBehaviour b in bs)
                 if (!b._destroyed && b._onNotified && b._started && b._cb.LateUpdate != null) Call(b, b._cb.LateUpdate);
             Physics.Step(Time.deltaTime);
@@ -334,6 +341,21 @@ namespace UnityEngine
                     Call(b, pick(b._cb), arg == null ? null : new[] { arg });
         }
 
+        /// <summary>An animation event: calls the method of that name on the object's awake scripts.</summary>
+        internal static void SendMessage(GameObject g, string method)
+        {
+            bool received = false;
+            foreach (Component c in g._components.ToArray())
+            {
+                MonoBehaviour b = c as MonoBehaviour;
+                if (b == null || b._destroyed || !b._awoken) continue;
+                MethodInfo m = b.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                received |= m != null;
+                Call(b, m);
+            }
+            if (!received) Debug.LogError("AnimationEvent '" + method + "' on " + g.name + " has no receiver");
+        }
+
         internal static void SendTo(GameObject g, Func<Callbacks, MethodInfo> pick, object arg)
         {
             if (g._destroyed || !g._activeNotified) return;
@@ -356,6 +378,7 @@ namespace UnityEngine
             Behaviours.Clear();
             Colliders.Clear();
             Bodies.Clear();
+            Animations.Clear();
             Coroutines.Clear();
             PendingDestroy.Clear();
             PendingLevel = -1;

@@ -150,9 +150,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The active object at that path ("A/B/C": a root, or any object, named A, then children);
-        /// a single name matches an active object at any depth. Where nothing stands there a blank
-        /// placeholder is made (parents too); an inactive object there gives null, as in Unity.
+        /// The object at that path ("A/B/C": an active root, or any active object, named A, then its
+        /// children, inactive ones included, as in Unity); a single name matches an active object at
+        /// any depth, an inactive one gives null. Where nothing stands there a blank placeholder is made.
         /// </summary>
         public static GameObject Find(string name)
         {
@@ -185,18 +185,9 @@ namespace UnityEngine
             for (int i = 1; i < segs.Length; i++)
             {
                 Transform next = null;
-                inactive = false;
                 foreach (Transform child in cur._children)
-                {
-                    if (child.gameObject.name != segs[i]) continue;
-                    if (child.gameObject._activeSelf) { next = child; break; }
-                    inactive = true;
-                }
-                if (next == null)
-                {
-                    if (inactive) return null;
-                    next = Engine.CreatePlaceholder(segs[i], cur)._transform;
-                }
+                    if (child.gameObject.name == segs[i]) { next = child; break; }
+                if (next == null) next = Engine.CreatePlaceholder(segs[i], cur)._transform;
                 cur = next;
             }
             return cur.gameObject;

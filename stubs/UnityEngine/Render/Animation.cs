@@ -1,5 +1,9 @@
 // Stand-in for UnityEngine.Animation, Animator and AnimatorStateInfo: nothing moves; they keep what
-// plays and since when (Time.time), and report it back. Every state is taken to last one second.
+// plays and since when (Time.time), and report it back. Every state is taken to last one second,
+// after which the Animator is back in its default state. Animation events given in a prefab file
+// are raised as Unity raises them: the named function is called on the object's scripts when the
+// playing clip (or state) passes the event's time; an Animation plays its clip when its object
+// becomes active (playAutomatically).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,22 +12,65 @@ namespace UnityEngine
     {
         public string clip { get; private set; } = "";
         public bool isPlaying { get; private set; }
+        /// <summary>Prefab file: the default clip plays whenever the object becomes active.</summary>
+        public bool playAutomatically = true;
+        /// <summary>Prefab file: the clip's animation events (the stand-in keeps one clip per object).</summary>
+        public AnimationEvent[] events = new AnimationEvent[0];
+        internal readonly AnimationEvents _events = new AnimationEvents();
 
         /// <summary>Plays the current (default) clip.</summary>
         public bool Play()
         {
             isPlaying = true;
+            _events.Begin(Time.time);
             return true;
         }
 
         public bool Play(string animation)
         {
             clip = animation ?? "";
-            isPlaying = true;
-            return true;
+            return Play();
         }
 
-        public void Stop() { isPlaying = false; }
+        public void Stop()
+        {
+            isPlaying = false;
+            _events.End();
+        }
+
+        internal void Activated()
+        {
+            if (playAutomatically && clip.Length > 0) Play();
+        }
+
+        internal void Tick() { _events.Raise(this, events); }
+    }
+
+    public sealed class AnimationEvent
+    {
+        public float time;
+        public string functionName;
+    }
+
+    /// <summary>Raises a playing clip's events in time order, each once, as its time passes them.</summary>
+    internal sealed class AnimationEvents
+    {
+        private float _start = float.NaN;
+        private int _next;
+
+        internal void Begin(float start)
+        {
+            _start = start;
+            _next = 0;
+        }
+
+        internal void End() { _start = float.NaN; }
+
+        internal void Raise(Behaviour owner, AnimationEvent[] events)
+        {
+            while (!float.IsNaN(_start) && events != null && _next < events.Length && Time.time - _start >= events[_next].time)
+                Engine.SendMessage(owner.gameObject, events[_next++].functionName);
+        }
     }
 
     public class Animator : Behaviour
@@ -33,6 +80,9 @@ namespace UnityEngine
         private readonly Dictionary<int, string> _states = new Dictionary<int, string>();
         private readonly Dictionary<int, float> _startTimes = new Dictionary<int, float>();
         private float? _stoppedAt;
+        /// <summary>Prefab file: the animation events of the clip of the state it is told to play.</summary>
+        public AnimationEvent[] events = new AnimationEvent[0];
+        private readonly AnimationEvents _events = new AnimationEvents();
 
         /// <summary>Starts stateName on the layer (-1: the first) at normalizedTime.</summary>
         public void Play(string stateName, int layer, float normalizedTime)
@@ -41,13 +91,17 @@ namespace UnityEngine
             _states[layer] = stateName ?? "";
             _startTimes[layer] = Time.time - (float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime) * StateLength;
             _stoppedAt = null;
+            _events.Begin(_startTimes[layer]);
         }
 
         /// <summary>Freezes the animator: state times stop advancing until the next Play.</summary>
         public void Stop()
         {
             if (_stoppedAt == null) _stoppedAt = Time.time;
+            _events.End();
         }
+
+        internal void Tick() { _events.Raise(this, events); }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
@@ -55,8 +109,9 @@ namespace UnityEngine
             float start;
             if (!_states.TryGetValue(layerIndex, out state)) state = "";
             if (!_startTimes.TryGetValue(layerIndex, out start)) start = 0f;
-            float now = _stoppedAt ?? Time.time;
-            return new AnimatorStateInfo(state, StateLength, (now - start) / StateLength);
+            float t = ((_stoppedAt ?? Time.time) - start) / StateLength;
+            // A played state ends after its length: the animator is back in its default (unnamed) state.
+            return t >= 1f ? new AnimatorStateInfo("", StateLength, t - 1f) : new AnimatorStateInfo(state, StateLength, t);
         }
     }
 

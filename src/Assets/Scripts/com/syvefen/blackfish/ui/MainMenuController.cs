@@ -339,7 +339,17 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             {
                 config.autoJoinGameServerAtMainMenuLoad = false;
 
-                PressPlayButton();
+                // Not a tap: the Play press that loaded this scene may be under 300 ms old, and
+                // PressPlayButton's double-tap guard would swallow this one.
+                if (SocialServerInterface.Singleton().IsConnected())
+                {
+                    SocialServerInterface.Singleton().SendRequestGameMessage();
+                    MoveToLoadingGame();
+                }
+                else
+                {
+                    PressPlayButton();
+                }
             }
 
             // These checks run regardless of the chain above and of the loaded level.
