@@ -1,10 +1,10 @@
 // Scene 1's friend-game panels as the scene holds them: the choose-game panel carrying
-// ChooseGameController, the friends panel carrying FriendsController (game invites that arrive
-// before it is first opened get their entries), the chat panel carrying ChatController (its scroll rect's content set, as
-// in the Inspector), the lobby's four name plates and the three preview-ship slots under
-// "PlayerShips" (saved inactive; the lobby and the loading screen fill them), and the loading
-// panel's LoadingGameController, whose Start hides those slots at scene load. Everything under
-// them is placeholder scene content.
+// ChooseGameController, the friends panel carrying FriendsController (so game invites that arrive
+// before it is first opened get their entries), the chat panel carrying ChatController (its scroll
+// rect's content set, as in the Inspector), the lobby's four name plates, the three preview-ship
+// slots under "PlayerShips" (saved inactive; the lobby and the loading screen fill them) and the
+// loading panel's LoadingGameController, whose Start hides those slots at scene load. Everything
+// under them is placeholder scene content.
 using Assets.Scripts.com.syvefen.blackfish;
 using Assets.Scripts.com.syvefen.blackfish.ui;
 using Assets.Scripts.com.syvefen.blackfish.utils;

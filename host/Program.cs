@@ -204,7 +204,7 @@ public static class Program
     {
         var text = new StringBuilder();
         Text label = go.GetComponents<Text>().FirstOrDefault();
-        if (label != null) text.Append("\"" + label.text + "\" ");
+        if (label != null) text.Append("\"" + label.text + "\" " + (label.enabled ? "" : "(hidden) "));
         CanvasGroup group = go.GetComponents<CanvasGroup>().FirstOrDefault();
         if (group != null) text.Append("alpha=" + group.alpha.ToString(CultureInfo.InvariantCulture) + " ");
         Image image = go.GetComponents<Image>().FirstOrDefault();

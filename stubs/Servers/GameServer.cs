@@ -23,7 +23,7 @@ namespace Servers
         public int HeartPickups = 3, CoinPickups = 6;
         /// <summary>Seconds: quick-match wait for more players, scene load, countdown, pickup respawn.</summary>
         public double JoinSeconds = 1.5, LoadSeconds = 2, CountdownSeconds = 5, RearmSeconds = 15;
-        private const int QuickShips = 8, MaxFriendPlayers = 8, OfferCost = 25;
+        private const int QuickShips = 8, MaxFriendPlayers = 4, OfferCost = 25;
         // ApplicationConfig.TrophyPrizes: the client reverses "r" (sent best first) and gives index i this prize.
         private static readonly int[] TrophyPrizes = { 5, 6, 8, 10, 12, 14, 16, 20 };
         private static readonly int[] Relayed = { 1, 10, 11, 12, 13, 14, 51, 52, 53, 56, 58 };

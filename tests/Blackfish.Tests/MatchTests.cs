@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Assets.Scripts.com.syvefen.blackfish.ai;
+using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
+using Assets.Scripts.com.syvefen.blackfish.player;
+using Assets.Scripts.com.syvefen.blackfish.ui;
+using Newtonsoft.Json.Linq;
+using Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Blackfish.Tests
+{
+    public class MatchTests
+    {
+        private const string Postgame = "Canvas UI/Postgame UI/";
+
+        [Fact]
+        public void PlaySailsAQuickMatchWithBotsAndEndsOnThePostGameScoresAndCoins()
+        {
+            PlayerRecord me = Account();
+            BootInMenu(me);
+            WithMatchSeconds(8, () =>
+            {
+                One<MainMenuController>().PressPlayButton();
+                Ship ship = StartedShip();
+                Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<Bot>());
+                Vector3 bot = One<Bot>().transform.position;
+
+                // A drag aims, the release fires the own volley.
+                Assert.True(ship.MillisecondsSinceLastShot() > 5000);
+                EngineHost.Touch("down", 640, 360);
+                TestGame.Run(0.1);
+                EngineHost.Touch("move", 700, 200);
+                TestGame.Run(1);
+                EngineHost.Touch("up", 700, 200);
+                TestGame.Run(0.1);
+                Assert.True(ship.MillisecondsSinceLastShot() < 500);
+                Assert.True(Vector3.Distance(bot, One<Bot>().transform.position) > 2f);
+
+                // The server's [55]: the post-game shows its scores, and its coin balance replaces the local one.
+                Assert.True(TestGame.RunUntil(() => Group(Postgame + "StatsBackground").alpha == 1f, 20));
+                Assert.Equal(1, Lock(() => me.GamesPlayed));
+                Assert.Equal(me.Username, Text(Postgame + "StatsBackground/Name Plate/Player Name Text"));
+                Assert.Equal("+" + Lock(() => me.Trophies), Text(Postgame + "StatsBackground/ThropyText"));
+                Assert.Equal(Lock(() => me.Coins), SocialServerInterface.Singleton().Data().GetSoftCurrency());
+                TestGame.Run(1);
+                One<PostGameController>().PressForwardButton();
+                Assert.Equal(Lock(() => me.Coins).ToString(), Text(Postgame + "Top Panel/CoinText"));
+            });
+        }
+
+        [Fact]
+        public void HitsSinkTheShipThatRespawnsAndARelayedShotIsReplayedFromItsSeed()
+        {
+            PlayerRecord me = Account();
+            BootInMenu(me);
+            WithMatchSeconds(12, () =>
+            {
+                // Another human in the same quick match: a plain client of the game server.
+                using (var other = new TcpClient(TestGame.Host, TestGame.Servers.GamePort))
+                {
+                    var frames = new BlockingCollection<string>();
+                    StreamReader reader = new StreamReader(other.GetStream(), Encoding.UTF8);
+                    new Thread(() => { try { for (string l; (l = reader.ReadLine()) != null;) frames.Add(l); } catch (Exception) { } }) { IsBackground = true }.Start();
+                    Send(other, "{\"m\":5,\"t\":1,\"p\":\"peer\"}");
+                    One<MainMenuController>().PressPlayButton();
+                    string identity = null;
+                    while (identity == null && frames.TryTake(out string f, 5000))
+                        if (f.StartsWith("[2,")) identity = f.Substring(3).TrimEnd(']');
+                    Ship ship = StartedShip();
+                    int otherId = int.Parse(identity);
+
+                    // A hit takes a heart (hits within 1 s of the last, a bot's too, are ignored);
+                    // three sink the ship; it comes back with three.
+                    Assert.True(TestGame.RunUntil(() => ship.Hearts == 3 && ship.Damage(1, otherId, Vector3.zero, 0, 0), 5));
+                    Assert.Equal(2, GameObject.FindGameObjectWithTag("HeartContainer").GetComponentsInChildren<Image>().Count(h => h.sprite.name == "icn_hp1"));
+                    Assert.True(TestGame.RunUntil(() => ship.Damage(3, otherId, Vector3.zero, 0, 0), 5));
+                    Assert.True(ship.Respawning());
+                    TestGame.Run(0.2);
+                    Assert.Equal(1f, GameObject.FindGameObjectWithTag("KillScreenUI").GetComponent<CanvasGroup>().alpha);
+                    Assert.True(TestGame.RunUntil(() => !ship.Respawning() && ship.Hearts == 3, 6));
+                    TestGame.Run(0.2);
+                    Assert.Equal(0f, GameObject.FindGameObjectWithTag("KillScreenUI").GetComponent<CanvasGroup>().alpha);
+
+                    // [11] from the other player: its ship fires the same spread, drawn from the seed.
+                    Send(other, "[11," + otherId + ",3,4,1,0,3,4242,0,1]");
+                    Func<Projectile[]> shots = () => UnityEngine.Object.FindObjectsOfType<Projectile>().Where(p => p.OwnerIdentity == otherId).ToArray();
+                    Assert.True(TestGame.RunUntil(() => shots().Length == 3, 3));
+                    UnityEngine.Random.seed = 4242;
+                    float[] expected = Enumerable.Range(0, 3).Select(i => UnityEngine.Random.Range(-10f, 10f)).OrderBy(a => a).ToArray();
+                    float[] angles = shots().Select(p => (float)(Math.Atan2(-p.TargetingDirection.z, p.TargetingDirection.x) * 180 / Math.PI)).OrderBy(a => a).ToArray();
+                    for (int i = 0; i < 3; i++) Assert.Equal(expected[i], angles[i], 2);
+
+                    // The deaths shown are those the server counted from the [13]s it relayed.
+                    Assert.True(TestGame.RunUntil(() => Group(Postgame + "StatsBackground").alpha == 1f, 25));
+                    int deaths = frames.Count(f => f.StartsWith("[13," + ship.ShipClient.Id + ","));
+                    Assert.True(deaths >= 1);
+                    Assert.Equal(deaths.ToString(), Text(Postgame + "StatsBackground/DeathText"));
+                }
+            });
+        }
+
+        private static Ship StartedShip()
+        {
+            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 2 && One<Player>() != null, 10));
+            Ship ship = One<Player>().GetComponent<Ship>();
+            Assert.True(TestGame.RunUntil(() => ship.GameIsStated, 12));
+            return ship;
+        }
+
+        private static T One<T>() where T : UnityEngine.Object
+        {
+            return UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault();
+        }
+
+        private static void WithMatchSeconds(float seconds, Action run)
+        {
+            float before = TestGame.Servers.MatchSeconds;
+            TestGame.Servers.MatchSeconds = seconds;
+            try { run(); }
+            finally { TestGame.Servers.MatchSeconds = before; }
+        }
+
+        private static void Send(TcpClient client, string line)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(line + "\n");
+            client.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        private static PlayerRecord Account()
+        {
+            TestGame.StartServers();
+            lock (TestGame.Social.Store.Lock) return TestGame.Social.Store.Register("Match" + TestGame.Social.Store.Players.Count, null);
+        }
+
+        /// <summary>A returning device of this account: straight into the main menu.</summary>
+        private static void BootInMenu(PlayerRecord p)
+        {
+            string prefs = Path.Combine(Path.GetTempPath(), "blackfish-match-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(prefs, new JObject { ["playerId"] = p.PlayerId, ["authToken"] = p.Token }.ToString());
+            TestGame.Boot(prefs);
+            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
+            TestGame.Run(0.5);
+        }
+
+        private static T Lock<T>(Func<T> read)
+        {
+            lock (TestGame.Social.Store.Lock) return read();
+        }
+
+        private static string Text(string path)
+        {
+            return GameObject.Find(path).GetComponent<Text>().text;
+        }
+
+        private static CanvasGroup Group(string path)
+        {
+            return GameObject.Find(path).GetComponent<CanvasGroup>();
+        }
+    }
+}
