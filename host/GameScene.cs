@@ -43,6 +43,7 @@ public static class GameScene
             Active("Heart " + i, null, hearts).AddComponent<Image>();
         }
         Active("Kill Text", "KillTextUI", ingame).AddComponent<Animator>();
+        Hidden(Active("DailyChallengeContainer", null, ingame)); // shown by [61]/[63] only
 
         Hidden(Active("Kill Screen UI", "KillScreenUI", canvas));
 

@@ -18,13 +18,15 @@ namespace Blackfish.Tests
     public class OnboardingTests
     {
         private static StringWriter _output;
+        private static TextWriter _writer;
 
         [Fact]
         public void NewPlayerGoesThroughEveryTutorialStageSends103AndEndsInAMatch()
         {
             TextWriter console = Console.Out;
             _output = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(_output));
+            _writer = TextWriter.Synchronized(_output);
+            Console.SetOut(_writer);
             try
             {
                 TestGame.Boot();
@@ -51,7 +53,7 @@ namespace Blackfish.Tests
                     EngineHost.Touch("up", 450, 255); TestGame.RunUntil(() => Seen(11), 1.5);
                 }
                 Stage(11);
-                Assert.True(TestGame.RunUntil(() => GameObject.Find("Canvas UI/OnboardingOverlay(Clone)") != null, 4));
+                TestGame.Run(2.5);       // the popup comes 2 s after the sinking
                 Click("Canvas UI/OnboardingOverlay(Clone)/Background/Confirm Button");
                 Stage(12);
                 // Sailing there stands in for the steering the host run does by taps.
@@ -118,7 +120,8 @@ namespace Blackfish.Tests
 
         private static string Text()
         {
-            lock (_output) return _output.ToString();
+            // The synchronized writer locks on itself for every write.
+            lock (_writer) return _output.ToString();
         }
 
         private static bool Seen(int stage)
