@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Assets.Scripts.com.syvefen.blackfish.ads;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
@@ -8,7 +7,6 @@ using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.request;
 using Assets.Scripts.com.syvefen.blackfish.ui;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -24,7 +22,7 @@ namespace Blackfish.Tests
         public void AMatchCompletesAChallengeOnScreenAndTheThirdClaimAddsItsCoinsAndCongratulates()
         {
             // Today: "Sink 5 boats" and "Win a game" claimed, "Play 5 games" one game short.
-            PlayerRecord me = Account(p =>
+            PlayerRecord me = TestGame.Account(p =>
             {
                 p.GamesPlayed = 3;
                 p.Daily = new Dictionary<int, DailyChallenge>
@@ -34,7 +32,7 @@ namespace Blackfish.Tests
                     [6] = new DailyChallenge { Progress = 1, Completed = 1, Awarded = 1 }
                 };
             });
-            BootInMenu(me);
+            TestGame.BootInMenu(me);
             DailyChallengeUIInfo most = Data().GetDailyChallengeWithMostProgress();
             Assert.Equal((4, 5, "Play 5 games"), (most.Progression, most.Max, most.Description));
 
@@ -43,7 +41,7 @@ namespace Blackfish.Tests
             SocialServerInterface.Singleton().QueueStringToEntryPoint("{\"m\":48,\"a\":\"5\"}");
             TestGame.Run(1);
             Assert.Equal(coins, Data().GetSoftCurrency());
-            Assert.Equal(0, Lock(() => me.Daily[5].Awarded));
+            Assert.Equal(0, TestGame.Locked(() => me.Daily[5].Awarded));
             Assert.Equal(-1, Data().GetDailyChallengeOfferKey());
 
             float before = TestGame.Servers.MatchSeconds;
@@ -59,22 +57,22 @@ namespace Blackfish.Tests
             Assert.Equal(1f, GameObject.Find(Panel + "BarContainer/BarProgress").GetComponent<Image>().fillAmount);
             Assert.Equal(1f, GameObject.Find(Panel).GetComponent<CanvasGroup>().alpha);
             Assert.Equal(5, Data().GetDailyChallengeOfferKey());
-            Assert.Equal(1, Lock(() => me.Daily[5].Completed));
+            Assert.Equal(1, TestGame.Locked(() => me.Daily[5].Completed));
 
             Assert.True(TestGame.RunUntil(() => GameObject.Find("Canvas UI/Postgame UI/StatsBackground").GetComponent<CanvasGroup>().alpha == 1f, 15));
             coins = Data().GetSoftCurrency();
             SocialServerInterface.Singleton().SendClaimDailyChallengeMessage();
             Assert.True(TestGame.RunUntil(() => Data().GetSoftCurrency() == coins + 100, 5));
             Assert.Equal(-1, Data().GetDailyChallengeOfferKey());
-            Assert.Equal((1, coins + 100), Lock(() => (me.Daily[5].Awarded, me.Coins)));
+            Assert.Equal((1, coins + 100), TestGame.Locked(() => (me.Daily[5].Awarded, me.Coins)));
             Assert.Contains(GameObject.Find("Canvas UI").GetComponentsInChildren<Text>(), t => t.text == "CONGRATULATIONS!");
         }
 
         [Fact]
         public void AWatchedVideoAddsCoinsUntilNoneAreLeftTodayAndEarnCoinsPaysOnce()
         {
-            PlayerRecord me = Account(p => p.VideosLeft = 1);
-            BootInMenu(me);
+            PlayerRecord me = TestGame.Account(p => p.VideosLeft = 1);
+            TestGame.BootInMenu(me);
             Assert.Equal(1, Data().GetNumberOfAdsLeftToday());
             int coins = Data().GetSoftCurrency();
 
@@ -84,7 +82,7 @@ namespace Blackfish.Tests
             Watch();
             TestGame.Run(1);
             Assert.Equal(coins + 40, Data().GetSoftCurrency());
-            Assert.Equal((0, 1, coins + 40), Lock(() => (me.VideosLeft, me.VideosSeen, me.Coins)));
+            Assert.Equal((0, 1, coins + 40), TestGame.Locked(() => (me.VideosLeft, me.VideosSeen, me.Coins)));
 
             // Earn coins 65 {a: 2} pays once; asked again it is refused (75).
             SocialServerInterface.Singleton().QueueStringToEntryPoint(new EarnCoinsRequest(2).Serialize());
@@ -94,7 +92,7 @@ namespace Blackfish.Tests
             Assert.Equal(coins + 65, Data().GetSoftCurrency());
 
             // The next login says none are left, which keeps the video offer away.
-            BootInMenu(me);
+            TestGame.BootInMenu(me);
             Assert.Equal(0, Data().GetNumberOfAdsLeftToday());
         }
 
@@ -123,35 +121,9 @@ namespace Blackfish.Tests
             AdInterface.GetInstance().ShowRewardedVideo();
         }
 
-        private static PlayerRecord Account(Action<PlayerRecord> seed)
-        {
-            TestGame.StartServers();
-            lock (TestGame.Social.Store.Lock)
-            {
-                PlayerRecord p = TestGame.Social.Store.Register("Daily" + TestGame.Social.Store.Players.Count, null);
-                seed(p);
-                return p;
-            }
-        }
-
-        /// <summary>A returning device of this account: straight into the main menu.</summary>
-        private static void BootInMenu(PlayerRecord p)
-        {
-            string prefs = Path.Combine(Path.GetTempPath(), "blackfish-daily-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(prefs, new JObject { ["playerId"] = p.PlayerId, ["authToken"] = p.Token }.ToString());
-            TestGame.Boot(prefs);
-            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
-            TestGame.Run(0.5);
-        }
-
         private static SocialServerData Data()
         {
             return SocialServerInterface.Singleton().Data();
-        }
-
-        private static T Lock<T>(Func<T> read)
-        {
-            lock (TestGame.Social.Store.Lock) return read();
         }
 
         private static string Text(string path)

@@ -32,7 +32,7 @@ namespace Blackfish.Tests
                 me.Friends.Add(friend.PlayerId);
                 friend.Friends.Add(me.PlayerId);
             }
-            BootInMenu(me);
+            TestGame.BootInMenu(me);
             Press(() => Menu().PressRankingButton());
             // My League (Bronze): the next league header, tier I with the rival, tier II with me, marked.
             Assert.True(TestGame.RunUntil(() => Rows("MyLeagueScrollRect").Count(r => r.StartsWith("1.") || r.StartsWith("2.")) == 2, 10));
@@ -74,7 +74,7 @@ namespace Blackfish.Tests
             Store store = StartedStore();
             PlayerRecord me;
             lock (store.Lock) me = store.Register("League" + store.Players.Count, null);
-            BootInMenu(me);
+            TestGame.BootInMenu(me);
             // Not placed yet: 81 carries no list, the "play one game" cover shows.
             Press(() => Menu().PressRankingButton());
             Assert.True(TestGame.RunUntil(() => GameObject.Find(LeagueUI + "Hide My League").GetComponent<CanvasGroup>().alpha == 1, 10));
@@ -120,7 +120,7 @@ namespace Blackfish.Tests
                 me.League = 0;
                 me.OwnedPrestige[1013] = 2;
             }
-            BootInMenu(me);
+            TestGame.BootInMenu(me);
             int coins = SocialServerInterface.Singleton().Data().GetSoftCurrency();
             TestGame.Social.WeekEnded();
             // First of Elite: the League Ghost Ship (1013), already owned; the 90 push is shown in the menu and 91 clears it.
@@ -144,16 +144,6 @@ namespace Blackfish.Tests
             p.League = store.LeagueFor(trophies);
             p.Placed = true;
             return p;
-        }
-
-        /// <summary>A returning device of this account: straight into the main menu.</summary>
-        private static void BootInMenu(PlayerRecord p)
-        {
-            string prefs = Path.Combine(Path.GetTempPath(), "blackfish-league-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(prefs, new JObject { ["playerId"] = p.PlayerId, ["authToken"] = p.Token }.ToString());
-            TestGame.Boot(prefs);
-            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
-            TestGame.Run(0.5);
         }
 
         private static MainMenuController Menu()

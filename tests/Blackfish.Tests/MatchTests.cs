@@ -9,7 +9,6 @@ using Assets.Scripts.com.syvefen.blackfish.ai;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
 using Assets.Scripts.com.syvefen.blackfish.player;
 using Assets.Scripts.com.syvefen.blackfish.ui;
-using Newtonsoft.Json.Linq;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -24,8 +23,8 @@ namespace Blackfish.Tests
         [Fact]
         public void PlaySailsAQuickMatchWithBotsAndEndsOnThePostGameScoresAndCoins()
         {
-            PlayerRecord me = Account();
-            BootInMenu(me);
+            PlayerRecord me = TestGame.Account();
+            TestGame.BootInMenu(me);
             WithMatchSeconds(8, () =>
             {
                 One<MainMenuController>().PressPlayButton();
@@ -46,21 +45,21 @@ namespace Blackfish.Tests
 
                 // The server's [55]: the post-game shows its scores, and its coin balance replaces the local one.
                 Assert.True(TestGame.RunUntil(() => Group(Postgame + "StatsBackground").alpha == 1f, 20));
-                Assert.Equal(1, Lock(() => me.GamesPlayed));
+                Assert.Equal(1, TestGame.Locked(() => me.GamesPlayed));
                 Assert.Equal(me.Username, Text(Postgame + "StatsBackground/Name Plate/Player Name Text"));
-                Assert.Equal("+" + Lock(() => me.Trophies), Text(Postgame + "StatsBackground/ThropyText"));
-                Assert.Equal(Lock(() => me.Coins), SocialServerInterface.Singleton().Data().GetSoftCurrency());
+                Assert.Equal("+" + TestGame.Locked(() => me.Trophies), Text(Postgame + "StatsBackground/ThropyText"));
+                Assert.Equal(TestGame.Locked(() => me.Coins), SocialServerInterface.Singleton().Data().GetSoftCurrency());
                 TestGame.Run(1);
                 One<PostGameController>().PressForwardButton();
-                Assert.Equal(Lock(() => me.Coins).ToString(), Text(Postgame + "Top Panel/CoinText"));
+                Assert.Equal(TestGame.Locked(() => me.Coins).ToString(), Text(Postgame + "Top Panel/CoinText"));
             });
         }
 
         [Fact]
         public void HitsSinkTheShipThatRespawnsAndARelayedShotIsReplayedFromItsSeed()
         {
-            PlayerRecord me = Account();
-            BootInMenu(me);
+            PlayerRecord me = TestGame.Account();
+            TestGame.BootInMenu(me);
             WithMatchSeconds(12, () =>
             {
                 // Another human in the same quick match: a plain client of the game server.
@@ -132,27 +131,6 @@ namespace Blackfish.Tests
         {
             byte[] bytes = Encoding.UTF8.GetBytes(line + "\n");
             client.GetStream().Write(bytes, 0, bytes.Length);
-        }
-
-        private static PlayerRecord Account()
-        {
-            TestGame.StartServers();
-            lock (TestGame.Social.Store.Lock) return TestGame.Social.Store.Register("Match" + TestGame.Social.Store.Players.Count, null);
-        }
-
-        /// <summary>A returning device of this account: straight into the main menu.</summary>
-        private static void BootInMenu(PlayerRecord p)
-        {
-            string prefs = Path.Combine(Path.GetTempPath(), "blackfish-match-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(prefs, new JObject { ["playerId"] = p.PlayerId, ["authToken"] = p.Token }.ToString());
-            TestGame.Boot(prefs);
-            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
-            TestGame.Run(0.5);
-        }
-
-        private static T Lock<T>(Func<T> read)
-        {
-            lock (TestGame.Social.Store.Lock) return read();
         }
 
         private static string Text(string path)

@@ -1,12 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.Scripts.com.syvefen.blackfish.config;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
 using Assets.Scripts.com.syvefen.blackfish.ui;
 using Assets.Scripts.com.syvefen.blackfish.utils;
-using Newtonsoft.Json.Linq;
 using Servers;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -32,7 +30,7 @@ namespace Blackfish.Tests
                 me.Daily[key].Completed = 1;
             }
             PostGameController post = PlayMatch(me);
-            int total = Lock(() => me.Trophies);
+            int total = TestGame.Locked(() => me.Trophies);
 
             // The counter starts at the rating before the match, 95 on the Wood bar (0..100).
             Assert.True(TestGame.RunUntil(() => Text(UI + "Top Panel/Text") == "95", 10));
@@ -55,7 +53,7 @@ namespace Blackfish.Tests
             Click(UI + "Offer Panel 1/Offer Button");
             Assert.True(TestGame.RunUntil(() => Data().GetSoftCurrency() == coins + reward, 5));
             Assert.Equal("" + Data().GetSoftCurrency(), Text(UI + "Top Panel/CoinText"));
-            Assert.Equal(1, Lock(() => me.Daily[key].Awarded));
+            Assert.Equal(1, TestGame.Locked(() => me.Daily[key].Awarded));
             Assert.Equal(-1, Data().GetDailyChallengeOfferKey());
         }
 
@@ -84,33 +82,26 @@ namespace Blackfish.Tests
             Assert.True(TestGame.RunUntil(() => Text("Canvas UI/Loading Overlay") == "BILLING UNAVAILABLE: NO PAYMENT WAS MADE", 3));
             Assert.True(TestGame.RunUntil(() => GameObject.Find("Canvas UI/Loading Overlay").GetComponent<CanvasGroup>().alpha == 0, 4));
             Assert.False(Data().OwnsProduct(boat));
-            Assert.False(Lock(() => me.OwnedPrestige.ContainsKey(boat)));
-            Assert.Equal(Lock(() => me.Coins), Data().GetSoftCurrency());
+            Assert.False(TestGame.Locked(() => me.OwnedPrestige.ContainsKey(boat)));
+            Assert.Equal(TestGame.Locked(() => me.Coins), Data().GetSoftCurrency());
         }
 
         private static PlayerRecord Account(int trophies, int coins, int games)
         {
-            TestGame.StartServers();
-            lock (TestGame.Social.Store.Lock)
+            return TestGame.Account(p =>
             {
-                PlayerRecord p = TestGame.Social.Store.Register("Post" + TestGame.Social.Store.Players.Count, null);
                 p.Trophies = trophies;
                 p.Placed = true;
                 p.Coins = coins;
                 p.GamesPlayed = games;
                 p.VideosLeft = 0;
-                return p;
-            }
+            });
         }
 
         /// <summary>A returning device plays a short quick match (the game server's bots) up to its post-game screen.</summary>
         private static PostGameController PlayMatch(PlayerRecord me)
         {
-            string prefs = Path.Combine(Path.GetTempPath(), "blackfish-post-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(prefs, new JObject { ["playerId"] = me.PlayerId, ["authToken"] = me.Token }.ToString());
-            TestGame.Boot(prefs);
-            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
-            TestGame.Run(0.5);
+            TestGame.BootInMenu(me);
             float length = TestGame.Servers.MatchSeconds;
             TestGame.Servers.MatchSeconds = 2;
             try
@@ -146,11 +137,6 @@ namespace Blackfish.Tests
             GameObject overlay = (GameObject)typeof(CustomOverlay).GetField("_activeOverlay", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
             Transform title = overlay == null ? null : overlay.transform.Find("Background/Header/Title");
             return title == null ? null : title.GetComponent<Text>().text;
-        }
-
-        private static T Lock<T>(Func<T> read)
-        {
-            lock (TestGame.Social.Store.Lock) return read();
         }
 
         private static SocialServerData Data()

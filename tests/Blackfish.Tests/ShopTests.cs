@@ -1,10 +1,8 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
 using Assets.Scripts.com.syvefen.blackfish.ui;
-using Newtonsoft.Json.Linq;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,15 +19,15 @@ namespace Blackfish.Tests
         public void ShopActivatesAnOwnedShipAndHatAndTheNextLoginKeepsThem()
         {
             // A new account owns the starter 1000, the active 1001 and the hat 2001.
-            PlayerRecord me = Account(p => { });
-            string prefs = BootInMenu(me);
+            PlayerRecord me = TestGame.Account(p => { });
+            string prefs = TestGame.BootInMenu(me);
             Press(() => Menu().PressShopButton());
             Assert.True(TestGame.RunUntil(() => Text(StoreUI + "Arrow/NanePlate/Ship Name") == "SMALL SLOOP", 5));
             Tap(100);
             Tap(100);
             Assert.Equal("STARTER ROWBOAT", Text(StoreUI + "Arrow/NanePlate/Ship Name"));
             Press(() => Shop().SetShipActiveButton());
-            Assert.True(TestGame.RunUntil(() => Lock(() => me.ActiveShip) == 1000, 5));
+            Assert.True(TestGame.RunUntil(() => TestGame.Locked(() => me.ActiveShip) == 1000, 5));
             Assert.Equal(1f, GameObject.FindGameObjectWithTag("MainMenuUI").GetComponent<CanvasGroup>().alpha);
             Assert.Equal("shp_starter", GameObject.Find("ShipPreview").GetComponent<MeshFilter>().mesh.name);
 
@@ -38,9 +36,9 @@ namespace Blackfish.Tests
             Tap(1100);
             Assert.Equal("STRAW HAT", Text(StoreUI + "Arrow/NanePlate/Ship Name"));
             Press(() => Shop().SetShipActiveButton());
-            Assert.True(TestGame.RunUntil(() => Lock(() => me.ActiveHat) == 2001, 5));
+            Assert.True(TestGame.RunUntil(() => TestGame.Locked(() => me.ActiveHat) == 2001, 5));
 
-            BootInMenu(me, prefs);
+            TestGame.BootInMenu(me, prefs);
             Assert.Equal(1000, Data().GetActiveShipId());
             Assert.Equal(2001, Data().GetActiveHatId());
             Assert.Equal("hat_straw", GameObject.Find("ShipPreview/Mesh/Hat").GetComponent<MeshFilter>().mesh.name);
@@ -49,8 +47,8 @@ namespace Blackfish.Tests
         [Fact]
         public void ShopButtonsFollowTheProfileAndAnUnpaidPurchaseGrantsNothing()
         {
-            PlayerRecord me = Account(p => { p.ActiveShip = 1007; p.OwnedPrestige[1007] = 4; });
-            BootInMenu(me);
+            PlayerRecord me = TestGame.Account(p => { p.ActiveShip = 1007; p.OwnedPrestige[1007] = 4; });
+            TestGame.BootInMenu(me);
             Press(() => Menu().PressShopButton());
             // The first opening shows the owned active ship's buttons and its prestige.
             Assert.True(TestGame.RunUntil(() => Text(StoreUI + "Arrow/NanePlate/Ship Name") == "LIGHT FRIGATE", 5));
@@ -73,59 +71,59 @@ namespace Blackfish.Tests
             Assert.True(TestGame.RunUntil(() => Text("Canvas UI/Loading Overlay") == "BILLING UNAVAILABLE: NO PAYMENT WAS MADE", 3));
             Assert.True(TestGame.RunUntil(() => Group("Canvas UI/Loading Overlay").alpha == 0, 4));
             Assert.False(Data().OwnsProduct(1008));
-            Assert.False(Lock(() => me.OwnedPrestige.ContainsKey(1008)));
+            Assert.False(TestGame.Locked(() => me.OwnedPrestige.ContainsKey(1008)));
         }
 
         [Fact]
         public void LotteryDrawsTheOnlyItemNotOwnedTakesTheTierPriceAndUsingItActivatesIt()
         {
             // Everything but the tier 1 Fishing Cutter owned; a tier 3 box for it adds two levels.
-            PlayerRecord me = Account(p =>
+            PlayerRecord me = TestGame.Account(p =>
             {
                 foreach (int id in TestGame.Social.Store.Ships.Keys.Concat(TestGame.Social.Store.Hats.Keys).Where(id => id != 1002))
                     if (!p.OwnedPrestige.ContainsKey(id)) TestGame.Social.Store.Give(p, id);
                 p.Coins = 300;
             });
-            BootInMenu(me);
+            TestGame.BootInMenu(me);
             LotteryController lottery = ShowLottery();
             Assert.Equal("300", Text(LotteryUI + "Base Lottery Button"));
             lottery.PressBuyLotteryButton();
             Assert.True(TestGame.RunUntil(() => Text(LotteryUI + "Prize Container/Prize Display/Prize Name Text") == "FISHING CUTTER", 10));
             Assert.Equal(0, Data().GetSoftCurrency());
-            Assert.Equal(0, Lock(() => me.Coins));
+            Assert.Equal(0, TestGame.Locked(() => me.Coins));
             Assert.Equal(3, Data().GetShipPrestige(1002));
             Assert.True(TestGame.RunUntil(() => Text(LotteryUI + "Prize Container/Prize Star/Prize Prestige Text") == "3", 5));
 
             lottery.UseNewShipAndPlay();
-            Assert.True(TestGame.RunUntil(() => Lock(() => me.ActiveShip) == 1002, 5));
+            Assert.True(TestGame.RunUntil(() => TestGame.Locked(() => me.ActiveShip) == 1002, 5));
             Assert.Equal(1002, Data().GetActiveShipId());
         }
 
         [Fact]
         public void ATierAboveTheCoinsCannotBeBoughtAndTheServerRefusesIt()
         {
-            PlayerRecord me = Account(p => p.Coins = 150);
-            BootInMenu(me);
+            PlayerRecord me = TestGame.Account(p => p.Coins = 150);
+            TestGame.BootInMenu(me);
             LotteryController lottery = ShowLottery();
             Assert.Equal("100", Text(LotteryUI + "Base Lottery Button"));
             Assert.True(GameObject.Find(LotteryUI + "Base Lottery Button").GetComponentInChildren<Button>().interactable);
             Tap(1100);
             Assert.Equal("200", Text(LotteryUI + "Base Lottery Button"));
             Assert.False(GameObject.Find(LotteryUI + "Base Lottery Button").GetComponentInChildren<Button>().interactable);
-            int owned = Lock(() => me.OwnedPrestige.Count);
+            int owned = TestGame.Locked(() => me.OwnedPrestige.Count);
             // Sent anyway: refused, the gift screen is rebuilt and nothing changes.
             lottery.PressBuyLotteryButton();
             Assert.True(TestGame.RunUntil(() => Group(LotteryUI + "Base Lottery Button").alpha == 1, 5));
             Assert.Equal(150, Data().GetSoftCurrency());
-            Assert.Equal(150, Lock(() => me.Coins));
-            Assert.Equal(owned, Lock(() => me.OwnedPrestige.Count));
+            Assert.Equal(150, TestGame.Locked(() => me.Coins));
+            Assert.Equal(owned, TestGame.Locked(() => me.OwnedPrestige.Count));
         }
 
         [Fact]
         public void PrestigeRaisesTheActiveShipForItsPriceAndThePlateFollows()
         {
-            PlayerRecord me = Account(p => p.Coins = 200);
-            BootInMenu(me);
+            PlayerRecord me = TestGame.Account(p => p.Coins = 200);
+            TestGame.BootInMenu(me);
             LotteryController lottery = ShowLottery();
             lottery.OnShowBuyPrestige();
             Assert.Equal("150", Text("Canvas UI/Lottery UI/BottomGroup/Prestige Button/Text"));
@@ -133,33 +131,10 @@ namespace Blackfish.Tests
             lottery.PressBuyPrestigeButton();
             Assert.True(TestGame.RunUntil(() => Data().GetShipPrestige(1001) == 2, 5));
             Assert.Equal(50, Data().GetSoftCurrency());
-            Assert.Equal(50, Lock(() => me.Coins));
+            Assert.Equal(50, TestGame.Locked(() => me.Coins));
             Assert.Equal("SMALL SLOOP", Text(LotteryUI + "Prize Container/Prize Display/Prize Name Text"));
             Assert.Equal("wdw_nameplate_tier_1_prestige", GameObject.Find(LotteryUI + "Prize Container/Prize Display").GetComponent<Image>().sprite.name);
             Assert.True(TestGame.RunUntil(() => Text(LotteryUI + "Prize Container/Prize Star/Prize Prestige Text") == "2", 5));
-        }
-
-        /// <summary>A registered account, changed by seed before it logs in.</summary>
-        private static PlayerRecord Account(Action<PlayerRecord> seed)
-        {
-            TestGame.StartServers();
-            lock (TestGame.Social.Store.Lock)
-            {
-                PlayerRecord p = TestGame.Social.Store.Register("Shop" + TestGame.Social.Store.Players.Count, null);
-                seed(p);
-                return p;
-            }
-        }
-
-        /// <summary>A returning device of this account: straight into the main menu.</summary>
-        private static string BootInMenu(PlayerRecord p, string prefs = null)
-        {
-            prefs = prefs ?? Path.Combine(Path.GetTempPath(), "blackfish-shop-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(prefs, new JObject { ["playerId"] = p.PlayerId, ["authToken"] = p.Token }.ToString());
-            TestGame.Boot(prefs);
-            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
-            TestGame.Run(0.5);
-            return prefs;
         }
 
         /// <summary>The post-game's gift screen (scene 2's lottery panel, built here in the menu) as the SpendCoins offer opens it.</summary>
@@ -187,11 +162,6 @@ namespace Blackfish.Tests
             TestGame.Run(0.4);
             press();
             TestGame.Run(0.6);
-        }
-
-        private static T Lock<T>(Func<T> read)
-        {
-            lock (TestGame.Social.Store.Lock) return read();
         }
 
         private static SocialServerData Data()

@@ -4,6 +4,8 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using Assets.Scripts.com.syvefen.blackfish;
+using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
+using Newtonsoft.Json.Linq;
 using Servers;
 using UnityEngine;
 using Xunit;
@@ -42,6 +44,35 @@ namespace Blackfish.Tests
             EngineHost.SceneBuilder = global::Program.BuildScene;
             EngineHost.LoadFirstScene(0);
             return prefsFile;
+        }
+
+        /// <summary>A registered account, changed by seed before it logs in.</summary>
+        public static PlayerRecord Account(Action<PlayerRecord> seed = null)
+        {
+            StartServers();
+            lock (Social.Store.Lock)
+            {
+                PlayerRecord p = Social.Store.Register("Sailor" + Social.Store.Players.Count, null);
+                seed?.Invoke(p);
+                return p;
+            }
+        }
+
+        /// <summary>A returning device of this account: straight into the main menu.</summary>
+        public static string BootInMenu(PlayerRecord p, string prefs = null)
+        {
+            prefs = prefs ?? Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(prefs, new JObject { ["playerId"] = p.PlayerId, ["authToken"] = p.Token }.ToString());
+            Boot(prefs);
+            Assert.True(RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
+            Run(0.5);
+            return prefs;
+        }
+
+        /// <summary>Reads the server's store under its lock.</summary>
+        public static T Locked<T>(Func<T> read)
+        {
+            lock (Social.Store.Lock) return read();
         }
 
         /// <summary>Runs frames until done() holds; false after the time is up.</summary>
