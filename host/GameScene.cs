@@ -2,6 +2,7 @@
 // there by path or tag is a placeholder made on demand; these are only the objects that must carry
 // their components from the start, be found by FindGameObjectsWithTag, or be absent (inactive).
 using Assets.Scripts.com.syvefen.blackfish.ui;
+using Assets.Scripts.com.syvefen.blackfish.utils;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -80,10 +81,7 @@ public static class GameScene
 
     private static void Hidden(GameObject panel)
     {
-        CanvasGroup group = panel.AddComponent<CanvasGroup>();
-        group.alpha = 0f;
-        group.interactable = false;
-        group.blocksRaycasts = false;
+        CanvasGroupUtils.HideCanvasGroup(panel.AddComponent<CanvasGroup>());
     }
 
     /// <summary>A new object, inactive until its root is activated.</summary>

@@ -168,6 +168,12 @@ public static class Program
     {
         GameObject target = GameObject.Find(path);
         if (target == null || !target.activeInHierarchy) { Console.WriteLine("not active: " + path); return; }
+        Press(target);
+    }
+
+    /// <summary>What a tap on the object does: its Button's onClick and its PointerClick EventTrigger entries.</summary>
+    public static void Press(GameObject target)
+    {
         Button button = target.GetComponent<Button>();
         if (button != null) button.onClick.Invoke();
         EventTrigger trigger = target.GetComponent<EventTrigger>();

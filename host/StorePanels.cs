@@ -2,6 +2,7 @@
 // carrying ShopController (tagged "StoreUI", saved hidden, its Inspector references set) and
 // LotteryController (tagged "LotteryUI", saved hidden). Everything under them is placeholder scene content.
 using Assets.Scripts.com.syvefen.blackfish.ui;
+using Assets.Scripts.com.syvefen.blackfish.utils;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,7 +13,7 @@ public static class StorePanels
         GameObject store = GameObject.Find("Canvas UI/Store UI");
         store.tag = "StoreUI";
         store.SetActive(false);
-        Hide(store.GetComponent<CanvasGroup>());
+        CanvasGroupUtils.HideCanvasGroup(store.GetComponent<CanvasGroup>());
         ShopController shop = store.AddComponent<ShopController>();
         shop.ShipNameBackgroundImage = Child<Image>(store, "Arrow/NanePlate");
         shop.PrestigeGroup = Child<CanvasGroup>(store, "Arrow/NanePlate/Prestige Group");
@@ -34,16 +35,9 @@ public static class StorePanels
         // The retry group holds its own retry button beside the play button.
         GameObject.Find("Canvas UI/Lottery UI/BottomGroup/Retry Buttons/Retry Button").GetComponent<Button>();
         lottery.SetActive(false);
-        Hide(lottery.AddComponent<CanvasGroup>());
+        CanvasGroupUtils.HideCanvasGroup(lottery.AddComponent<CanvasGroup>());
         lottery.AddComponent<LotteryController>();
         lottery.SetActive(true);
-    }
-
-    private static void Hide(CanvasGroup group)
-    {
-        group.alpha = 0f;
-        group.interactable = false;
-        group.blocksRaycasts = false;
     }
 
     private static T Child<T>(GameObject parent, string path)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Assets.Scripts.com.syvefen.blackfish.config;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
 using Assets.Scripts.com.syvefen.blackfish.utils;
@@ -21,7 +20,7 @@ namespace Blackfish.Tests
         {
             string prefs = TestGame.Boot();
             Assert.True(TestGame.RunUntil(() => SocialServerInterface.Singleton().IsSyncedWithServer()));
-            Store store = (Store)typeof(SocialServer).GetField("_store", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(TestGame.Social);
+            Store store = TestGame.Social.Store;
             PlayerRecord me = store.Find(SocialServerInterface.Singleton().GetPlayerId());
             lock (store.Lock) me.Coins = 1500;
 

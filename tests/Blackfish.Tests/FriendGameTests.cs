@@ -94,13 +94,6 @@ namespace Blackfish.Tests
             return social;
         }
 
-        private static void BootToMenu(string prefs)
-        {
-            TestGame.Boot(prefs);
-            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
-            TestGame.Run(0.4);
-        }
-
         /// <summary>The other player's game joining the lobby of that invite ([35] push) as a guest (type 4).</summary>
         private static Line Join(PlayerRecord guest, string invite)
         {
@@ -132,7 +125,7 @@ namespace Blackfish.Tests
         {
             using (Line social = TwoFriends(out PlayerRecord me, out PlayerRecord mate, out string prefs))
             {
-                BootToMenu(prefs);
+                TestGame.BootToMenu(prefs);
                 At<ChooseGameController>("Canvas UI/ChooseGameType UI").PressFriendGame();
                 SendGameInvite(); // queued until the game server names the lobby
                 string invite = social.WaitFor("{\"m\":35,");
@@ -176,7 +169,7 @@ namespace Blackfish.Tests
         {
             using (Line social = TwoFriends(out PlayerRecord me, out PlayerRecord mate, out string prefs))
             {
-                BootToMenu(prefs);
+                TestGame.BootToMenu(prefs);
                 At<ChooseGameController>("Canvas UI/ChooseGameType UI").PressFriendGame();
                 GameServerModule module = At<GameServerModule>("Shared Modules/Game Server Module");
                 Assert.True(TestGame.RunUntil(() => At<FriendsController>("Canvas UI/Friends UI").GameServerConnectionIsUp));
@@ -216,7 +209,7 @@ namespace Blackfish.Tests
                 }
                 if (outcome == "started") lobby.Send("[29]");
 
-                BootToMenu(prefs);
+                TestGame.BootToMenu(prefs);
                 social.Send("{\"m\":11,\"f\":\"" + me.PlayerId + "\",\"a\":\"" + TestGame.Host + "\",\"s\":" + session + "}");
                 Text dropdown = null;
                 Assert.True(TestGame.RunUntil(() => (dropdown = GameObject.Find("Canvas UI").GetComponentsInChildren<Text>()

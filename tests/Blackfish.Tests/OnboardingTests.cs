@@ -9,7 +9,6 @@ using Assets.Scripts.com.syvefen.blackfish.network.gameserver;
 using Assets.Scripts.com.syvefen.blackfish.player;
 using Assets.Scripts.com.syvefen.blackfish.ui;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -149,12 +148,7 @@ namespace Blackfish.Tests
         {
             GameObject target = GameObject.Find(path);
             Assert.True(target != null && target.activeInHierarchy, path);
-            Button button = target.GetComponent<Button>();
-            if (button != null) button.onClick.Invoke();
-            EventTrigger trigger = target.GetComponent<EventTrigger>();
-            if (trigger != null)
-                foreach (EventTrigger.Entry entry in trigger.triggers.ToList())
-                    if (entry.eventID == EventTriggerType.PointerClick) entry.callback.Invoke(new BaseEventData());
+            global::Program.Press(target);
         }
 
         private static void SetField(object target, string name, object value)

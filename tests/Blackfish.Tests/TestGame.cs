@@ -63,10 +63,16 @@ namespace Blackfish.Tests
         {
             prefs = prefs ?? Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(prefs, new JObject { ["playerId"] = p.PlayerId, ["authToken"] = p.Token }.ToString());
+            BootToMenu(prefs);
+            return prefs;
+        }
+
+        /// <summary>A device whose PlayerPrefs file holds a login: straight into the main menu.</summary>
+        public static void BootToMenu(string prefs)
+        {
             Boot(prefs);
             Assert.True(RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
             Run(0.5);
-            return prefs;
         }
 
         /// <summary>Reads the server's store under its lock.</summary>
