@@ -138,17 +138,18 @@ public static class Program
         return true;
     }
 
-    /// <summary>call Type.Method [args]: what a button wired in the scene does.</summary>
-    private static void Call(string rest)
+    /// <summary>call Type.Method [args]: what a button wired in the scene does, or a game class's public static method when no live object has that type.</summary>
+    public static void Call(string rest)
     {
         string[] parts = rest.Split(' ', 2);
         int dot = parts[0].LastIndexOf('.');
         string typeName = parts[0].Substring(0, dot), methodName = parts[0].Substring(dot + 1);
         string[] args = parts.Length > 1 ? parts[1].Split(' ') : new string[0];
         MonoBehaviour target = Live().FirstOrDefault(c => c.GetType().Name == typeName);
-        if (target == null) { Console.WriteLine("no live " + typeName); return; }
-        MethodInfo method = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
-            .First(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+        System.Type type = target != null ? target.GetType() : typeof(MainMenuController).Assembly.GetTypes().FirstOrDefault(t => t.Name == typeName);
+        MethodInfo method = type?.GetMethods((target != null ? BindingFlags.Instance : BindingFlags.Static) | BindingFlags.Public)
+            .FirstOrDefault(m => m.Name == methodName && m.GetParameters().Length == args.Length);
+        if (method == null) { Console.WriteLine("no live " + typeName); return; }
         object[] values = method.GetParameters().Select((p, i) => Convert(args[i], p.ParameterType)).ToArray();
         method.Invoke(target, values);
     }
