@@ -1,6 +1,7 @@
 // Scene 2 (the match scene): the root objects it starts with. Everything else the game looks up
 // there by path or tag is a placeholder made on demand; these are only the objects that must carry
-// their components from the start, be found by FindGameObjectsWithTag, or be absent (inactive).
+// their components from the start, be found by FindGameObjectsWithTag, or be absent (inactive, or
+// EngineHost.Absent where the game looks them up by path).
 using Assets.Scripts.com.syvefen.blackfish.ui;
 using Assets.Scripts.com.syvefen.blackfish.utils;
 using UnityEngine;
@@ -30,7 +31,7 @@ public static class GameScene
         Make("Loading UI", null, canvas);
         Make("Friends UI", null, canvas);
         Make("FriendLobby UI", null, canvas);
-        Make("Chat UI", null, canvas); // lobby chat only: a player leaving mid-match ([35,3]) is dropped
+        EngineHost.Absent(canvas, "Chat UI"); // lobby chat only: a player leaving mid-match ([35,3]) is dropped
 
         GameObject ingame = Active("Ingame UI", "IngameUI", canvas);
         ingame.AddComponent<CanvasGroup>();

@@ -160,7 +160,24 @@ namespace Blackfish.Tests
                 game.WaitFor("[29]");
                 game.WaitFor("[62]");
                 Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 2));
-                game.Dispose();
+
+                // The friend leaves the match: its [35,3] finds no chat in this scene and is dropped.
+                TestGame.Run(1);
+                TextWriter console = Console.Out;
+                var output = new StringWriter();
+                Console.SetOut(output);
+                try
+                {
+                    game.Dispose();
+                    TestGame.Run(1.5);
+                }
+                finally
+                {
+                    Console.SetOut(console);
+                }
+                console.Write(output);
+                Assert.Contains("[35,3,\"Mate\"]", output.ToString());
+                Assert.DoesNotContain("Exception", output.ToString());
             }
         }
 

@@ -65,6 +65,14 @@ namespace UnityEngine
             Engine.Reset();
         }
 
+        /// <summary>For scene builders: the scene holds no child of that name under parent, so
+        /// GameObject.Find gives null for a path through it instead of making a placeholder.</summary>
+        public static void Absent(GameObject parent, string name)
+        {
+            parent._absent = parent._absent ?? new HashSet<string>();
+            parent._absent.Add(name);
+        }
+
         /// <summary>The live root objects, in creation order.</summary>
         public static IEnumerable<GameObject> Roots
         {

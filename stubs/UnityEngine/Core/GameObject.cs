@@ -15,6 +15,7 @@ namespace UnityEngine
         internal bool _placeholder;       // stands for scene content: GetComponent adds what is missing
         internal bool _activeNotified;    // activation state last told to its components
         internal bool _dontDestroyOnLoad;
+        internal HashSet<string> _absent; // names of children this scene does not hold (EngineHost.Absent)
 
         public string tag = "Untagged";
         public int layer;
@@ -152,7 +153,8 @@ namespace UnityEngine
         /// <summary>
         /// The object at that path ("A/B/C": an active root, or any active object, named A, then its
         /// children, inactive ones included, as in Unity); a single name matches an active object at
-        /// any depth, an inactive one gives null. Where nothing stands there a blank placeholder is made.
+        /// any depth, an inactive one gives null. Where nothing stands there a blank placeholder is made,
+        /// unless the scene builder declared that child absent: then null.
         /// </summary>
         public static GameObject Find(string name)
         {
@@ -187,6 +189,7 @@ namespace UnityEngine
                 Transform next = null;
                 foreach (Transform child in cur._children)
                     if (child.gameObject.name == segs[i]) { next = child; break; }
+                if (next == null && cur.gameObject._absent != null && cur.gameObject._absent.Contains(segs[i])) return null;
                 if (next == null) next = Engine.CreatePlaceholder(segs[i], cur)._transform;
                 cur = next;
             }
