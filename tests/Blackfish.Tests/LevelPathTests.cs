@@ -13,6 +13,7 @@ namespace Blackfish.Tests
         {
             // The code's path "D:/levelNodes.txt" is relative here: the folder D: in the working directory.
             Directory.CreateDirectory("D:");
+            EngineHost.Reset(); // no earlier test's scene: CreateLevel finds the "Kill Camera" by name, null when it is inactive
             try
             {
                 global::Program.Call("EventPathExtractor.ExtractEventNodesToFile");
