@@ -124,7 +124,7 @@ namespace Blackfish.Tests
 
         private static string Prefs(string json)
         {
-            string file = Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
+            string file = TestGame.NewPrefsFile();
             File.WriteAllText(file, json);
             return file;
         }

@@ -86,8 +86,7 @@ namespace Blackfish.Tests
                 me.Friends.Add(other.PlayerId);
                 other.Friends.Add(me.PlayerId);
             }
-            prefs = Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(prefs, "{\"playerId\":\"" + me.PlayerId + "\",\"authToken\":\"" + me.Token + "\"}");
+            prefs = TestGame.LoginPrefs(me.PlayerId, me.Token);
             Line social = new Line(TestGame.Servers.SocialPort);
             social.Send("{\"m\":1,\"p\":\"" + other.PlayerId + "\",\"a\":\"" + other.Token + "\",\"b\":23}");
             social.WaitFor("{\"m\":1,");
@@ -163,21 +162,13 @@ namespace Blackfish.Tests
 
                 // The friend leaves the match: its [35,3] finds no chat in this scene and is dropped.
                 TestGame.Run(1);
-                TextWriter console = Console.Out;
-                var output = new StringWriter();
-                Console.SetOut(output);
-                try
+                string output = TestGame.Output(() =>
                 {
                     game.Dispose();
                     TestGame.Run(1.5);
-                }
-                finally
-                {
-                    Console.SetOut(console);
-                }
-                console.Write(output);
-                Assert.Contains("[35,3,\"Mate\"]", output.ToString());
-                Assert.DoesNotContain("Exception", output.ToString());
+                });
+                Assert.Contains("[35,3,\"Mate\"]", output);
+                Assert.DoesNotContain("Exception", output);
             }
         }
 

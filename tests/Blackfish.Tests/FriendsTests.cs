@@ -93,11 +93,7 @@ namespace Blackfish.Tests
         /// <summary>Boots the game as a returning player with that account, into the main menu with the friends panel open.</summary>
         private static FriendsController BootIntoFriendsPanel(Peer account)
         {
-            string prefs = Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(prefs, new JObject { ["playerId"] = account.Id, ["authToken"] = account.Token }.ToString());
-            TestGame.Boot(prefs);
-            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 1 && SocialServerInterface.Singleton().IsSyncedWithServer()));
-            TestGame.Run(0.3);
+            TestGame.BootToMenu(TestGame.LoginPrefs(account.Id, account.Token));
             GameObject.Find("Main Menu Controller").GetComponent<MainMenuController>().ShowFriendsMenu();
             TestGame.Run(0.2);
             return GameObject.Find("Canvas UI/Friends UI").GetComponent<FriendsController>();

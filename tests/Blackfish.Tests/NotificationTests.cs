@@ -23,8 +23,7 @@ namespace Blackfish.Tests
             TestGame.StartServers();
             PlayerRecord p;
             lock (TestGame.Social.Store.Lock) p = TestGame.Social.Store.Register("Notified", "device-" + Guid.NewGuid().ToString("N"));
-            prefs = Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(prefs, "{\"playerId\":\"" + p.PlayerId + "\",\"authToken\":\"" + p.Token + "\"}");
+            prefs = TestGame.LoginPrefs(p.PlayerId, p.Token);
             return p;
         }
 
@@ -61,22 +60,15 @@ namespace Blackfish.Tests
         public void TheAuthenticationCarriesThePushTokenAndStartReportsTheBuild()
         {
             PlayerRecord me = Returning(out string prefs);
-            var output = new StringWriter();
-            TextWriter console = Console.Out;
-            Console.SetOut(output);
-            try
+            string output = TestGame.Output(() =>
             {
                 TestGame.Boot(prefs);
                 Assert.True(TestGame.RunUntil(() => SocialServerInterface.Singleton() != null && SocialServerInterface.Singleton().IsSyncedWithServer()));
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            });
             Assert.False(string.IsNullOrEmpty(ApplicationConfig.Singleton().PushToken));
             Assert.Equal(ApplicationConfig.Singleton().PushToken, me.PushToken);
-            Assert.Contains("Analytics: MinBuild {version=23}", output.ToString());
-            Assert.Contains("CrashReporting: Init YOUR_CRASH_REPORTING_APP_ID version Build:23 user User", output.ToString());
+            Assert.Contains("Analytics: MinBuild {version=23}", output);
+            Assert.Contains("CrashReporting: Init YOUR_CRASH_REPORTING_APP_ID version Build:23 user User", output);
         }
 
         [Theory]

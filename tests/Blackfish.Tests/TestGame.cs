@@ -37,7 +37,7 @@ namespace Blackfish.Tests
         {
             StartServers();
             Reset();
-            prefsFile = prefsFile ?? Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
+            prefsFile = prefsFile ?? NewPrefsFile();
             EngineHost.PlayerPrefsPath = prefsFile;
             global::Program.Server = Host;
             global::Program.PostPort = Servers.PostPort;
@@ -58,11 +58,24 @@ namespace Blackfish.Tests
             }
         }
 
+        /// <summary>A path for a new device's PlayerPrefs file.</summary>
+        public static string NewPrefsFile()
+        {
+            return Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
+        }
+
+        /// <summary>A PlayerPrefs file (a new one unless given) holding this login.</summary>
+        public static string LoginPrefs(string playerId, string token, string prefs = null)
+        {
+            prefs = prefs ?? NewPrefsFile();
+            File.WriteAllText(prefs, new JObject { ["playerId"] = playerId, ["authToken"] = token }.ToString());
+            return prefs;
+        }
+
         /// <summary>A returning device of this account: straight into the main menu.</summary>
         public static string BootInMenu(PlayerRecord p, string prefs = null)
         {
-            prefs = prefs ?? Path.Combine(Path.GetTempPath(), "blackfish-test-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(prefs, new JObject { ["playerId"] = p.PlayerId, ["authToken"] = p.Token }.ToString());
+            prefs = LoginPrefs(p.PlayerId, p.Token, prefs);
             BootToMenu(prefs);
             return prefs;
         }
@@ -97,6 +110,23 @@ namespace Blackfish.Tests
         public static void Run(double seconds)
         {
             RunUntil(() => false, seconds);
+        }
+
+        /// <summary>What the game and the servers' threads print while run runs.</summary>
+        public static string Output(Action run)
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(output));
+            try
+            {
+                run();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
         }
 
         /// <summary>Clears the engine and the game's process-wide singletons and handler maps, as a new process would.</summary>
