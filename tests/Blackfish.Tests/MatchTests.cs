@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using Assets.Scripts.com.syvefen.blackfish.ai;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
+using Assets.Scripts.com.syvefen.blackfish.network.gameserver;
 using Assets.Scripts.com.syvefen.blackfish.player;
 using Assets.Scripts.com.syvefen.blackfish.ui;
 using Servers;
@@ -68,8 +69,10 @@ namespace Blackfish.Tests
                     var frames = new BlockingCollection<string>();
                     StreamReader reader = new StreamReader(other.GetStream(), Encoding.UTF8);
                     new Thread(() => { try { for (string l; (l = reader.ReadLine()) != null;) frames.Add(l); } catch (Exception) { } }) { IsBackground = true }.Start();
-                    Send(other, "{\"m\":5,\"t\":1,\"p\":\"peer\"}");
+                    // It joins once the game is connected: the server starts a quick match 1.5 s after its first join.
                     One<MainMenuController>().PressPlayButton();
+                    Assert.True(TestGame.RunUntil(() => GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>().IsConnected()));
+                    Send(other, "{\"m\":5,\"t\":1,\"p\":\"peer\"}");
                     string identity = null;
                     while (identity == null && frames.TryTake(out string f, 5000))
                         if (f.StartsWith("[2,")) identity = f.Substring(3).TrimEnd(']');
