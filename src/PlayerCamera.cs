@@ -107,6 +107,7 @@ public class PlayerCamera : MonoBehaviour
                     // Captures the start of the slerp toward the target location while the ship
                     // asks the camera not to rotate with it.
                     startAlignPosition = transform.position;
+                    firstAlignSet = true;
                 }
 
                 var factor = shipObject.AlignCameraFactor();

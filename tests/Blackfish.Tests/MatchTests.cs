@@ -109,6 +109,39 @@ namespace Blackfish.Tests
             });
         }
 
+        [Fact]
+        public void TheCameraEasesAcrossATurnAndAutoCannonsFireAcrossNorth()
+        {
+            PlayerRecord me = TestGame.Account();
+            TestGame.BootInMenu(me);
+            WithMatchSeconds(10, () =>
+            {
+                One<MainMenuController>().PressPlayButton();
+                Ship ship = StartedShip();
+                Player player = ship.GetComponent<Player>();
+                Transform camera = Camera.main.transform;
+
+                // A turn eases the camera from where it stood: half way through, it is still well short of its place.
+                Vector3 start = camera.position;
+                Assert.True(ship.TurnLeft());
+                Assert.True(TestGame.RunUntil(() => ship.AlignCameraFactor() >= 0.5, 1));
+                Vector3 place = ship.transform.position + Quaternion.AngleAxis(player.GetCameraYRotation(), Vector3.up) * PlayerCamera.offset;
+                Assert.True(Vector3.Distance(camera.position, place) > 0.3f * Vector3.Distance(start, place));
+
+                // Heading 350 and a ship 5 ahead at bearing 25: 35 degrees off the bow, so the auto cannon fires at it.
+                Ship target = One<Bot>().GetComponent<Ship>();
+                Func<bool> firedAcross = () => UnityEngine.Object.FindObjectsOfType<Projectile>().Any(p => p.OwnerIdentity == ship.ShipClient.Id
+                    && Quaternion.LookRotation(p.TargetingDirection).eulerAngles.y is > 14f and < 36f);
+                Assert.True(TestGame.RunUntil(() =>
+                {
+                    ship.transform.rotation = Quaternion.Euler(0, 350, 0);
+                    target.transform.position = ship.transform.position + Quaternion.Euler(0, 25, 0) * Vector3.forward * 5f;
+                    ship.UpdateAutoCannons(new[] { ship, target });
+                    return firedAcross();
+                }, 3));
+            });
+        }
+
         private static Ship StartedShip()
         {
             Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 2 && One<Player>() != null, 10));

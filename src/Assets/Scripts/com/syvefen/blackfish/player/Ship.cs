@@ -1639,11 +1639,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 		{
 			float ownAngle = transform.rotation.eulerAngles.y;
 			float angleToPosition = Quaternion.LookRotation(position - transform.position).eulerAngles.y;
-			float angleDifferense = ownAngle - angleToPosition;
+			float angleDifferense = (ownAngle - angleToPosition + 540f) % 360f - 180f;
 			
-			// Target must lie within 55 degrees either side of the bow. The difference is raw
-			// euler degrees with no wrap, so a heading of 350 and a target at 10 gives 340 and is
-			// treated as out of view.
+			// Target must lie within 55 degrees either side of the bow. The difference is wrapped
+			// to -180..180, so a heading of 350 and a target at 10 gives -20 and is in view.
 			return (Mathf.Abs(angleDifferense) < 90f - 35f);
 		}
         
