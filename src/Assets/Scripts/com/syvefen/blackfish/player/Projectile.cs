@@ -112,16 +112,16 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
             trail.transform.localScale = Vector3.one;
             trail.transform.rotation = _meshContainer.transform.rotation;
 
-            // Only a missing SpinTrail is given a mode; an existing one keeps its mode when a
-            // pooled object is reused.
+            // A missing SpinTrail is added; an existing one from an earlier use of this pooled
+            // object is given this ammo's mode too.
             if (_ammoType == (int)ProjectileType.TypeCounterclockwise)
             {
                 var spinTrail = _meshContainer.GetComponent<SpinTrail>();
                 if (spinTrail == null)
                 {
                     spinTrail = _meshContainer.AddComponent<SpinTrail>();
-                    spinTrail.Mode = 1;
                 }
+                spinTrail.Mode = 1;
             }
             else if (_ammoType == (int)ProjectileType.TypeSpacific)
             {
@@ -130,8 +130,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
                 if (spinTrail == null)
                 {
                     spinTrail = _meshContainer.AddComponent<SpinTrail>();
-                    spinTrail.Mode = 2;
                 }
+                spinTrail.Mode = 2;
             }
             else
             {

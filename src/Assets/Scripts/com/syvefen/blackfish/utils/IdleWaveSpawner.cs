@@ -107,14 +107,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.utils
         }
 
         /// <summary>
-        /// List.Remove takes out only the first match, yet the dictionary entry goes at once; a
-        /// second copy left in the list then throws in Update.
+        /// Every copy of the boat leaves the list, as its one dictionary entry goes.
         /// </summary>
         public void RemoveBoatToIdleWave(GameObject toRemove)
         {
             if (_transformsToSpawnIdleWavesFrom != null )
             {
-                _transformsToSpawnIdleWavesFrom.Remove(toRemove);
+                _transformsToSpawnIdleWavesFrom.RemoveAll(boat => boat == toRemove);
             }
             if (_transformLastSpawned != null && _transformLastSpawned.ContainsKey(toRemove.transform))
             {
