@@ -205,6 +205,12 @@ namespace Blackfish.Tests
             data.OnReceiveFriendChangeOnlineState(Read<FriendChangeOnlineState>("{\"m\":45,\"f\":{\"p\":\"x\",\"s\":3}}"));
             Assert.Equal(new[] { "x:Playing", "x:Offline" }, changes);
             Assert.Equal(1, data.NumberOfFriendsOnline());
+
+            // A 45 before the profile, with no 44 yet: kept the same way.
+            SocialServerData early = new SocialServerData();
+            early.OnReceiveFriendChangeOnlineState(Read<FriendChangeOnlineState>("{\"m\":45,\"f\":{\"p\":\"x\",\"s\":1}}"));
+            early.OnAuthentication(Read<AuthenticationResponse>("{\"m\":1,\"f\":[{\"p\":\"x\",\"n\":\"X\"}],\"q\":[],\"g\":[]}"));
+            Assert.Equal(PlayerState.Online, early.GetFriendDataWithId("x").OnlineState);
         }
     }
 }

@@ -1090,7 +1090,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
         public void OnReceiveFriendChangeOnlineState(FriendChangeOnlineState message)
         {
             FriendStateData onlineState = message.FriendState;
-            FriendData friend = GetFriendDataWithId(onlineState.PlayerId);
+            FriendData friend = _friends != null ? GetFriendDataWithId(onlineState.PlayerId) : null;
             if (friend == null) {
                 // States for players not yet friends are kept so AddNewFriend can apply them when
                 // the friend arrives.
