@@ -177,6 +177,24 @@ namespace Blackfish.Tests
             }
         }
 
+        [Fact]
+        public void RequestsQueuedTogetherGoOutInTheOrderMade()
+        {
+            TestGame.StartServers();
+            using (Peer a = Peer.Register())
+            using (Peer b = Peer.Register())
+            {
+                Servers.Store store = TestGame.Social.Store;
+                lock (store.Lock) { store.Find(a.Id).Friends.Add(b.Id); store.Find(b.Id).Friends.Add(a.Id); }
+                TestGame.BootToMenu(TestGame.LoginPrefs(a.Id, a.Token));
+
+                // Removed, then asked again in the same frame: the new request stands.
+                SocialServerInterface.Singleton().SendRemoveFriendMessage(b.Id);
+                SocialServerInterface.Singleton().SendFriendRequestMessage(b.Id, true);
+                Assert.True(TestGame.RunUntil(() => TestGame.Locked(() => store.Find(b.Id).Requests.Contains(a.Id)), 5));
+            }
+        }
+
         private static T Read<T>(string json)
         {
             return JsonConvert.DeserializeObject<T>(json);

@@ -86,13 +86,12 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
                     {
                         lock (backlogLock)
                         {
-                            // Walking from the end keeps the remaining indices valid during
-                            // RemoveAt. As a result, entries go out newest first; for example,
-                            // queuing A then B sends B then A.
-                            for (int i = backlog.Count - 1; i >= 0; i--)
+                            // Entries go out oldest first, in the order they were queued; for
+                            // example, queuing A then B sends A then B.
+                            while (backlog.Count > 0)
                             {
-                                SendStringToEntryPoint(backlog[i]);
-                                backlog.RemoveAt(i);
+                                SendStringToEntryPoint(backlog[0]);
+                                backlog.RemoveAt(0);
                             }
                         }
                     }
