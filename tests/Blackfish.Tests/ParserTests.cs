@@ -1,7 +1,9 @@
+using System.Globalization;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.error;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.response;
 using Assets.Scripts.com.syvefen.blackfish.network.gameserver;
+using UnityEngine;
 using Xunit;
 
 namespace Blackfish.Tests
@@ -65,6 +67,25 @@ namespace Blackfish.Tests
                 typeof(FinishedServerResponse), "55,{'c':120},{'r':+1|2*}".Split(','));
             Assert.Equal(120, (int)finished.MyScoreResult["c"]);
             Assert.Equal(2, (int)finished.SessionTopResults["r"][1]);
+        }
+
+        [Fact]
+        public void PositionUpdateKeepsItsDecimalsOnACommaDecimalDevice()
+        {
+            CultureInfo before = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                string sent = GameServerMessageCreator.CreateUpdateMessage(7, new Vector3(1.5f, 0f, -12.3f), 90.5f, 1, 3.2f);
+                UpdatePlayerMessage update = (UpdatePlayerMessage)GameServerMessage.ParseWithReflectionFromString(
+                    typeof(UpdatePlayerMessage), sent.Substring(1, sent.Length - 2).Split(','));
+                Assert.Equal(new[] { 1.5f, 0f, -12.3f, 90.5f, 3.2f }, new[] { update.x, update.y, update.z, update.rotY, update.time });
+                Assert.Equal(1, update.turnCounter);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = before;
+            }
         }
 
         [Fact]

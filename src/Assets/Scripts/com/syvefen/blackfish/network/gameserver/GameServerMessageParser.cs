@@ -73,7 +73,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
                         classFields[i].SetValue(this, longParsed);
                     } else if (fieldType == typeof (float)) {
                         string strippedOfQuotes = StripQuotesFromString(messageComponents[i + 1]);
-                        float floatParsed = float.Parse(strippedOfQuotes);
+                        float floatParsed = float.Parse(strippedOfQuotes, System.Globalization.CultureInfo.InvariantCulture);
                         classFields[i].SetValue(this, floatParsed);
                     } else if (fieldType == typeof (Newtonsoft.Json.Linq.JObject)) {
                         // A JSON object cannot travel with its own commas, because the message is

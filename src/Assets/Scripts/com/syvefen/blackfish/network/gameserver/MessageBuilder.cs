@@ -23,7 +23,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
 		public MessageBuilder Append(float f) {
 			_builder.Append(",");
 			// Rounded to one decimal, so 1.26 is sent as 1.3.
-			_builder.Append((float)System.Math.Round(f, 1));
+			_builder.Append(((float)System.Math.Round(f, 1)).ToString(System.Globalization.CultureInfo.InvariantCulture));
 			return this;
 		}
 
