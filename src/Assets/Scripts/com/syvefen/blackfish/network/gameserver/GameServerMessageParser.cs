@@ -56,7 +56,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
                 // example League stays -1. Parts beyond the last field are skipped by the bounds
                 // check.
                 for (int i = 0; i < messageComponents.Length - 1; i++) {
-                    if (i < 0 || i >= classFields.Length) continue;
+                    if (i < 0 || i >= classFields.Length - 1) continue;
                     Type fieldType = classFields[i].FieldType;
                     // Only int, string, long, float and JObject fields can be filled. A field of
                     // any other type is logged and left at its default. Parse failures throw and
