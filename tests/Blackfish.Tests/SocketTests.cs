@@ -108,6 +108,18 @@ namespace Blackfish.Tests
         }
 
         [Fact]
+        public void PostKeepsNonAsciiText()
+        {
+            TestGame.StartServers();
+            TestGame.Reset();
+            DirtyHTTPSocket http = new UnityEngine.GameObject("HTTP").AddComponent<DirtyHTTPSocket>();
+            string device = "Skärgård-" + Guid.NewGuid().ToString("N"), reply = null;
+            http.POST("http://" + TestGame.Host + ":" + TestGame.Servers.PostPort + "/", "{\"m\":1,\"u\":\"Sjoman\",\"d\":\"" + device + "\"}", r => reply = r);
+            Assert.True(TestGame.RunUntil(() => reply != null, 10));
+            Assert.NotNull(TestGame.Locked(() => TestGame.Social.Store.FindByDevice(device)));
+        }
+
+        [Fact]
         public void GameServerTimeoutEventsComeInOrder()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);

@@ -1,9 +1,9 @@
 namespace Assets.Scripts.com.syvefen.blackfish.utils
 {
     /// <summary>
-    /// Checks the account fields before they are sent. Only ASCII passes, since the secure
-    /// messages are posted as ASCII. A username is letters and digits only: it is shown as
-    /// "name#code" and travels inside the game server's comma-split messages.
+    /// Checks the account fields before they are sent. Only ASCII passes. A username is
+    /// letters and digits only: it is shown as "name#code" and travels inside the game server's
+    /// comma-split messages.
     /// </summary>
     public static class TextInputValidator
     {

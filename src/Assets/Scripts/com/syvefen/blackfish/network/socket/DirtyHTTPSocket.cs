@@ -14,8 +14,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.socket
 	
 		public WWW POST(string urlToPost, string json, Action<string> onSuccess)
 		{
-			// The JSON is sent as ASCII, so non-ASCII characters do not reach the server intact.
-			WWW www = new WWW(urlToPost, Encoding.ASCII.GetBytes(json));
+			// The JSON is sent as UTF-8, so non-ASCII characters reach the server intact.
+			WWW www = new WWW(urlToPost, Encoding.UTF8.GetBytes(json));
 
 			StartCoroutine(WaitForRequest(www, onSuccess));
 			return www;
