@@ -178,6 +178,27 @@ namespace Blackfish.Tests
         }
 
         [Fact]
+        public void APendingGameInviteIsListedAgainWhenTheMenuIsBuiltAgain()
+        {
+            TestGame.StartServers();
+            using (Peer a = Peer.Register())
+            using (Peer b = Peer.Register())
+            {
+                TestGame.Locked(() => TestGame.Social.Store.Find(a.Id).Friends.Add(b.Id) && TestGame.Social.Store.Find(b.Id).Friends.Add(a.Id));
+                b.Connect();
+                BootIntoFriendsPanel(a);
+                b.Send(new JObject { ["m"] = 11, ["f"] = a.Id, ["a"] = TestGame.Host, ["s"] = 7 });
+                Assert.True(TestGame.RunUntil(() => Entry(FriendsLayout, "GameInviteEntry") != null));
+
+                // Back in the menu (as after a match): the new panel is built from the same data.
+                Application.LoadLevel(1);
+                Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 1 && GameObject.Find(FriendsLayout).transform.childCount > 0, 5));
+                Assert.Single(SocialServerInterface.Singleton().Data().GetGameInvites());
+                Assert.True(TestGame.RunUntil(() => Entry(FriendsLayout, "GameInviteEntry") != null, 2));
+            }
+        }
+
+        [Fact]
         public void RequestsQueuedTogetherGoOutInTheOrderMade()
         {
             TestGame.StartServers();

@@ -156,14 +156,20 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             _playIcon = _playIcon ?? Resources.Load<Sprite>("Images/UI/Common/icn_play");
             _checkIcon = _checkIcon ?? Resources.Load<Sprite>("Images/UI/Friends/icn_yes"); ;
 
-            // These prefab fields are assigned a fresh instantiated copy on each call, unlike the
-            // sprites above, which load only while null. Entries are then instantiated from these
-            // copies.
-            _friendSearchEntryPrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/FriendSearchResultEntry"));
-            _friendListRequestEntryPrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/FriendListRequestEntry"));
-            _friendEntryPrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/FriendEntry"));
-            _gameInviteEntryPrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/GameInviteEntry"));
+            // These prefab fields are assigned an instantiated copy while they have none in this
+            // scene, like the sprites above. Entries are then instantiated from these copies.
+            if (_friendEntryPrefab == null)
+            {
+                _friendSearchEntryPrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/FriendSearchResultEntry"));
+                _friendListRequestEntryPrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/FriendListRequestEntry"));
+                _friendEntryPrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/FriendEntry"));
+                _gameInviteEntryPrefab = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/GameInviteEntry"));
+            }
 
+            // The headers are made fresh on each call; the previous ones are destroyed.
+            Destroy(_gameInvitesTitleEntry);
+            Destroy(_friendsRequestTitleEntry);
+            Destroy(_friendsOnlineTitleEntry);
             _gameInvitesTitleEntry = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/GameInvitesTitleEntry"));
             _friendsRequestTitleEntry = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/FriendRequestsTitleEntry"));
             _friendsOnlineTitleEntry = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Friends/FriendsTitleEntry"));
@@ -416,6 +422,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             {
                 CreateFriendListElementAndAdd(singleton.Data().GetFriends());
                 CreateFriendRequestListElementAndAdd(singleton.Data().GetFriendRequests());
+                foreach (var invite in singleton.Data().GetGameInvites() ?? new List<FriendData>())
+                {
+                    invite.gameInviteObject = CreateGameInviteEntry(invite);
+                    _gameInvitesList.Add(invite.gameInviteObject);
+                }
             }
 
             SortAndSetTransformParent();
@@ -625,6 +636,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             // checked. Removing a missing item is a no-op.
             _onlineFriendsList.Remove(friend.friendListEntryObject);
             _offlineFriendsList.Remove(friend.friendListEntryObject);
+            Destroy(friend.friendListEntryObject);
             
             SortAndSetTransformParent();
         }
