@@ -110,6 +110,7 @@ namespace Blackfish.Tests
             Tap(1100);
             Assert.Equal("200", Text(LotteryUI + "Base Lottery Button"));
             Assert.False(GameObject.Find(LotteryUI + "Base Lottery Button").GetComponentInChildren<Button>().interactable);
+            Assert.False(GameObject.Find(LotteryUI + "Retry Buttons/Retry Button").activeSelf);
             int owned = TestGame.Locked(() => me.OwnedPrestige.Count);
             // Sent anyway: refused, the gift screen is rebuilt and nothing changes.
             lottery.PressBuyLotteryButton();
@@ -117,6 +118,8 @@ namespace Blackfish.Tests
             Assert.Equal(150, Data().GetSoftCurrency());
             Assert.Equal(150, TestGame.Locked(() => me.Coins));
             Assert.Equal(owned, TestGame.Locked(() => me.OwnedPrestige.Count));
+            // Back on the affordable tier 1, the retry button is shown again.
+            Assert.True(GameObject.Find(LotteryUI + "Retry Buttons/Retry Button").activeSelf);
         }
 
         [Fact]

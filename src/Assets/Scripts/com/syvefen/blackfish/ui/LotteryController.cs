@@ -621,11 +621,12 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
 		private void CheckIfWeGotNewAmmunition(int prestigeWon)
 		{
-			// Only runs when a ship already had prestige above zero. -1 marks a first copy or a
-			// hat left unset.
+			// Only runs when a ship already had prestige above zero. -1 marks a first copy, a hat,
+			// or a prize already checked, so a second call for the same prize does nothing.
 			if (prestigeToCompareNewAmmoWith > 0)
 			{
 				bool gotNewAmmo = SocialServerInterface.Singleton().Data().GotNewAmmunitionFromShipPrestige(prestigeToCompareNewAmmoWith, prestigeToCompareNewAmmoWith + prestigeWon);
+				prestigeToCompareNewAmmoWith = -1;
 
 				if (gotNewAmmo)
 				{
@@ -670,9 +671,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 			{
 				SocialServerInterface socialServerInterface = SocialServerInterface.Singleton();
 				bool shipIsAShip = StoreConfig.Singleton().ProductIsAShip(buyLotteryResponse.shipId);
-				// Hats leave this at 0 and leave prestigeToCompareNewAmmoWith as it was, so the
-				// name plate hides the star.
+				// Hats leave this at 0, so the name plate hides the star, and leave
+				// prestigeToCompareNewAmmoWith at -1, so no ammunition check runs for them.
 				latestPrizePrestige = 0;
+				prestigeToCompareNewAmmoWith = -1;
 				if (shipIsAShip)
 				{
 					// Read before SetShipOwnedStatus overwrites it, so the ammunition check
