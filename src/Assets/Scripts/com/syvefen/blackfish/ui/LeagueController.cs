@@ -1282,8 +1282,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
         private void OnReceiveEliteLeagueResponse(LeagueResponse leagueResponse)
         {
-            // Unlike the my-league and friend handlers, this path does not check for a null List
-            // or DefaultSelection before using them.
+            // As in the friend handler, a reply without a list or default selection shows nothing.
+            if (leagueResponse.DefaultSelection == null || leagueResponse.List == null)
+            {
+                return;
+            }
             List<RankedPlayerMin> rankedPlayers = leagueResponse.List;
             ClearList(_eliteLeague);
 
