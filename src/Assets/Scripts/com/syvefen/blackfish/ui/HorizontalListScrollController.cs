@@ -23,9 +23,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
         private float _listElementDistance = 2f;
         /// <summary>
         /// Read once when the component is created, so a later change of screen width does not
-        /// alter drag speed. At 960 pixels wide the ratio is 0.5.
+        /// alter drag speed. At 960 pixels wide the ratio is 2.
         /// </summary>
-        private readonly float _widthRatio = (Screen.width / 1920f);
+        private readonly float _widthRatio = (1920f / Screen.width);
         private readonly float _sensitivity = 0.4f;
         public bool IsInteractable;
         private int _totalNumberOfElements;
@@ -252,9 +252,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
         public void LookAtShipAtIndex(int shipIndex)
         {
-            // Cancels any snap in progress so GoToTargetPosition does not pull the list away from
-            // the new position.
+            // Cancels any snap or glide in progress so GoToTargetPosition or UpdateShipListScroll
+            // does not pull the list away from the new position.
             _doScrollToTargetPosition = false;
+            _scrollWithSpeed = false;
             var targetScrollPosition = -shipIndex * _listElementDistance;
             transform.position = new Vector3(targetScrollPosition, transform.position.y, transform.position.z);
             if (_soundToPlay != null)
