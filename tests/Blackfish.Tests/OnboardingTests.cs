@@ -117,6 +117,16 @@ namespace Blackfish.Tests
             }
         }
 
+        [Fact]
+        public void AForcedLotteryStartLeavesTheTutorialForThePostGameScreen()
+        {
+            // A new device's tutorial scene starts with the lottery forced.
+            TestGame.Boot();
+            Assert.True(TestGame.RunUntil(() => Application.loadedLevel == 2));
+            ApplicationConfig.Singleton().ForceLottery = true;
+            Assert.True(TestGame.RunUntil(() => GameObject.FindGameObjectWithTag("PostGameUI").GetComponent<CanvasGroup>().alpha == 1, 5));
+        }
+
         private static string Text()
         {
             // The synchronized writer locks on itself for every write.

@@ -613,7 +613,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             {
                 componentInChildren.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
                 int shipAmmoType = StoreConfig.Singleton().GetShipAmmoType(shipId);
-                MyPlayerObject.Ship.SetShipShootSounds(shipAmmoType);
+                MyBotGameObject.GetComponent<Ship>().SetShipShootSounds(shipAmmoType);
             }
             else
             {
@@ -653,7 +653,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             {
                 componentInChildren.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
                 int shipAmmoType = StoreConfig.Singleton().GetShipAmmoType(shipId);
-                MyPlayerObject.Ship.SetShipShootSounds(shipAmmoType);
+                enemyBot.GetComponent<Ship>().SetShipShootSounds(shipAmmoType);
             }
             else
             {
@@ -699,7 +699,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             {
                 componentInChildren.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
                 int shipAmmoType = StoreConfig.Singleton().GetShipAmmoType(shipId);
-                MyPlayerObject.Ship.SetShipShootSounds(shipAmmoType);
+                enemyBot.GetComponent<Ship>().SetShipShootSounds(shipAmmoType);
             }
             else
             {
@@ -964,9 +964,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             Destroy(MovingBot1.gameObject);
             Destroy(MovingBot2.gameObject);
 
-            // The battle bots only exist after state 16. A forced post-lobby start skips that, so
-            // they are not destroyed there. Any other early exit still reaches these null fields.
-            if (!ApplicationConfig.Singleton().ForceStartPostLobby)
+            // The battle bots only exist after state 16. A forced post-lobby or lottery start skips
+            // that, so they are not destroyed there. Any other early exit still reaches these null
+            // fields.
+            if (!ApplicationConfig.Singleton().ForceStartPostLobby && !ApplicationConfig.Singleton().ForceLottery)
             {
                 Destroy(BattleBot1.gameObject);
                 Destroy(BattleBot2.gameObject);
