@@ -221,6 +221,11 @@ public class ChatController : MonoBehaviour
             }
 
         }
+        else
+        {
+            // A system line ends the group, so the next player message gets its name again.
+            _previousMessagePlayerId = string.Empty;
+        }
 
         if (playSound) SoundPlayer.Play("UI/Toggle");
 

@@ -144,6 +144,8 @@ namespace Blackfish.Tests
                 At<ChatController>("Canvas UI/Chat UI").SendChatMessage();
                 Assert.Equal("[35,1,\"Skipper\",\"Hi bMateb! Welcome aboard\"]", game.WaitFor("[35,1,\"Skipper\""));
                 Assert.Equal("", At<InputField>(ChatInput).text);
+                game.Send("[35,\"Aye\"]");
+                Assert.True(TestGame.RunUntil(() => LastChatLine().Contains(">Aye<")));
 
                 At<Button>(Plates + "1/KickButton").onClick.Invoke();
                 game.WaitFor("[28]");
@@ -155,6 +157,10 @@ namespace Blackfish.Tests
                 SendGameInvite();
                 game = Join(mate, social.WaitFor("{\"m\":35,"));
                 Assert.True(TestGame.RunUntil(() => At<CanvasGroup>(Plates + "1").alpha == 1f));
+                // After the kick and join lines, Mate's next message is under Mate's name again.
+                game.Send("[35,\"Back aboard\"]");
+                Assert.True(TestGame.RunUntil(() => LastChatLine().Contains(">Back aboard<")));
+                Assert.Contains(">Mate<", LastChatLine(1));
                 At<FriendLobbyController>("Canvas UI/FriendLobby UI").StartFriendGame();
                 game.WaitFor("[29]");
                 game.WaitFor("[62]");
