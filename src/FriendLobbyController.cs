@@ -209,8 +209,8 @@ public class FriendLobbyController : MonoBehaviour
         // Everything below runs only while the lobby flag is set. StartFriendGame and
         // ExitFriendGame clear it first so this loop stops before the scene changes.
         if (isInFriendLobby()) {
-            // This guard covers only the Update path. SetUpGUI calls LoadScene directly, so
-            // LoadScene can run more than once per lobby visit.
+            // SetUpGUI calls LoadScene directly and sets this guard, so this path runs it only
+            // when SetUpGUI did not.
             if (!_sceneGenerated)
             {
                 _sceneGenerated = true;
@@ -296,6 +296,7 @@ public class FriendLobbyController : MonoBehaviour
             CanvasGroupUtils.ShowCanvasGroup(_chatButton);
         }
 
+        _sceneGenerated = true;
         LoadScene();
     }
 
@@ -416,10 +417,11 @@ public class FriendLobbyController : MonoBehaviour
                 if (leagueBadgeTransform)
                 {
                     Image leagueBadgeImage = leagueBadgeTransform.GetComponent<Image>();
-                    // A negative league turns the badge image off. Nothing here turns it back on.
+                    // A negative league turns the badge image off; a valid one turns it back on.
                     if (league >= 0)
                     {
                         leagueBadgeImage.sprite = StoreConfig.Singleton().GetLeagueBadgeSprite(league);
+                        leagueBadgeImage.enabled = true;
                     }
                     else
                     {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Assets.Scripts.com.syvefen.blackfish.config;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
@@ -228,7 +229,13 @@ namespace Blackfish.Tests
                 Text dropdown = null;
                 Assert.True(TestGame.RunUntil(() => (dropdown = GameObject.Find("Canvas UI").GetComponentsInChildren<Text>()
                     .FirstOrDefault(t => t.text == "Game invite from: Mate")) != null));
-                dropdown.transform.parent.GetComponent<Button>().onClick.Invoke();
+                // The lobby opens on one game server connection.
+                string output = TestGame.Output(() =>
+                {
+                    dropdown.transform.parent.GetComponent<Button>().onClick.Invoke();
+                    TestGame.Run(1);
+                });
+                Assert.Single(Regex.Matches(output, "Game Server TCP connected"));
 
                 if (outcome == "kick" || outcome == "host left")
                 {
