@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Assets.Scripts.com.syvefen.blackfish.config;
 using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
+using Assets.Scripts.com.syvefen.blackfish.network.gameserver;
 using Assets.Scripts.com.syvefen.blackfish.ui;
 using Assets.Scripts.com.syvefen.blackfish.utils;
 using Servers;
@@ -84,6 +85,19 @@ namespace Blackfish.Tests
             Assert.False(Data().OwnsProduct(boat));
             Assert.False(TestGame.Locked(() => me.OwnedPrestige.ContainsKey(boat)));
             Assert.Equal(TestGame.Locked(() => me.Coins), Data().GetSoftCurrency());
+        }
+
+        [Fact]
+        public void NinthPlaceIsPastThePrizeTableAndEarnsOnlyItsSkulls()
+        {
+            PlayerRecord me = Account(0, 40, 0);
+            PostGameController post = PlayMatch(me);
+            // Nine results, last first as the list is stored reversed: the own ship is ninth with 2 skulls.
+            post.SetPlayerScores(Enumerable.Range(0, 9).Select(i => new PlayerScore
+                { PlayerId = i == 0 ? me.PlayerId : "bot" + i, Username = "Ship" + i, boatId = 1000, Skulls = 2, TotalTrophies = 50 }).ToList());
+            Private(post, "OnCompletedMoveToMyShip", 8);
+            Assert.Equal("+2", Text(UI + "StatsBackground/ThropyText"));
+            Assert.Equal("48", Text(UI + "Top Panel/Text"));
         }
 
         private static PlayerRecord Account(int trophies, int coins, int games)

@@ -633,9 +633,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             _listScroller.OnEndOfScroll = null;
             CanvasGroupUtils.ShowCanvasGroup(_statsBackground);
             _trophiesFromGameToCreate = _players[shipIndex].Skulls;
-            // Unlike UpdateShipInfo, this indexes TrophyPrizes without a bounds check. A placement
-            // beyond the table throws.
-            _trophiesFromPositionToCreate = ApplicationConfig.Singleton().TrophyPrizes[shipIndex];
+            // As in UpdateShipInfo, a placement beyond the TrophyPrizes table gets no bonus.
+            var trophyPrizes = ApplicationConfig.Singleton().TrophyPrizes;
+            _trophiesFromPositionToCreate = shipIndex < trophyPrizes.Length ? trophyPrizes[shipIndex] : 0;
             // The counter starts at the rating before this match and counts up one per icon.
             // Example: a total of 120 with 7 earned shows 113.
             UpdateRatingTextLabel(_players[shipIndex].TotalTrophies, _trophiesFromGameToCreate + _trophiesFromPositionToCreate);
@@ -1157,14 +1157,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                     {
                         MoveToOffers();
                     }
-                    // Sits inside the one-time block, so this username timeout check runs on the
-                    // first visible frame only.
-                    if (_showUsernameTimeout &&
-                    (now - _sentUsernameToServer).TotalSeconds > _maxWaitTime)
-                    {
-                        _usernameInfoFeedbackText.text = Localization.Singleton().GetTextOnKey("SERVERTIMEOUT");
-                        _showUsernameTimeout = false;
-                    }
+                }
+                // The username timeout is checked on every visible frame.
+                if (_showUsernameTimeout &&
+                (now - _sentUsernameToServer).TotalSeconds > _maxWaitTime)
+                {
+                    _usernameInfoFeedbackText.text = Localization.Singleton().GetTextOnKey("SERVERTIMEOUT");
+                    _showUsernameTimeout = false;
                 }
 
 
