@@ -137,9 +137,12 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                         DropdownHelper.Singleton().ShowFriendsOnline(numberOfFriendsOnline, GameObject.Find("Canvas UI").transform);
                     }
                 }
+            }
 
+            // The preview boat joins the idle wave on every load of the full menu.
+            if (_loadFullMainMenu)
+            {
                 IdleWaveSpawner();
-
             }
         }
 
