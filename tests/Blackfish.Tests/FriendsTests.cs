@@ -184,7 +184,7 @@ namespace Blackfish.Tests
             using (Peer a = Peer.Register())
             using (Peer b = Peer.Register())
             {
-                TestGame.Locked(() => TestGame.Social.Store.Find(a.Id).Friends.Add(b.Id) && TestGame.Social.Store.Find(b.Id).Friends.Add(a.Id));
+                MakeFriends(a, b);
                 b.Connect();
                 BootIntoFriendsPanel(a);
                 b.Send(new JObject { ["m"] = 11, ["f"] = a.Id, ["a"] = TestGame.Host, ["s"] = 7 });
@@ -206,7 +206,7 @@ namespace Blackfish.Tests
             using (Peer b = Peer.Register())
             {
                 Servers.Store store = TestGame.Social.Store;
-                lock (store.Lock) { store.Find(a.Id).Friends.Add(b.Id); store.Find(b.Id).Friends.Add(a.Id); }
+                MakeFriends(a, b);
                 TestGame.BootToMenu(TestGame.LoginPrefs(a.Id, a.Token));
 
                 // Removed, then asked again in the same frame: the new request stands.
@@ -214,6 +214,12 @@ namespace Blackfish.Tests
                 SocialServerInterface.Singleton().SendFriendRequestMessage(b.Id, true);
                 Assert.True(TestGame.RunUntil(() => TestGame.Locked(() => store.Find(b.Id).Requests.Contains(a.Id)), 5));
             }
+        }
+
+        private static void MakeFriends(Peer a, Peer b)
+        {
+            Servers.Store store = TestGame.Social.Store;
+            lock (store.Lock) { store.Find(a.Id).Friends.Add(b.Id); store.Find(b.Id).Friends.Add(a.Id); }
         }
 
         private static T Read<T>(string json)

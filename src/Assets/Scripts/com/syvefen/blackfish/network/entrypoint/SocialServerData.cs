@@ -860,6 +860,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 
         public FriendData GetFriendDataWithId(string id)
         {
+            // Before the login reply there is no friend list, so no one is found yet.
+            if (_friends == null) {
+                return null;
+            }
             for (int i = _friends.Count - 1; i >= 0; i--) {
                 if (_friends[i].PlayerId.Equals(id)) {
                     return _friends[i];
@@ -1090,7 +1094,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
         public void OnReceiveFriendChangeOnlineState(FriendChangeOnlineState message)
         {
             FriendStateData onlineState = message.FriendState;
-            FriendData friend = _friends != null ? GetFriendDataWithId(onlineState.PlayerId) : null;
+            FriendData friend = GetFriendDataWithId(onlineState.PlayerId);
             if (friend == null) {
                 // States for players not yet friends are kept so AddNewFriend can apply them when
                 // the friend arrives.
