@@ -461,56 +461,56 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		}
 
 		/// <summary>
-		/// Each number is a message type id mapped to its handler. The mapping is fixed once in
-		/// Awake, before any connection is made.
+		/// Each message type id is mapped to its handler. The mapping is fixed once in Awake,
+		/// before any connection is made.
 		/// </summary>
 		private void RegisterGameServerMessageEvents()
 		{
-			GameServerMessageParser.RegisterMessageEvent(39, OnReceiveGameServerChallenge);
-			GameServerMessageParser.RegisterMessageEvent(38, OnReceiveHeartbeat);
-			GameServerMessageParser.RegisterMessageEvent(16, OnReceivePing);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.Handshake, OnReceiveGameServerChallenge);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.Heartbeat, OnReceiveHeartbeat);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.Ping, OnReceivePing);
 			
-			GameServerMessageParser.RegisterMessageEvent(2, OnReceivePlayerIdentity);
-			GameServerMessageParser.RegisterMessageEvent(8, OnReceiveGameLevel);
-			GameServerMessageParser.RegisterMessageEvent(17, OnReceiveSetClock);
-			GameServerMessageParser.RegisterMessageEvent(5, OnReceiveStartCountdown);
-			GameServerMessageParser.RegisterMessageEvent(62, OnReceiveChangeScene);
-			GameServerMessageParser.RegisterMessageEvent(6, OnReceiveStartGame);
-			GameServerMessageParser.RegisterMessageEvent(3, OnReceiveCreateObject);
-			GameServerMessageParser.RegisterMessageEvent(4, OnReceiveRemoveObject);
-			GameServerMessageParser.RegisterMessageEvent(1, OnReceiveUpdateObject);
-			GameServerMessageParser.RegisterMessageEvent(11, OnReceivePlayerShoot);
-			GameServerMessageParser.RegisterMessageEvent(12, OnReceivePlayerDamage);
-			GameServerMessageParser.RegisterMessageEvent(13, OnReceivePlayerDead);
-			GameServerMessageParser.RegisterMessageEvent(14, OnReceivePlayerRespawned);
-			GameServerMessageParser.RegisterMessageEvent(46, OnReceiveDelegateBot);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.PlayerIdentity, OnReceivePlayerIdentity);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.LevelId, OnReceiveGameLevel);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.SetClock, OnReceiveSetClock);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.StartCountdown, OnReceiveStartCountdown);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.ChangeScene, OnReceiveChangeScene);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.StartGame, OnReceiveStartGame);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.CreateObject, OnReceiveCreateObject);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.RemoveObject, OnReceiveRemoveObject);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.UpdateObjects, OnReceiveUpdateObject);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.PlayerUsedPowerup, OnReceivePlayerShoot);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.SetPlayerHealth, OnReceivePlayerDamage);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.SetPlayerDead, OnReceivePlayerDead);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.PlayerRespawned, OnReceivePlayerRespawned);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.DelegateBot, OnReceiveDelegateBot);
 			
-			GameServerMessageParser.RegisterMessageEvent(10, OnReceiveHeartPickup);
-			GameServerMessageParser.RegisterMessageEvent(47, OnReceiveEnableHeartPickup);
-			GameServerMessageParser.RegisterMessageEvent(58, OnReceiveCoinPickup);
-			GameServerMessageParser.RegisterMessageEvent(57, OnReceiveEnableCoinPickup);
-			GameServerMessageParser.RegisterMessageEvent(49, OnReceiveNewMostWanted);
-			GameServerMessageParser.RegisterMessageEvent(50, OnReceiveDelegatePirateHunter);
-			GameServerMessageParser.RegisterMessageEvent(51, OnReceiveStartedAiming);
-			GameServerMessageParser.RegisterMessageEvent(52, OnReceiveStoppedAiming);
-			GameServerMessageParser.RegisterMessageEvent(53, OnReceiveBouncePlayer);
-			GameServerMessageParser.RegisterMessageEvent(55, OnReceiveFinishedServerResponse);
-			GameServerMessageParser.RegisterMessageEvent(56, OnReceiveBarrelRoll);
-			GameServerMessageParser.RegisterMessageEvent(59, OnReceiveCreateEvent);
-			GameServerMessageParser.RegisterMessageEvent(65, OnReceiveEventOffer);
-			GameServerMessageParser.RegisterMessageEvent(64, OnReceiveCreatePlayerEvent);
-			GameServerMessageParser.RegisterMessageEvent(60, OnReceiveGhostShipShoots);
-			GameServerMessageParser.RegisterMessageEvent(61, OnReceiveDailyChallengeHighlight);
-			GameServerMessageParser.RegisterMessageEvent(63, OnReceiveDailyChallengeCompletedMessage);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.HeartPickup, OnReceiveHeartPickup);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.EnableHeartPickup, OnReceiveEnableHeartPickup);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.CoinPickup, OnReceiveCoinPickup);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.EnableCoinPickup, OnReceiveEnableCoinPickup);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.NewMostWanted, OnReceiveNewMostWanted);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.DelegatePirateHunter, OnReceiveDelegatePirateHunter);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.StartedAiming, OnReceiveStartedAiming);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.StoppedAiming, OnReceiveStoppedAiming);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.BouncePlayer, OnReceiveBouncePlayer);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.FinishedServerResponse, OnReceiveFinishedServerResponse);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.BarrelRoll, OnReceiveBarrelRoll);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.CreateEvent, OnReceiveCreateEvent);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.EventOffer, OnReceiveEventOffer);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.CreatePlayerEvent, OnReceiveCreatePlayerEvent);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.GhostShipShoots, OnReceiveGhostShipShoots);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.DailyChallengeHighlight, OnReceiveDailyChallengeHighlight);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.DailyChallengeCompleted, OnReceiveDailyChallengeCompletedMessage);
 
-			GameServerMessageParser.RegisterMessageEvent(27, OnReceivedCustomGameSessionId);
-			GameServerMessageParser.RegisterMessageEvent(29, OnReceivedCustomGameStarts);
-			GameServerMessageParser.RegisterMessageEvent(31, OnReceivedHostLeftGame);
-			GameServerMessageParser.RegisterMessageEvent(36, OnReceivedCustomGameFull);
-			GameServerMessageParser.RegisterMessageEvent(37, OnReceivedCustomGameAlreadyStarted);
-			GameServerMessageParser.RegisterMessageEvent(32, OnReceivedCustomGameUnavailable);
-			GameServerMessageParser.RegisterMessageEvent(35, OnReceivedChat);
-			GameServerMessageParser.RegisterMessageEvent(28, OnReceivedKickedMessage);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.CustomGameSessionId, OnReceivedCustomGameSessionId);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.CustomGameReady, OnReceivedCustomGameStarts);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.HostLeftGame, OnReceivedHostLeftGame);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.CustomGameFull, OnReceivedCustomGameFull);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.CustomGameAlreadyStarted, OnReceivedCustomGameAlreadyStarted);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.CustomGameUnavailable, OnReceivedCustomGameUnavailable);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.Chat, OnReceivedChat);
+			GameServerMessageParser.RegisterMessageEvent((int)GameServerMessageId.Kicked, OnReceivedKickedMessage);
 		}
 
 		/// <summary>
