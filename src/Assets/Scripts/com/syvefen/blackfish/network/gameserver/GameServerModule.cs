@@ -177,11 +177,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 						numberOfOpponents = _currentGameSession.NumberOfHumanOpponents();
 					}
 
-					// Whether the game is in daily challenge mode and how many human opponents
-					// there are are both passed to the socket's timeout check. With no session,
-					// the opponent count is 0.
-					bool inDailyChallengeMode = SocialServerInterface.Singleton().TargetGameType == 3;
-					_gameServerSocket.CheckTimeout(numberOfOpponents, inDailyChallengeMode);
+					// Whether the game is a custom game and how many human opponents there are
+					// are both passed to the socket's timeout check. With no session, the
+					// opponent count is 0.
+					bool inCustomGame = SocialServerInterface.Singleton().TargetGameType == GameTypes.CUSTOM;
+					_gameServerSocket.CheckTimeout(numberOfOpponents, inCustomGame);
 				}
 
 				if (_gameServerSocket != null && _gameServerSocket.IsConnected())

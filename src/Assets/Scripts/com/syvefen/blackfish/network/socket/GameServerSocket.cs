@@ -30,10 +30,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.socket
         /// <summary>
         /// Suspicion after half the timeout without a message, reset once messages flow again.
         /// After the whole timeout the connection is closed, but only in a match with human
-        /// opponents outside daily challenge mode: elsewhere (waiting in a lobby, bots only) the
-        /// server may well stay silent.
+        /// opponents outside a custom game: elsewhere (waiting in a lobby, bots only) the server
+        /// may well stay silent.
         /// </summary>
-        public void CheckTimeout(int numberOfHumanOpponents, bool inDailyChallengeMode)
+        public void CheckTimeout(int numberOfHumanOpponents, bool inCustomGame)
         {
             RaisePendingEvents();
 
@@ -55,7 +55,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.socket
                 Raise(OnTimeoutSuspicion);
             }
 
-            if (silence >= TimeoutSeconds && numberOfHumanOpponents > 0 && !inDailyChallengeMode)
+            if (silence >= TimeoutSeconds && numberOfHumanOpponents > 0 && !inCustomGame)
             {
                 Debug.Log(Name + ": nothing received for " + (int)silence + " s, disconnecting");
                 Raise(OnTimeoutDisconnect);
