@@ -503,9 +503,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
                 Transform parentCanvas;
                 // Scenes 1 and 2 both hold a "Canvas UI" object; in any other scene the event
                 // stays queued for a later call.
-                if (Application.loadedLevel == 1) {
+                if (Application.loadedLevel == MenuScenes.MAIN_MENU) {
                     parentCanvas = GameObject.Find("Canvas UI").transform;
-                } else if (Application.loadedLevel == 2) {
+                } else if (Application.loadedLevel == MenuScenes.GAME_SCENE) {
                     parentCanvas = GameObject.Find("Canvas UI").transform;
                 } else {
                     Debug.LogError("Could not display league promotion, in wrong scene: " + Application.loadedLevel);

@@ -126,7 +126,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 		/// </summary>
 		public void AttachListenersToData()
         {
-            if (Application.loadedLevel == 1)
+            if (Application.loadedLevel == MenuScenes.MAIN_MENU)
             {
                 LeagueController league = GameObject.Find("Canvas UI/League UI").GetComponent<LeagueController>();
                 league.BindActions();
@@ -138,7 +138,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 
         private void DetachListenersFromData()
         {
-            if (Application.loadedLevel == 1)
+            if (Application.loadedLevel == MenuScenes.MAIN_MENU)
             {
                 LeagueController league = GameObject.Find("Canvas UI/League UI").GetComponent<LeagueController>();
                 league.UnbindActions();

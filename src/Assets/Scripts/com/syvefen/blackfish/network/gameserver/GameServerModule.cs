@@ -75,7 +75,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
 			// Reaching the play scene without a session means there is no match to join. The
 			// client disconnects and returns to the main menu with the disconnected message.
-			if (level == 2 && !ApplicationConfig.Singleton().StartGameOnboarding && !ApplicationConfig.Singleton().ForceStartPostLobby)
+			if (level == MenuScenes.GAME_SCENE && !ApplicationConfig.Singleton().StartGameOnboarding && !ApplicationConfig.Singleton().ForceStartPostLobby)
 			{
 				bool hasGameSession = _currentGameSession != null;
 				if (hasGameSession)
@@ -86,7 +86,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				{
 					Disconnect();
 					ApplicationConfig.Singleton().displayDisconnectedMessage = true;
-					Application.LoadLevel(1);
+					Application.LoadLevel(MenuScenes.MAIN_MENU);
 				}
 				
 
@@ -122,7 +122,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			if (applicationIsPaused == false && !IsConnected() && SocialServerModule.keepSocialConnectionAlive == false)
 			{
 				// We were suspended and lost the connection
-				if (Application.loadedLevel == 1) // The place for friend play lobby
+				if (Application.loadedLevel == MenuScenes.MAIN_MENU) // The place for friend play lobby
 				{
 					GameObject friendLobbyUICanvas = GameObject.Find("Canvas UI/FriendLobby UI");
 					if (friendLobbyUICanvas != null)
@@ -138,10 +138,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 						}
 					}
 				}
-				else if (Application.loadedLevel == 2) // Play scene
+				else if (Application.loadedLevel == MenuScenes.GAME_SCENE) // Play scene
 				{
 					ApplicationConfig.Singleton().suspendDisconnectedMessage = true;
-					Application.LoadLevel(1);
+					Application.LoadLevel(MenuScenes.MAIN_MENU);
 				}
 			}
 		}
@@ -213,7 +213,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
 				if (_currentGameSession != null)
 				{
-					if (Application.loadedLevel == 2) // Only onboarding Level and later
+					if (Application.loadedLevel == MenuScenes.GAME_SCENE) // Only onboarding Level and later
 					{
 						_currentGameSession.Update();
 					}
@@ -239,7 +239,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		{
 			if (_currentGameSession != null)
 			{
-				if (Application.loadedLevel == 2) // Only onboarding Level and later
+				if (Application.loadedLevel == MenuScenes.GAME_SCENE) // Only onboarding Level and later
 				{
 					_currentGameSession.LateUpdate();
 				}
@@ -353,7 +353,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			}
 
 			int currentLoadedLevel = Application.loadedLevel;
-			if (currentLoadedLevel == 1) // Main Menu
+			if (currentLoadedLevel == MenuScenes.MAIN_MENU) // Main Menu
 			{
 				return;
 			}
@@ -388,12 +388,12 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			config.autoJoinGameServerAtMainMenuLoad = false;
 
 			int currentLoadedLevel = Application.loadedLevel;
-			if (currentLoadedLevel != 1) 
+			if (currentLoadedLevel != MenuScenes.MAIN_MENU) 
 			{
 				config.displayDisconnectedMessage = true;
-				Application.LoadLevel(1);
+				Application.LoadLevel(MenuScenes.MAIN_MENU);
 			}
-			else if (currentLoadedLevel == 1) // Main Menu
+			else if (currentLoadedLevel == MenuScenes.MAIN_MENU) // Main Menu
 			{
 				GameObject friendLobbyUICanvas = GameObject.Find("Canvas UI/FriendLobby UI");
 				if (friendLobbyUICanvas != null)
@@ -425,9 +425,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			ApplicationConfig.Singleton().displayDisconnectedMessage = true;
 			_waitReadBufferUntilWeAreIngame = false;
 			int currentLoadedLevel = Application.loadedLevel;
-			if (currentLoadedLevel != 1) 
+			if (currentLoadedLevel != MenuScenes.MAIN_MENU) 
 			{
-				Application.LoadLevel(1);
+				Application.LoadLevel(MenuScenes.MAIN_MENU);
 			}
 		}
 
@@ -564,7 +564,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				GameObject.Find("Main Menu Controller").GetComponent<MainMenuController>().MoveToLoadingGame();
 				_currentGameSession = new GameSession();
 			}
-			else if (gameMode == 3)
+			else if (gameMode == GameTypes.CUSTOM)
 			{
 				// Reset game session since the game server
 				// opens a new session to fetch game level
@@ -599,9 +599,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			config.autoFriendPlayMenuAsGuestAtMainMenuLoad = false;
 			config.autoJoinGameServerAtMainMenuLoad = false;
 			Disconnect(); 
-			if (Application.loadedLevel != 1)
+			if (Application.loadedLevel != MenuScenes.MAIN_MENU)
 			{
-				Application.LoadLevel(1);
+				Application.LoadLevel(MenuScenes.MAIN_MENU);
 			}
 			else 
 			{
@@ -627,9 +627,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			config.autoFriendPlayMenuAsGuestAtMainMenuLoad = false;
 			config.autoJoinGameServerAtMainMenuLoad = false;
 			Disconnect();
-			if (Application.loadedLevel != 1)
+			if (Application.loadedLevel != MenuScenes.MAIN_MENU)
 			{
-				Application.LoadLevel(1);
+				Application.LoadLevel(MenuScenes.MAIN_MENU);
 			}
 			else 
 			{
@@ -655,9 +655,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			config.autoFriendPlayMenuAsGuestAtMainMenuLoad = false;
 			config.autoJoinGameServerAtMainMenuLoad = false;
 			Disconnect(); 
-			if (Application.loadedLevel != 1)
+			if (Application.loadedLevel != MenuScenes.MAIN_MENU)
 			{
-				Application.LoadLevel(1);
+				Application.LoadLevel(MenuScenes.MAIN_MENU);
 			}
 			else 
 			{
@@ -712,7 +712,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		{
 			_waitReadBufferUntilWeAreIngame = true;
 			GC.Collect();
-			Application.LoadLevel(2);
+			Application.LoadLevel(MenuScenes.GAME_SCENE);
 		}
 
 		private void OnReceiveStartGame(GameServerMessage gameServerMessage)

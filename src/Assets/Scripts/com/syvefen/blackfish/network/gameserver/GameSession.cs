@@ -376,7 +376,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		public void CatchUpClientsConnectedBeforeMe() {
 			SocialServerInterface networkingInterface = SocialServerInterface.Singleton ();
 			// When game mode is set to friend lobby
-			if (networkingInterface.TargetGameType == 3) {
+			if (networkingInterface.TargetGameType == GameTypes.CUSTOM) {
 				if (_friendLobbyController != null) {
 					for (int i = 0; i < _connectedPlayers.Count; i++) {
 						Client client = _connectedPlayers[i];
@@ -421,10 +421,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			_allClientsInGame.Add (client);
 
 			// In the menu, previews are added only for game types 1, 3 and 4.
-			if (Application.loadedLevel == 1) {//we are in the main menu
+			if (Application.loadedLevel == MenuScenes.MAIN_MENU) {//we are in the main menu
 				SocialServerInterface networkingInterface = SocialServerInterface.Singleton ();
 				// When game mode is set to server selection
-				if (networkingInterface.TargetGameType == 1) {
+				if (networkingInterface.TargetGameType == GameTypes.RANDOM) {
 					if (_loadingGameController != null) {
 						_loadingGameController.AddShipPreviewToMainMenu(client.PlayerId, client.ShipType, client.Username, client.ShipPrestige, client.HatId);
 					} else {
@@ -433,7 +433,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				}
 
 				// When game mode is set to friend lobby
-				if (networkingInterface.TargetGameType == 3 || networkingInterface.TargetGameType == 4) {
+				if (networkingInterface.TargetGameType == GameTypes.CUSTOM || networkingInterface.TargetGameType == 4) {
 					if (_friendLobbyController != null) {
 						_friendLobbyController.AddShipPreviewToMainMenu(client.PlayerId, client.ShipType, client.Username, client.ShipPrestige, client.Id, client.HatId, client.League);
 					} else {
@@ -456,10 +456,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			_bots.Add(client);
 			_allClientsInGame.Add (client);
 
-			if (Application.loadedLevel == 1) {//we are in the main menu
+			if (Application.loadedLevel == MenuScenes.MAIN_MENU) {//we are in the main menu
 				SocialServerInterface networkingInterface = SocialServerInterface.Singleton ();
 				// When game mode is set to server selection
-				if (networkingInterface.TargetGameType == 1) {
+				if (networkingInterface.TargetGameType == GameTypes.RANDOM) {
 					if (_loadingGameController != null) {
 						_loadingGameController.AddShipPreviewToMainMenu(client.PlayerId, client.ShipType, client.Username, client.ShipPrestige, client.HatId);
 					} else {
@@ -468,7 +468,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				}
 
 				// When game mode is set to friend lobby
-				if (networkingInterface.TargetGameType == 3 || networkingInterface.TargetGameType == 4) {
+				if (networkingInterface.TargetGameType == GameTypes.CUSTOM || networkingInterface.TargetGameType == 4) {
 					if (_friendLobbyController != null) {
 						_friendLobbyController.AddShipPreviewToMainMenu(client.PlayerId, client.ShipType, client.Username, client.ShipPrestige, client.Id, client.HatId, client.League);
 					} else {
@@ -711,7 +711,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
         {
 			// A start that arrives before level 2 is loaded and Initiate has finished is only
 			// flagged. Initiate replays it once _doneLoading is set.
-			if (Application.loadedLevel != 2 || !_doneLoading) {
+			if (Application.loadedLevel != MenuScenes.GAME_SCENE || !_doneLoading) {
 				_receivedStartFlagBeforeLoading = true;
 				return;
 			}
@@ -968,7 +968,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
 					ApplicationConfig.Singleton().displayDisconnectedMessage = true;
 
-					Application.LoadLevel (1);
+					Application.LoadLevel (MenuScenes.MAIN_MENU);
 				}
 				return;
 			}
@@ -1401,7 +1401,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
             SetCanvasGroupVisible(_postGameUiObject, true);
 
 			// Bail
-			if (networkingInterface.TargetGameType != 3) { // Not friendly game
+			if (networkingInterface.TargetGameType != GameTypes.CUSTOM) { // Not friendly game
 				_networkModule.Disconnect();
 			} else { // We won't get any disconnect messages from this, so clean out now..
 				ResetClientLists ();
@@ -1975,7 +1975,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			_bots.Remove(botToRemove);
 
 			// Level 1 is the main menu, where only previews exist.
-			if (Application.loadedLevel == 1) { // Never setup in mainmenu loading game
+			if (Application.loadedLevel == MenuScenes.MAIN_MENU) { // Never setup in mainmenu loading game
 				return;
 			}
 
@@ -2106,16 +2106,16 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			_allClientsInGame.Remove (otherPlayerClient);
 			_connectedPlayers.Remove (otherPlayerClient);
 
-			if (Application.loadedLevel == 1) {//we are in the main menu
+			if (Application.loadedLevel == MenuScenes.MAIN_MENU) {//we are in the main menu
 				SocialServerInterface networkingInterface = SocialServerInterface.Singleton ();
 				// When game mode is set to server selection
-				if (networkingInterface.TargetGameType == 1) {
+				if (networkingInterface.TargetGameType == GameTypes.RANDOM) {
 					if (_loadingGameController != null) {
 						_loadingGameController.RemoveShipPreviewFromMainMenu(otherPlayerClient.PlayerId);
 					} else {
 						Debug.LogError("Could not add ship preview while with loading game controller");
 					}
-				} else if (networkingInterface.TargetGameType == 3 || networkingInterface.TargetGameType == 4) {
+				} else if (networkingInterface.TargetGameType == GameTypes.CUSTOM || networkingInterface.TargetGameType == 4) {
 					if (_friendLobbyController != null) {
 						_friendLobbyController.RemoveShipPreviewFromMainMenu(otherPlayerClient.PlayerId);
 					} else {
@@ -2159,7 +2159,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		public void HostLeftGame() {
 			ApplicationConfig.Singleton().showHostLeftAtMainMenuLoad = true;
 			
-			if (Application.loadedLevel == 1) {
+			if (Application.loadedLevel == MenuScenes.MAIN_MENU) {
 				if (_friendLobbyController != null && _friendLobbyController.isInFriendLobby()) {
 					ApplicationConfig.Singleton().autoFriendPlayMenuAsGuestAtMainMenuLoad = false;
 					_friendLobbyController.ExitFriendGame();
