@@ -13,7 +13,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
         /// This message has no payload, so it is built once and the same string is returned on
         /// every call instead of being rebuilt.
         /// </summary>
-        private static readonly string IsStillConnectedMessage = new MessageBuilder(38).Create();
+        private static readonly string IsStillConnectedMessage = new MessageBuilder((int)GameServerMessageId.Heartbeat).Create();
 
         public static string CreateBaseMessage(int id)
         {
@@ -27,7 +27,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
         public static string CreateHandshakeMessage(string playerId, int gameType, long sessionId) {
             Newtonsoft.Json.Linq.JObject handshakeJson = new Newtonsoft.Json.Linq.JObject();
             handshakeJson["m"] = 5;
-            handshakeJson["t"] = (int)gameType;
+            handshakeJson["t"] = gameType;
             handshakeJson["p"] = playerId;
             // A negative sessionId means there is no session, and then the "g" key is left out
             // entirely. A sessionId of 0 is still sent.
@@ -118,7 +118,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
         /// adding a y value here would shift every field after it.
         /// </summary>
         public static string CreateShootMessage(int playerIdentity, Vector3 position, 
-            Vector3 direction, int numberOfCannnons, int seed, float time, int lifeId)
+            Vector3 direction, int numberOfCannons, int seed, float time, int lifeId)
         {
             // Shots go out under the PlayerUsedPowerup id. The parser maps that id to
             // PlayerShootMessage.
@@ -128,7 +128,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
             builder.Append(position.z);
             builder.Append(direction.x);
             builder.Append(direction.z);
-            builder.Append(numberOfCannnons);
+            builder.Append(numberOfCannons);
             builder.Append(seed);
             builder.Append(time);
             builder.Append(lifeId);
@@ -181,8 +181,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
         }
 
         public static string CreateCoinPickupMessage(int playerIdentity, int pickupId) {
-            // The id is given here as a raw number, not as a GameServerMessageId value.
-            MessageBuilder builder = new MessageBuilder(58);
+            MessageBuilder builder = new MessageBuilder((int)GameServerMessageId.CoinPickup);
             builder.Append(playerIdentity);
             builder.Append(pickupId);
             return builder.Create();
@@ -211,9 +210,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
 
         public static string CreateBarrelRollMessage(int playerIdentity, int toTheRight, Vector3 targetPosition, float time)
         {
-            // The id is a raw number. The appended order matches BarrelRollMessage: identity,
-            // ToTheRight, x, y, z, time.
-            MessageBuilder builder = new MessageBuilder(56);
+            // The appended order matches BarrelRollMessage: identity, ToTheRight, x, y, z, time.
+            MessageBuilder builder = new MessageBuilder((int)GameServerMessageId.BarrelRoll);
             builder.Append(playerIdentity);
             // The direction flag is sent as an int, not a bool, because
             // BarrelRollMessage.ToTheRight is parsed as an int.
@@ -230,7 +228,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
         /// </summary>
         public static string CreateAcceptOfferMessage(int eventType, float closeToX, float closeToZ)
         {
-            MessageBuilder builder = new MessageBuilder(66);
+            MessageBuilder builder = new MessageBuilder((int)GameServerMessageId.AcceptOffer);
             builder.Append(eventType);
             builder.Append(closeToX);
             builder.Append(closeToZ);
