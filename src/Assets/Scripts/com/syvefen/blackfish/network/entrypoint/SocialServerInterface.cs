@@ -114,7 +114,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
                     {
                         // The keep-alive goes through the backlog like any other request, so it is
                         // only sent once the session is synced.
-                        QueueStringToEntryPoint(SocialServerMessageCreator.CreateBaseMessage(37));
+                        QueueStringToEntryPoint(SocialServerMessageCreator.CreateBaseMessage(SocialServerMessages.HEARTBEAT_REQUEST));
                     }
                 }
             }
@@ -360,7 +360,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
         }
 
         public void SendSeenLeaguePrizesMessage() {
-            QueueStringToEntryPoint(SocialServerMessageCreator.CreateBaseMessage(91));
+            QueueStringToEntryPoint(SocialServerMessageCreator.CreateBaseMessage((int)SocialServerMessageId.SeenLeaguePrizes));
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
         /// for friends, 87 for the hall of fame.
         /// </summary>
         public void SendGetPlayerLeagueDetailsMessage(string playerId) {
-            QueueStringToEntryPoint(SocialServerMessageCreator.CreateGetPlayerRankingDetailsMessage(85, playerId));
+            QueueStringToEntryPoint(SocialServerMessageCreator.CreateGetPlayerRankingDetailsMessage((int)SocialServerMessageId.GetLeagueDetails, playerId));
         }
 
         public void SendGetEliteLeagueMessage() {
@@ -456,7 +456,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
         }
 
         public void SendGetFriendLeagueDetailsMessage(string playerId) {
-            QueueStringToEntryPoint(SocialServerMessageCreator.CreateGetPlayerRankingDetailsMessage(86, playerId));
+            QueueStringToEntryPoint(SocialServerMessageCreator.CreateGetPlayerRankingDetailsMessage((int)SocialServerMessageId.GetFriendLeagueDetails, playerId));
         }
 
         public void SendGetHallOfFame()
@@ -466,7 +466,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 
         public void SendGetHallOfFameDetails(string playerId)
         {
-            QueueStringToEntryPoint(SocialServerMessageCreator.CreateGetPlayerRankingDetailsMessage(87, playerId));
+            QueueStringToEntryPoint(SocialServerMessageCreator.CreateGetPlayerRankingDetailsMessage((int)SocialServerMessageId.GetHallOfFameDetails, playerId));
         }
 
         public void SendGetTopPlayerMessage()

@@ -30,12 +30,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 
         public static string CreateGetGameServerMessage()
         {
-            // The argument 2 is passed unchanged to the quick-game request.
-            return new GetQuickGameRequest(2).Serialize();
+            return new GetQuickGameRequest((int)SocialServerMessageId.RequestGame).Serialize();
         }
 
         public static string CreateSeenVideoMessage() {
-            return new SocialServerRequest(12).Serialize();
+            return new SocialServerRequest((int)SocialServerMessageId.SeenVideo).Serialize();
         }
 
         public static string CreateBuyLotteryMessage(int tier) {
@@ -98,7 +97,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 
         public static string CreateGetMyLeagueMessage()
         {
-            return new SocialServerRequest(81).Serialize();
+            return new SocialServerRequest((int)SocialServerMessageId.GetMyLeague).Serialize();
         }
 
         /// <summary>
@@ -111,27 +110,27 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 
         public static string CreateGetEliteLeagueMessage()
         {
-            return new SocialServerRequest(82).Serialize();
+            return new SocialServerRequest((int)SocialServerMessageId.GetEliteLeague).Serialize();
         }
 
         public static string CreateGetFriendLeagueMessage() {
-            return new SocialServerRequest(83).Serialize();
+            return new SocialServerRequest((int)SocialServerMessageId.GetFriendLeague).Serialize();
         }
 
         /// <summary>
         /// This produces the same message as CreateGetPlayerRankingDetailsMessage(86, playerId).
         /// </summary>
         public static string CreateGetFriendRankingDetailsMessage(string playerId) {
-            return new GetPlayerRankingDetails(86, playerId).Serialize();
+            return new GetPlayerRankingDetails((int)SocialServerMessageId.GetFriendLeagueDetails, playerId).Serialize();
         }
 
         public static string CreateGetHallOfFameLeagueMessage()
         {
-            return new SocialServerRequest(84).Serialize();
+            return new SocialServerRequest((int)SocialServerMessageId.GetHallOfFame).Serialize();
         }
 
         public static string CreateGetTopPlayerMessage() {
-            return new SocialServerRequest(102).Serialize();
+            return new SocialServerRequest((int)SocialServerMessageId.GetTopPlayer).Serialize();
         }
 
         /// <summary>
@@ -139,7 +138,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
         /// </summary>
         public static string CreateGetHallOfFameDetailsMessage(string playerId)
         {
-            return new GetPlayerRankingDetails(87, playerId).Serialize();
+            return new GetPlayerRankingDetails((int)SocialServerMessageId.GetHallOfFameDetails, playerId).Serialize();
         }
 
         public static string CreateCompletedOnboardingMessage(int trophiesWon)

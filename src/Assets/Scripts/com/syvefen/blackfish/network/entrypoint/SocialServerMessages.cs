@@ -5,6 +5,6 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
     /// </summary>
     public static class SocialServerMessages
     {
-        public const int HEARBEAT_REQUEST = (int)SocialServerMessageId.Heartbeat;
+        public const int HEARTBEAT_REQUEST = (int)SocialServerMessageId.Heartbeat;
     }
 }

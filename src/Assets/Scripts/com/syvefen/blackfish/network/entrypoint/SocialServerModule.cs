@@ -200,7 +200,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
             {
                 // When the connection must be kept alive through a pause, a heartbeat is sent
                 // instead so the server sees the client as still present.
-                entrypointConnection.SendStringToEntryPoint(SocialServerMessageCreator.CreateBaseMessage(SocialServerMessages.HEARBEAT_REQUEST));
+                entrypointConnection.SendStringToEntryPoint(SocialServerMessageCreator.CreateBaseMessage(SocialServerMessages.HEARTBEAT_REQUEST));
             }
         }
 

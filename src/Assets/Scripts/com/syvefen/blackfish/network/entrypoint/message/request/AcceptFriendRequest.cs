@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Sent as message type 17, with the friend's id under the "p" key.
 		/// </summary>
-		public AcceptFriendRequest(string friendId) : base(17) {
+		public AcceptFriendRequest(string friendId) : base((int)SocialServerMessageId.AcceptFriendRequest) {
 			FriendId = friendId;
 		}
 	}

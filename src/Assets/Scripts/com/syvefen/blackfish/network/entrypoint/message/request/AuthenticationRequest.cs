@@ -23,7 +23,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// The deviceId parameter is accepted but never stored, so it is not sent.
 		/// </summary>
-		public AuthenticationRequest(string playerId, string authToken, string version, string deviceId, string pushToken, int buildNumber) : base(1) {
+		public AuthenticationRequest(string playerId, string authToken, string version, string deviceId, string pushToken, int buildNumber) : base((int)SocialServerMessageId.Autentication) {
 			PlayerId = playerId;
 			AuthToken = authToken;
 			Version = version;

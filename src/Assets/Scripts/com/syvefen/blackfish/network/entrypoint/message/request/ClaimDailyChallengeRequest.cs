@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// The id is turned into a string, so it goes out quoted: 7 is sent as "a":"7".
 		/// </summary>
-		public ClaimDailyChallengeRequest(int dailyChallengeId) : base(48) {
+		public ClaimDailyChallengeRequest(int dailyChallengeId) : base((int)SocialServerMessageId.ClaimDailyChallenge) {
 			DailyChallengeId = string.Empty + dailyChallengeId;
 		}
 	}

@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 103, with the trophy count under "r".
 		/// </summary>
-		public CompletedOnboardingRequest(int trophiesWon) : base(103) {
+		public CompletedOnboardingRequest(int trophiesWon) : base((int)SocialServerMessageId.CompletedOnboarding) {
 			TrophiesWon = trophiesWon;
 		}
 	}

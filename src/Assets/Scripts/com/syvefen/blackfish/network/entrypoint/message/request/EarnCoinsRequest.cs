@@ -9,7 +9,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// Message type 65; the field is nullable but this constructor always sets it, so "a" is
 		/// always sent.
 		/// </summary>
-		public EarnCoinsRequest(int earnCoinId) : base(65) {
+		public EarnCoinsRequest(int earnCoinId) : base((int)SocialServerMessageId.ClaimEarnCoins) {
 			EarnCoinsId = earnCoinId;
 		}
 	}

@@ -10,7 +10,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 22; ManuallyAdded goes out as a JSON bool under "s".
 		/// </summary>
-		public FriendRequest(string friendId, bool manuallyAdded) : base(22) {
+		public FriendRequest(string friendId, bool manuallyAdded) : base((int)SocialServerMessageId.FriendRequest) {
 			FriendId = friendId;
 			ManuallyAdded = manuallyAdded;
 		}

@@ -13,7 +13,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// Message type 11; SessionId is a long here, while ReceiveGameInviteResponse reads it as
 		/// an int.
 		/// </summary>
-		public InviteToGameRequest(string friendId, string serverAddress, long sessionId) : base(11) {
+		public InviteToGameRequest(string friendId, string serverAddress, long sessionId) : base((int)SocialServerMessageId.InviteFriend) {
 			FriendId = friendId;
 			ServerAddress = serverAddress;
 			SessionId = sessionId;

@@ -11,7 +11,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// Message type 31; a code of zero or below leaves UsernameCode null, so "t" is left out
 		/// and the search is by name only.
 		/// </summary>
-		public PlayerSearchRequest(string username, int usernameCode) : base(31) {
+		public PlayerSearchRequest(string username, int usernameCode) : base((int)SocialServerMessageId.PlayerSearch) {
 			Username = username;
 			if(usernameCode > 0) {
 				UsernameCode = usernameCode;

@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 18, with the friend's id under "p".
 		/// </summary>
-		public RemoveFriendRequest(string friendId) : base(18) {
+		public RemoveFriendRequest(string friendId) : base((int)SocialServerMessageId.RemoveFriend) {
 			FriendId = friendId;
 		}
 	}

@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 19, with the friend's id under "p".
 		/// </summary>
-		public RemoveWantToBeFriendRequest(string friendId) : base(19) {
+		public RemoveWantToBeFriendRequest(string friendId) : base((int)SocialServerMessageId.RemoveFriendRequest) {
 			FriendId = friendId;
 		}
 	}

@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 101, with the hat id under "h".
 		/// </summary>
-		public SetActiveHatRequest(int hatId) : base(101) {
+		public SetActiveHatRequest(int hatId) : base((int)SocialServerMessageId.SetHat) {
 			HatId = hatId;
 		}
 	}

@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 99, with the ship id under "s".
 		/// </summary>
-		public SetActiveShipRequest(int shipId) : base(99) {
+		public SetActiveShipRequest(int shipId) : base((int)SocialServerMessageId.SetActiveShip) {
 			ShipId = shipId;
 		}
 	}

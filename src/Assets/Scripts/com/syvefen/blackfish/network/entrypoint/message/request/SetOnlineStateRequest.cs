@@ -9,7 +9,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// Message type 45; the enum goes out as its number unless PlayerState itself sets a
 		/// converter.
 		/// </summary>
-		public SetOnlineStateRequest(PlayerState newState) : base(45) {
+		public SetOnlineStateRequest(PlayerState newState) : base((int)SocialServerMessageId.SetPlayerState) {
 			NewState = newState;
 		}
 	}

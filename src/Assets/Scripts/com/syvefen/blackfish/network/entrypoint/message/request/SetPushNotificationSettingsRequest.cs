@@ -13,7 +13,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// Message type 43; the keys "sa", "sb" and "sc" match the push settings fields in
 		/// AuthenticationResponse.
 		/// </summary>
-		public SetPushNotificationSettingsRequest(int gameInvites, int friendRequests, int updates) : base(43) {
+		public SetPushNotificationSettingsRequest(int gameInvites, int friendRequests, int updates) : base((int)SocialServerMessageId.UpdatePushSettings) {
 			GameInvites = gameInvites;
 			FriendRequests = friendRequests;
 			Updates = updates;

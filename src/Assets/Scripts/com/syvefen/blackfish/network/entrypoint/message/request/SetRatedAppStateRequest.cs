@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 93; the enum is sent under "a".
 		/// </summary>
-		public SetRatedAppStateRequest(RateAppState state) : base(93) {
+		public SetRatedAppStateRequest(RateAppState state) : base((int)SocialServerMessageId.SetRatedAppState) {
 			State = state;
 		}
     }

@@ -13,7 +13,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		[JsonProperty(PropertyName = "u")]
 		public string NewUsername;
 
-		public ChangeUsernameRequest(string playerId, string authToken, string newUsername) : base(5) {
+		public ChangeUsernameRequest(string playerId, string authToken, string newUsername) : base((int)SecureSocialServerMessageType.ChangeUsernameId) {
 			PlayerId = playerId;
 			AuthToken = authToken;
 			NewUsername = newUsername;

@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 17, the same number AcceptFriendRequest uses.
 		/// </summary>
-		public CheckForRegisteredDeviceIdRequest(string deviceId) : base(17) {
+		public CheckForRegisteredDeviceIdRequest(string deviceId) : base((int)SecureSocialServerMessageType.CheckForRegisteredDeviceId) {
 			DeviceId = deviceId;
 		}
 	}

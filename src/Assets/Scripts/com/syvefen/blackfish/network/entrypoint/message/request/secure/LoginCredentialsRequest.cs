@@ -13,7 +13,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// Message type 3; a null or empty email or password stays null and is left out, never sent
 		/// as "".
 		/// </summary>
-		public LoginCredentialsRequest(string email, string password) : base(3) {
+		public LoginCredentialsRequest(string email, string password) : base((int)SecureSocialServerMessageType.LogInId) {
 			if(!string.IsNullOrEmpty(email)) {
 				Email = email;
 			}

@@ -8,7 +8,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 2, with the device id under "d".
 		/// </summary>
-		public LoginDeviceIdRequest(string deviceId) : base(2) {
+		public LoginDeviceIdRequest(string deviceId) : base((int)SecureSocialServerMessageType.LogInDeviceId) {
 			DeviceId = deviceId;
 		}
 	}

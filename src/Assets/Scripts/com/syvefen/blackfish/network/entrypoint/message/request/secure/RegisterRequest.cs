@@ -22,7 +22,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 1, the same number AuthenticationRequest uses.
 		/// </summary>
-		public RegisterRequest(string username, string deviceId, string language, string architecture, string model, string platform, string version) : base(1) {
+		public RegisterRequest(string username, string deviceId, string language, string architecture, string model, string platform, string version) : base((int)SecureSocialServerMessageType.RegisterId) {
 			Username = username;
 			DeviceId = deviceId;
 			Language = language;

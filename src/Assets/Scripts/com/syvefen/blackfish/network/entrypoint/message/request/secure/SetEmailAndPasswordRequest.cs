@@ -16,7 +16,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint.message.reques
 		/// <summary>
 		/// Message type 7; an empty email or password is left out, so either one can be sent alone.
 		/// </summary>
-		public SetEmailAndPasswordRequest(string playerId, string authToken, string email, string password) : base(7) {
+		public SetEmailAndPasswordRequest(string playerId, string authToken, string email, string password) : base((int)SecureSocialServerMessageType.ChangeEmailAndPasswordId) {
 			PlayerId = playerId;
 			AuthToken = authToken;
 			if(!string.IsNullOrEmpty(email)) {
