@@ -544,21 +544,20 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		}
 
 		/// <summary>
-		/// A hit is worth 1 skull, credited by the same life rule as kills. In both callers the
-		/// second argument is the shooter, not the target.
+		/// A hit is worth 1 skull to the damager, credited by the same life rule as kills.
 		/// </summary>
-		private void UpdateClientsAfterDamage(int victimId, int killerId, int killerLifeIdRequired) {
-			Client killer = GetClientForId (killerId);
+		private void UpdateClientsAfterDamage(int victimId, int damagerId, int damagerLifeIdRequired) {
+			Client damager = GetClientForId (damagerId);
 
-			if (killer != null) {
-				if (killer.LifeId == killerLifeIdRequired) {
-					killer.LifeSkulls += 1;
+			if (damager != null) {
+				if (damager.LifeId == damagerLifeIdRequired) {
+					damager.LifeSkulls += 1;
 				} else {
-					killer.SessionsSkulls += 1;
+					damager.SessionsSkulls += 1;
 				}
 			}
 
-			if (killerId == MyPlayerIdentity) {
+			if (damagerId == MyPlayerIdentity) {
 				UpdatePlayerSkulls(_myPlayerSessionInfo.SessionsSkulls + _myPlayerSessionInfo.LifeSkulls);
 			}
 		}
@@ -1930,14 +1929,14 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
         public void SetActiveHearts(int[]damageParameters, Vector3 bouncePosition)
         {
-			int shooterId = damageParameters [0];
-			int targetId = damageParameters [1];
+			int damagedId = damageParameters [0];
+			int heartsLeft = damageParameters [1];
 
-			if (shooterId != MyPlayerIdentity) {
+			if (damagedId != MyPlayerIdentity) {
 				return;
 			}
 
-			SetActiveHearts (targetId);
+			SetActiveHearts (heartsLeft);
         }
 
 		/// <summary>
@@ -2275,23 +2274,23 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				return;
 			}
 
-			int shooterId = damageParameters [0];
-			int damage = damageParameters [1];
-			int targetId = damageParameters [2];
-			int targetLifeId = damageParameters [3];
+			int damagedId = damageParameters [0];
+			int heartsLeft = damageParameters [1];
+			int damagerId = damageParameters [2];
+			int damagerLifeId = damageParameters [3];
 			int projectileId = damageParameters [4];
 
-			_networkModule.SendStringToGameServer(GameServerMessageCreator.CreateDamageMessage(shooterId, damage, bounceTargetLocation, targetId, targetLifeId, projectileId));
+			_networkModule.SendStringToGameServer(GameServerMessageCreator.CreateDamageMessage(damagedId, heartsLeft, bounceTargetLocation, damagerId, damagerLifeId, projectileId));
 
-			if (MyPlayerIdentity == targetId) {
+			if (MyPlayerIdentity == damagerId) {
 				MyPlayerObject.Ship.PlaySkullAnimation (bounceTargetLocation, 1);
 			}
 
-			if (MyPlayerIdentity == shooterId) {
+			if (MyPlayerIdentity == damagedId) {
 				MyPlayerObject.PlayerCamera.SmallShake ();
 			}
 
-			UpdateClientsAfterDamage (shooterId, targetId, targetLifeId);
+			UpdateClientsAfterDamage (damagedId, damagerId, damagerLifeId);
 
 			RefreshPlacement ();
 		}
