@@ -673,7 +673,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
         private void SetAnnouncementText(string newText) {
 			// The round lasts 130 s from _onStartedTimer. In the last 3 s, ordinary announcements
 			// are dropped so they do not replace the "End in N" texts.
-			int secondsLeft = 130 - (int)(DateTime.UtcNow - _onStartedTimer).TotalSeconds;
+			int secondsLeft = Ship.ONE_SESSION_PLAY_TIME_SECONDS - (int)(DateTime.UtcNow - _onStartedTimer).TotalSeconds;
 			if (secondsLeft <= 3) {
 				return;
 			}
@@ -1126,16 +1126,16 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				return MyPlayerGameObject;
 			}
 
-			if (id == -1 && _maelstrom) {
+			if (id == Ship.ID_MAELSTROM && _maelstrom) {
 				return _maelstrom;
 			}
-			if (id == -2 && _kraken) {
+			if (id == Ship.ID_KRAKEN && _kraken) {
 				return _kraken;
 			}
-			if (id == -4 && _cloudStorm) {
+			if (id == Ship.ID_STORM_CLOUD && _cloudStorm) {
 				return _cloudStorm;
 			}
-			if (id == -5 && _ghostShip) {
+			if (id == Ship.ID_GHOST_SHIP && _ghostShip) {
 				return _ghostShip;
 			}
 
@@ -1174,7 +1174,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				return _myPirateHunter.name;
 			}
 				
-			if (id == -2) {
+			if (id == Ship.ID_KRAKEN) {
 				if (_kraken != null) {
 					string summonerName =  _kraken.GetComponent<MoveOnPath>().PlayerWhoSummoned;
 					if (summonerName.Length > 0) {
@@ -1184,7 +1184,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				return "Kraken";
 			}
 
-            if (id == -1)
+            if (id == Ship.ID_MAELSTROM)
 			{
 				if (_maelstrom != null) {
 					string summonerName =  _maelstrom.GetComponent<Mealstorm>().PlayerWhoSummoned;
@@ -1195,7 +1195,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				return "Maelstrom";
             }
 
-            if (id == -5)
+            if (id == Ship.ID_GHOST_SHIP)
 			{
 				if (_ghostShip != null) {
 					string summonerName =  _ghostShip.GetComponent<MoveOnPath>().PlayerWhoSummoned;
@@ -1206,7 +1206,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				return "Ghost ship";
             }
 
-			if (id == -4)
+			if (id == Ship.ID_STORM_CLOUD)
 			{
 				if (_cloudStorm != null) {
 					string summonerName =  _cloudStorm.GetComponent<MoveOnPath>().PlayerWhoSummoned;
@@ -1218,7 +1218,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			}
 
 			// Id 0 is reported as the End of the World.
-			if (id == 0)
+			if (id == Ship.ID_END_OF_THE_WORLD)
 			{
 				return "End of the World";
 			}
@@ -1344,7 +1344,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
 			// If the local 130 s countdown has not yet reached 0, the server's game over freezes
 			// the round at once. Otherwise the timer has already done so.
-			int secondsLeft = 130 - (int)(DateTime.UtcNow - _onStartedTimer).TotalSeconds;
+			int secondsLeft = Ship.ONE_SESSION_PLAY_TIME_SECONDS - (int)(DateTime.UtcNow - _onStartedTimer).TotalSeconds;
 			if (secondsLeft > 0) { // Meaning countdown has not ended locally
 				GameOverStopTime();
 			}
@@ -1416,7 +1416,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			if (_setStart) {
 				// Seconds left in the 130 s round. The else-if chain fires at most one threshold
 				// per frame, and each threshold only once, guarded by its _shownX flag.
-				int secondsLeft = 130 - (int)(DateTime.UtcNow - _onStartedTimer).TotalSeconds;
+				int secondsLeft = Ship.ONE_SESSION_PLAY_TIME_SECONDS - (int)(DateTime.UtcNow - _onStartedTimer).TotalSeconds;
 
 				if (secondsLeft <= 30 && !_shown30SecLeft) {
 					_shown30SecLeft = true;
@@ -2226,7 +2226,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		{
 			if (MyPlayerIdentity == playerIdentity) {
 				// A respawn restores the local display to 3 hearts.
-				SetActiveHearts (3);
+				SetActiveHearts (Ship.SHIP_STARTING_HEARTS);
 			}
 
 			if (HasGameSessionEnded ()) {
@@ -2331,7 +2331,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			// Get cannons before stats have been updated
 			bool showAddExtraCannonText = false;
 			if (_myPlayerSessionInfo != null && MyPlayerObject != null && MyPlayerObject.Ship != null) {
-				showAddExtraCannonText = killerId == MyPlayerIdentity && lifeId == _myPlayerSessionInfo.LifeId && MyPlayerObject.Ship.ExtraCannons < 8;
+				showAddExtraCannonText = killerId == MyPlayerIdentity && lifeId == _myPlayerSessionInfo.LifeId && MyPlayerObject.Ship.ExtraCannons < Ship.SHIP_MAX_EXTRA_CANNONS;
 			}
 
 			// Reward with extra cannons
@@ -2579,7 +2579,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			// Get cannons before stats have been updated
 			bool showAddExtraCannonText = false;
 			if (_myPlayerSessionInfo != null && MyPlayerObject != null && MyPlayerObject.Ship != null) {
-				showAddExtraCannonText = killedMessage.KillerIdentity == MyPlayerIdentity && killedMessage.killerLifeId == _myPlayerSessionInfo.LifeId && MyPlayerObject.Ship.ExtraCannons < 8;
+				showAddExtraCannonText = killedMessage.KillerIdentity == MyPlayerIdentity && killedMessage.killerLifeId == _myPlayerSessionInfo.LifeId && MyPlayerObject.Ship.ExtraCannons < Ship.SHIP_MAX_EXTRA_CANNONS;
 			}
 
 			// Reward with extra cannons
