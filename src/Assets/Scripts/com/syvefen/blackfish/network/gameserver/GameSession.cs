@@ -144,7 +144,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
         private FinishedServerResponse _gameOverMessage;
 
         /* Predefined path variables */
-        private Transform[] _predefiendPathPoints;
+        private Transform[] _predefinedPathPoints;
         private GameObject _pathPoints;
 
         // Spawn Point
@@ -162,15 +162,15 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
         private DateTime _krakenSpawnTime = DateTime.MaxValue;
         private int _krakenSpawnNode = 1;
         private int _krakenDirection = 1;
-        private bool _haveSpawnedkrakenOnTime;
+        private bool _haveSpawnedKrakenOnTime;
 
-        // Meal Strom
+        // Maelstrom
         private GameObject _maelstrom;
         private DateTime _maelstromSpawnTime = DateTime.MaxValue;
-        private int _maelstormSpawnNode = 1;
+        private int _maelstromSpawnNode = 1;
         private bool _haveSpawnedMaelstromOnTime;
 
-        // Cloud Strom
+        // Cloud Storm
         private GameObject _cloudStorm;
         private DateTime _cloudStormSpawnTime = DateTime.MaxValue;
         private int _cloudStormSpawnNode = 1;
@@ -337,9 +337,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
 		public void LoadControllers(){
 			/* Load up the login controller */
-			GameObject _loadingGameObject = GameObject.Find("Canvas UI/Loading UI");
-			if (_loadingGameObject != null) {
-				_loadingGameController = _loadingGameObject.GetComponent<LoadingGameController>();
+			GameObject loadingGameObject = GameObject.Find("Canvas UI/Loading UI");
+			if (loadingGameObject != null) {
+				_loadingGameController = loadingGameObject.GetComponent<LoadingGameController>();
 			}
 
 			GameObject friendsGameObject = GameObject.Find("Canvas UI/Friends UI");
@@ -734,8 +734,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
             // Server time in seconds is the last received clock plus the local time since it
             // arrived. For example, a clock of 60000 ms received 2.5 s ago gives 62.5.
             float timeElapsedOnClient = (float)(DateTime.UtcNow - _serverClockTimeStamp).TotalSeconds;
-            float clockSyncedOnCLient = _serverClock / 1000f;
-            return clockSyncedOnCLient + timeElapsedOnClient;
+            float clockSyncedOnClient = _serverClock / 1000f;
+            return clockSyncedOnClient + timeElapsedOnClient;
         }
 
         /// <summary>
@@ -826,13 +826,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
 			// GetComponentsInChildren includes the parent transform at index 0, so the real path
 			// points are indices 1 to childCount. With 5 children the array holds 6 entries.
-			_predefiendPathPoints = _pathPoints.GetComponentsInChildren<Transform> ();
+			_predefinedPathPoints = _pathPoints.GetComponentsInChildren<Transform> ();
 
 			if (Application.isEditor) {
 				// Only for paths in editor
 				for (int i = 1; i < numberOfChildren; i++) {
-					Transform currentChild = _predefiendPathPoints [i];
-					Transform nextChild = _predefiendPathPoints [i + 1];
+					Transform currentChild = _predefinedPathPoints [i];
+					Transform nextChild = _predefinedPathPoints [i + 1];
 
 					Debug.DrawLine (currentChild.position, nextChild.position, Color.magenta, 10000);
 				}
@@ -979,7 +979,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
                 CheckIfGhostShouldSpawnShip();
                 CheckIfShouldSpawnCloudStorm();
                 CheckIfShouldSpawnKraken();
-                CheckIfShouldSpawnMaelstorm();
+                CheckIfShouldSpawnMaelstrom();
             }
 
             RemoveDailyChallengeGui();
@@ -1361,14 +1361,14 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
             networkingInterface.Data().IncrementNumberOfGamesPlayed();
 
             /* Handle Player scores */
-            JToken temp;
+            JToken resultsToken;
             // Results are read from the "r" entry. Each score is matched to a client by PlayerId
             // to fill in ship, prestige and hat. Scores with no matching client keep their
             // defaults.
-            _gameOverMessage.SessionTopResults.TryGetValue("r", out temp);
-            if (temp != null)
+            _gameOverMessage.SessionTopResults.TryGetValue("r", out resultsToken);
+            if (resultsToken != null)
             {
-                List<PlayerScore> playerScores = JsonConvert.DeserializeObject<List<PlayerScore>>(temp.ToString(Formatting.None));
+                List<PlayerScore> playerScores = JsonConvert.DeserializeObject<List<PlayerScore>>(resultsToken.ToString(Formatting.None));
 
                 // Fetch ship id
                 foreach (PlayerScore score in playerScores)
@@ -1708,16 +1708,16 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			_krakenSpawnTime = spawnTime;
 			_krakenSpawnNode = spawnNode;
 
-			_haveSpawnedkrakenOnTime = false;
+			_haveSpawnedKrakenOnTime = false;
 
 			_krakenDirection = direction;
 		}
 
-		// Send time to spawn maelstorm from server
+		// Send time to spawn maelstrom from server
 		public void SetMaelstromSpawnTime(DateTime spawnTime, int node)
 		{
 			_maelstromSpawnTime = spawnTime;
-			_maelstormSpawnNode = node;
+			_maelstromSpawnNode = node;
 
 			_haveSpawnedMaelstromOnTime = false;
 		}
@@ -1742,7 +1742,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				_haveSpawnedGhostShipOnTime = true;
 
 				_ghostShip = PoolObject.Singleton ().GetGhostShipPrefabAndActivate ();
-				_ghostShip.transform.position = _predefiendPathPoints [_ghostShipSpawnNode].position;
+				_ghostShip.transform.position = _predefinedPathPoints [_ghostShipSpawnNode].position;
 				_ghostShip.transform.rotation = Quaternion.identity;
 
 				TextMesh textMesh = _ghostShip.transform.Find ("Name").GetComponent<TextMesh> ();
@@ -1759,7 +1759,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 					SetAnnouncementText ("Ghost ship has arrived".ToUpper ());
 				}
 
-				ghostShipMovePath.Init (_ghostShipSpawnNode, _ghostShipDirection, 25000, _ghostShipSpawnTime, _predefiendPathPoints);
+				ghostShipMovePath.Init (_ghostShipSpawnNode, _ghostShipDirection, 25000, _ghostShipSpawnTime, _predefinedPathPoints);
 
                 SoundPlayer.Play("UI/GhostShipFanfare");
                 SoundPlayer.Play("Amb/Ghostship", _ghostShip);
@@ -1769,11 +1769,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		// Key scripted event, called in the update method
 		private void CheckIfShouldSpawnKraken()
 		{
-			if (DateTime.Compare(DateTime.UtcNow, _krakenSpawnTime) > 0 && !_haveSpawnedkrakenOnTime) {
-				_haveSpawnedkrakenOnTime = true;
+			if (DateTime.Compare(DateTime.UtcNow, _krakenSpawnTime) > 0 && !_haveSpawnedKrakenOnTime) {
+				_haveSpawnedKrakenOnTime = true;
 
 				_kraken = PoolObject.Singleton ().GetKrakenPrefabAndActivate ();
-				_kraken.transform.position = _predefiendPathPoints [_krakenSpawnNode].position;
+				_kraken.transform.position = _predefinedPathPoints [_krakenSpawnNode].position;
 				_kraken.transform.rotation = Quaternion.identity;
 
 				TextMesh textMesh = _kraken.transform.Find ("Name").GetComponent<TextMesh> ();
@@ -1788,7 +1788,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 					SetAnnouncementText ("Kraken has arrived".ToUpper ());
 				}
 
-				krakenMovePath.Init (_krakenSpawnNode, _krakenDirection, 25000, _krakenSpawnTime, _predefiendPathPoints);
+				krakenMovePath.Init (_krakenSpawnNode, _krakenDirection, 25000, _krakenSpawnTime, _predefinedPathPoints);
 
                 SoundPlayer.Play("UI/KrakenFanfare");
 				SoundPlayer.Play("Amb/Kraken", _kraken);
@@ -1796,13 +1796,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		}
 
 		// Key scripted event, called in the update method
-		private void CheckIfShouldSpawnMaelstorm()
+		private void CheckIfShouldSpawnMaelstrom()
 		{
 			if (DateTime.Compare(DateTime.UtcNow, _maelstromSpawnTime) > 0 && !_haveSpawnedMaelstromOnTime) {
 				_haveSpawnedMaelstromOnTime = true;
 
 				_maelstrom = PoolObject.Singleton ().GetMaelstromPrefabAndActivate ();
-				_maelstrom.transform.position = _predefiendPathPoints [_maelstormSpawnNode].position;
+				_maelstrom.transform.position = _predefinedPathPoints [_maelstromSpawnNode].position;
 
 				TextMesh textMesh = _maelstrom.transform.Find ("Name").GetComponent<TextMesh> ();
 				if (_playerSummonedEventId == 1) {
@@ -1829,7 +1829,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				_haveSpawnedCloudStormOnTime = true;
 
 				_cloudStorm = PoolObject.Singleton().GetStormPrefabAndActivate();
-				_cloudStorm.transform.position = _predefiendPathPoints [_cloudStormSpawnNode].position;
+				_cloudStorm.transform.position = _predefinedPathPoints [_cloudStormSpawnNode].position;
 				_cloudStorm.transform.rotation = Quaternion.identity;
 
 				TextMesh textMesh = _cloudStorm.transform.Find ("Name").GetComponent<TextMesh> ();
@@ -1843,7 +1843,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 					textMesh.gameObject.SetActive (false);
 				}
 
-				cloudStormMovePath.Init (_cloudStormSpawnNode, _cloudDirection, 25000, _cloudStormSpawnTime, _predefiendPathPoints);
+				cloudStormMovePath.Init (_cloudStormSpawnNode, _cloudDirection, 25000, _cloudStormSpawnTime, _predefinedPathPoints);
 				
                 SoundPlayer.Play("UI/ThunderstormFanfare");
 				SoundPlayer.Play("Amb/Thunderstorm", _cloudStorm);
@@ -2404,42 +2404,42 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
         /* Callbacks for runtime */
 
-        public void OtherPlayerStartedAiming(PlayerStartedAimingMessage shootMessage)
+        public void OtherPlayerStartedAiming(PlayerStartedAimingMessage aimingMessage)
         {
 			if (HasGameSessionEnded()) {
 				return;
 			}
 
-			NetworkedObject currentNetworkObject = _pooledNetworkObjects.getActiveObject(shootMessage.PlayerIdentity, true);
+			NetworkedObject currentNetworkObject = _pooledNetworkObjects.getActiveObject(aimingMessage.PlayerIdentity, true);
 			if (currentNetworkObject != null) {
 				currentNetworkObject.NetworkedShip.setIsAiming(true);
 				Ship ship = currentNetworkObject.NetworkedShip;
 
 				Vector3 newPosition = ship.transform.position;
-				newPosition.x = shootMessage.x;
+				newPosition.x = aimingMessage.x;
 				newPosition.y = 0;
 				// Positions from the network are flattened to y = 0 before use.
-				newPosition.z = shootMessage.z;
+				newPosition.z = aimingMessage.z;
 
 				ship.transform.position = newPosition;
 			}
         }
 
-        public void OtherPlayerStoppedAiming(PlayerStoppedAimingMessage shootMessage)
+        public void OtherPlayerStoppedAiming(PlayerStoppedAimingMessage aimingMessage)
         {
 			if (HasGameSessionEnded()) {
 				return;
 			}
 
-			NetworkedObject currentNetworkObject = _pooledNetworkObjects.getActiveObject(shootMessage.PlayerIdentity, true);
+			NetworkedObject currentNetworkObject = _pooledNetworkObjects.getActiveObject(aimingMessage.PlayerIdentity, true);
 			if (currentNetworkObject != null) {
 				currentNetworkObject.NetworkedShip.setIsAiming(false);
 				Ship ship = currentNetworkObject.NetworkedShip;
 
 				Vector3 newPosition = ship.transform.position;
-				newPosition.x = shootMessage.x;
+				newPosition.x = aimingMessage.x;
 				newPosition.y = 0;
-				newPosition.z = shootMessage.z;
+				newPosition.z = aimingMessage.z;
 
 				ship.transform.position = newPosition;
 			}
@@ -2835,15 +2835,15 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
         public void OnDailyChallengeCompleted(DailyChallengeCompletedMessage message)
         {
             AwardsConfig awardInfo = AwardsConfig.Singleton();
-            string questTxt = awardInfo.GetAwardDescription(message.dailyChallengeKey);
-            int intGoal = awardInfo.GetAwardGoal(message.dailyChallengeKey);
+            string description = awardInfo.GetAwardDescription(message.dailyChallengeKey);
+            int goal = awardInfo.GetAwardGoal(message.dailyChallengeKey);
 
             // Mark as done
             SocialServerInterface.Singleton().Data().SetDailyChallengeCompleted(message.dailyChallengeKey);
             _dailyChallengeShowTime = DateTime.UtcNow;
             _dailyChallengeCanvasGroup.alpha = 1f;
-            _dailyChallengeDescription.text = ("Completed: " + questTxt).ToUpper();
-            _dailyChallengeProgressText.text = intGoal + "/" + intGoal;
+            _dailyChallengeDescription.text = ("Completed: " + description).ToUpper();
+            _dailyChallengeProgressText.text = goal + "/" + goal;
             _dailyChallengeProgressImage.fillAmount = 1.0f;
         }
 
@@ -2922,7 +2922,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				Ship[] allShips = UnityEngine.Object.FindObjectsOfType<Ship> ();
 				float minDistanceFromShips = 20f;
 
-				float furtherMax = float.MaxValue;
+				float closestAllowedDist = float.MaxValue;
 				GameObject chosenOne = null;
 
 				for (int i = 0, igSz = _spawnPoints.Length; i < igSz; i++) {
@@ -2940,8 +2940,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 					}
 
 					// Select closest
-					if (shortestDist < furtherMax && shortestDist >= minDistanceFromShips) {
-						furtherMax = shortestDist;
+					if (shortestDist < closestAllowedDist && shortestDist >= minDistanceFromShips) {
+						closestAllowedDist = shortestDist;
 						chosenOne = spawnPoint;
 					}
 				}
@@ -2951,7 +2951,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 					toApplyTransform.transform.rotation = chosenOne.transform.rotation;
 				} else {
 
-					float closestMax = float.MinValue;
+					float farthestDist = float.MinValue;
 					for (int i = 0, igSz = _spawnPoints.Length; i < igSz; i++) {
 						GameObject spawnPoint = _spawnPoints [i];
 
@@ -2965,8 +2965,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 						}
 
 						// Select as far away as possible
-						if (shortestDist > closestMax) {
-							closestMax = shortestDist;
+						if (shortestDist > farthestDist) {
+							farthestDist = shortestDist;
 							chosenOne = spawnPoint;
 						}
 					}
