@@ -479,9 +479,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
                 return null;
             }
 
-            LeaguePrize returner = _leaguePromotionPrizesToShow[_leaguePromotionPrizesToShow.Count - 1];
+            LeaguePrize prize = _leaguePromotionPrizesToShow[_leaguePromotionPrizesToShow.Count - 1];
             _leaguePromotionPrizesToShow.RemoveAt(_leaguePromotionPrizesToShow.Count - 1);
-            return returner;
+            return prize;
         }
 
         /// <summary>
@@ -504,9 +504,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
                 // Scenes 1 and 2 both hold a "Canvas UI" object; in any other scene the event
                 // stays queued for a later call.
                 if (Application.loadedLevel == MenuScenes.MAIN_MENU) {
-                    parentCanvas = GameObject.Find("Canvas UI").transform;
+                    parentCanvas = GameObject.Find(MenuScenes.BASE_CANVAS_NAME).transform;
                 } else if (Application.loadedLevel == MenuScenes.GAME_SCENE) {
-                    parentCanvas = GameObject.Find("Canvas UI").transform;
+                    parentCanvas = GameObject.Find(MenuScenes.BASE_CANVAS_NAME).transform;
                 } else {
                     Debug.LogError("Could not display league promotion, in wrong scene: " + Application.loadedLevel);
                     return;
@@ -802,8 +802,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
             DailyChallengeData data = null;
             int key = 0;
 
-            DailyChallengeUIInfo returner = new DailyChallengeUIInfo();
-            returner.Progression = -1;
+            DailyChallengeUIInfo uiInfo = new DailyChallengeUIInfo();
+            uiInfo.Progression = -1;
 
             if (_dailyChallenges != null) {
                 foreach (int dailyChallengeKey in _dailyChallenges.Keys) {
@@ -821,12 +821,12 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
             }
 
             if (data != null) {
-                returner.Progression = data.Progression;
-                returner.Max = AwardsConfig.Singleton().GetAwardGoal(key);
-                returner.Description = AwardsConfig.Singleton().GetAwardDescription(key);
+                uiInfo.Progression = data.Progression;
+                uiInfo.Max = AwardsConfig.Singleton().GetAwardGoal(key);
+                uiInfo.Description = AwardsConfig.Singleton().GetAwardDescription(key);
             }
 
-            return returner;
+            return uiInfo;
         }
 
         public List<FriendData> GetFriends()
@@ -1029,8 +1029,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 
         public void AddNewGameInvite(string playerId, string serverAddress, int sessionId)
         {
-            FriendData friendStuff = GetFriendDataWithId(playerId);
-            if (friendStuff == null) {
+            FriendData friend = GetFriendDataWithId(playerId);
+            if (friend == null) {
                 Debug.LogError("Got game invite from not a friend! " + playerId);
                 return;
             }
@@ -1038,15 +1038,15 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
             // The invite list holds the friend's own FriendData, so the server and session written
             // here also show on that entry in the friend list.
             if (AddNewGameInviteIfNotDuplicate(playerId, serverAddress, sessionId)) {
-                friendStuff.FriendPlayServerAddress = serverAddress;
-                friendStuff.FriendPlaySessionId = sessionId;
-                _gameInvites.Add(friendStuff);
+                friend.FriendPlayServerAddress = serverAddress;
+                friend.FriendPlaySessionId = sessionId;
+                _gameInvites.Add(friend);
                 
 
                 ApplicationConfig.Singleton().unreadFriendNotificaions++;
 
                 if (OnNewGameInvite != null) {
-                    OnNewGameInvite(friendStuff);
+                    OnNewGameInvite(friend);
                 }
             }
         }
@@ -1152,18 +1152,18 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 
 	    public int NumberOfFriendsOnline()
 	    {
-	        int returner = 0;
+	        int onlineCount = 0;
             if (_friends != null && _friends.Count > 0) {
 	            for (int i = 0; i < _friends.Count; i++) {
                     FriendData friend = _friends[i];
                     // Every state other than Offline counts as online.
                     if (friend.OnlineState != PlayerState.Offline) {
-	                    returner++;
+	                    onlineCount++;
 	                }
 	            }
 	        }
 
-            return returner;
+            return onlineCount;
 	    }
 
         public bool OwnsAllPurchasableShips()

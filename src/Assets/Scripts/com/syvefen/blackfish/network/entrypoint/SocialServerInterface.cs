@@ -393,10 +393,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
         public void SendClaimDailyChallengeMessage()
         {
             // A key of 0 or less means no daily challenge is on offer, so no claim is sent.
-            int dailychallengeId = Data().GetDailyChallengeOfferKey();
+            int dailyChallengeId = Data().GetDailyChallengeOfferKey();
 
-            if (dailychallengeId > 0)
-                QueueStringToEntryPoint(SocialServerMessageCreator.CreateClaimDailyChallengeMessage(dailychallengeId));
+            if (dailyChallengeId > 0)
+                QueueStringToEntryPoint(SocialServerMessageCreator.CreateClaimDailyChallengeMessage(dailyChallengeId));
         }
 
         public void SendPlayerSearchMessage(string username, int usernameCode)

@@ -288,9 +288,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
                 {
                     GameObject.Find("Canvas/DailyChallengeContainer/BarContainer").GetComponent<CanvasGroup>().alpha = 0f;
                     GameObject.Find("Canvas/DailyChallengeContainer/Descrition Text Container/Text").GetComponent<Text>().text = text;
-                    GameObject uppdatebtn = GameObject.Find("Canvas/DailyChallengeContainer/ForceUptaeButton");
-                    uppdatebtn.GetComponent<CanvasGroup>().alpha = 1f;
-                    Button button = uppdatebtn.GetComponent<Button>();
+                    GameObject updateButtonObject = GameObject.Find("Canvas/DailyChallengeContainer/ForceUptaeButton");
+                    updateButtonObject.GetComponent<CanvasGroup>().alpha = 1f;
+                    Button button = updateButtonObject.GetComponent<Button>();
                     button.onClick.RemoveAllListeners();
                     button.onClick.AddListener(ShowAppStoreForceUpdate);
 
@@ -509,10 +509,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
                 if (Application.loadedLevel == MenuScenes.STOCK_SCENE)
                 {
 
-                    GameObject friendLobbyController = GameObject.Find("Canvas UI/FriendLobby UI");
-                    if (friendLobbyController != null)
+                    GameObject friendLobbyObject = GameObject.Find("Canvas UI/FriendLobby UI");
+                    if (friendLobbyObject != null)
                     {
-                        FriendLobbyController friendLobby = friendLobbyController.GetComponent<FriendLobbyController>();
+                        FriendLobbyController friendLobby = friendLobbyObject.GetComponent<FriendLobbyController>();
                         if (friendLobby != null && friendLobby.isInFriendLobby())
                         {
                             ApplicationConfig.Singleton().displayDisconnectedMessage = true;
@@ -717,10 +717,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
             ApplicationConfig config = ApplicationConfig.Singleton();
             if (Application.loadedLevel == MenuScenes.MAIN_MENU)
             {
-                GameObject mainMenuController = GameObject.Find("Main Menu Controller");
-                if (mainMenuController)
+                GameObject mainMenuObject = GameObject.Find("Main Menu Controller");
+                if (mainMenuObject)
                 {
-                    MainMenuController controller = mainMenuController.GetComponent<MainMenuController>();
+                    MainMenuController controller = mainMenuObject.GetComponent<MainMenuController>();
                     if (controller)
                     {
                         controller.UpdateFriendNotifications(config.unreadFriendNotificaions);
@@ -729,9 +729,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
             }
 
             // The dropdown is shown only in scenes that contain this canvas.
-            string name = "Canvas UI";
-
-            GameObject canvas = GameObject.Find(name);
+            GameObject canvas = GameObject.Find(MenuScenes.BASE_CANVAS_NAME);
             if (canvas)
             {
                 DropdownHelper.Singleton().ShowFriendRequest(friendRequestMessage.Friend.Username, canvas.transform);
@@ -766,10 +764,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
             // ignored, so it is neither stored nor shown again.
             if (Application.loadedLevel == MenuScenes.STOCK_SCENE)
             {
-                GameObject friendLobbyController = GameObject.Find("Canvas UI/FriendLobby UI");
-                if (friendLobbyController != null)
+                GameObject friendLobbyObject = GameObject.Find("Canvas UI/FriendLobby UI");
+                if (friendLobbyObject != null)
                 {
-                    FriendLobbyController friendLobby = friendLobbyController.GetComponent<FriendLobbyController>();
+                    FriendLobbyController friendLobby = friendLobbyObject.GetComponent<FriendLobbyController>();
                     if (friendLobby != null && friendLobby.isInFriendLobby() && ApplicationConfig.Singleton().FriendGameSessionId == gameInvite.SessionId)
                     {
                         Debug.Log("Already in session, return");
@@ -782,9 +780,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.entrypoint
 
             if (Application.loadedLevel == MenuScenes.MAIN_MENU)
             {
-                GameObject mainMenuController = GameObject.Find("Main Menu Controller");
-                MainMenuController mainController = mainMenuController.GetComponent<MainMenuController>();
-                mainController.UpdateFriendNotifications(ApplicationConfig.Singleton().unreadFriendNotificaions);
+                GameObject mainMenuObject = GameObject.Find("Main Menu Controller");
+                MainMenuController mainMenuController = mainMenuObject.GetComponent<MainMenuController>();
+                mainMenuController.UpdateFriendNotifications(ApplicationConfig.Singleton().unreadFriendNotificaions);
             }
 
             // Stored invites are still added on the loading screen, but the dropdown is not shown
