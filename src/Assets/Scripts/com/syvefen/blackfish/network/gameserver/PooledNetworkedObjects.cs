@@ -16,14 +16,14 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
 		public NetworkedObject getActiveObject(int id, bool logWarningIfNoPlayerFound)
 		{
-			NetworkedObject networkdObject = null;
+			NetworkedObject networkedObject = null;
 
-			_idMap.TryGetValue(id, out networkdObject);
-			if(networkdObject == null && logWarningIfNoPlayerFound)
+			_idMap.TryGetValue(id, out networkedObject);
+			if(networkedObject == null && logWarningIfNoPlayerFound)
 			{
 				Debug.LogWarning("Could not find object " + id + " among " + _idMap.Count + " objects in map");
 			}
-			return networkdObject;
+			return networkedObject;
 		}
 
 		private bool alreadyContainsId(int id)
@@ -79,13 +79,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		/// </summary>
 		public void releaseObject(int id)
 		{
-			NetworkedObject gameObject = getActiveObject(id, true);
-			if(gameObject != null)
+			NetworkedObject networkedObject = getActiveObject(id, true);
+			if(networkedObject != null)
 			{
-				_takenObjects.Remove(gameObject);
-				_readyObjects.Add(gameObject);
+				_takenObjects.Remove(networkedObject);
+				_readyObjects.Add(networkedObject);
 				_idMap.Remove(id);
-				gameObject.gameObject.SetActive(false);
+				networkedObject.gameObject.SetActive(false);
 			}
 		}
 
