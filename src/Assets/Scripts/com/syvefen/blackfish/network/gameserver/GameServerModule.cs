@@ -521,8 +521,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		{
 			SocialServerInterface socialServer = SocialServerInterface.Singleton();
 			string playerId = socialServer.GetPlayerId();
-			SocialServerInterface socialServerInterface = SocialServerInterface.Singleton();
-			int gameMode = socialServerInterface.TargetGameType;
+			int gameMode = socialServer.TargetGameType;
 			long gameSessionId = -1;
 			if (gameMode == 4)
 			{

@@ -910,7 +910,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
             _dailyChallengeDescription.text = description.ToUpper();
             _dailyChallengeProgressText.text = progression + "/" + goal;
             // The fill is a fraction of the goal. 3 of 5 fills the bar to 0.6.
-            _dailyChallengeProgressImage.fillAmount = ((float) (progression)) / ((float) (goal));
+            _dailyChallengeProgressImage.fillAmount = (float)progression / goal;
         }
 
         private void RemoveDailyChallengeGui()
