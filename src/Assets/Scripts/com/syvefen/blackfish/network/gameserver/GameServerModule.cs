@@ -924,7 +924,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				string remotePlayerId = null;
 				if (userName != null)
 				{
-					remotePlayerId = _currentGameSession.GetClientForUsername(userName);
+					remotePlayerId = _currentGameSession.GetPlayerIdForUsername(userName);
 				}
 
 				ChatController chatController = chatCanvasObject.GetComponent<ChatController>();

@@ -489,7 +489,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			return null;
 		}
 
-		public string GetClientForUsername(string username) {
+		public string GetPlayerIdForUsername(string username) {
 			if (_allClientsInGame == null) {
 				return null;
 			}
