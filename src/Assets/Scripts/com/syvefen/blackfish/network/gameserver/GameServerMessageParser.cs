@@ -659,18 +659,18 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
             string stripped = json.Substring(1,json.Length - 2);
             string[] splitMessage = stripped.Split(',');
 
-            int messageIdint;
+            int rawMessageId;
             // The id can arrive either quoted or bare, and both forms give the same number.
             if (splitMessage[0].StartsWith("\"")) {
-                messageIdint = int.Parse(splitMessage[0].Substring(1, splitMessage[0].Length - 2));
+                rawMessageId = int.Parse(splitMessage[0].Substring(1, splitMessage[0].Length - 2));
             }
             else {
-                messageIdint = int.Parse(splitMessage[0]);
+                rawMessageId = int.Parse(splitMessage[0]);
             }
             // The cast always succeeds, even for numbers that are not defined in
             // GameServerMessageId. Those ids then fall to the "no registered Message Class"
             // branch.
-            GameServerMessageId messageId = (GameServerMessageId)messageIdint;
+            GameServerMessageId messageId = (GameServerMessageId)rawMessageId;
             // After the server has closed the connection, every message except the allowed ids is
             // dropped here, before any parsing.
             if (serverHasClosedConnection && !AllowParsingWhenServerClosedConnection.Contains(messageId)) {
@@ -686,11 +686,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver {
 
                 // The message is parsed even if no handler is registered, so a malformed payload
                 // still throws here.
-                Action<GameServerMessage> functionToCall = GetMessageEvent(messageIdint);
+                Action<GameServerMessage> functionToCall = GetMessageEvent(rawMessageId);
                 if (functionToCall != null)
                     functionToCall(parsed);
                 else
-                    Debug.LogWarning("No registered event for message type: " + messageIdint + ", msg: " + json);
+                    Debug.LogWarning("No registered event for message type: " + rawMessageId + ", msg: " + json);
             }
             else {
                 Debug.LogWarning("No registered Message Class for " + messageId + ": " + json);

@@ -531,7 +531,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			this._gameServerSocket.SendData(handshakeMessage + '\n');
 		}
 
-		private void OnReceiveHeartbeat(GameServerMessage challengeMessage)
+		private void OnReceiveHeartbeat(GameServerMessage heartbeatMessage)
 		{
 			// nothing
 		}
@@ -540,9 +540,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		/// Stores the current server address together with the new session id, so the friend game
 		/// can be found again later.
 		/// </summary>
-		private void OnReceivedCustomGameSessionId(GameServerMessage challengeMessage) 
+		private void OnReceivedCustomGameSessionId(GameServerMessage gameServerMessage) 
 		{
-			CustomGameSessionIdMessage customGameSessionMessage = (CustomGameSessionIdMessage)challengeMessage;
+			CustomGameSessionIdMessage customGameSessionMessage = (CustomGameSessionIdMessage)gameServerMessage;
 			SocialServerInterface socialServerInterface = SocialServerInterface.Singleton();
 			ApplicationConfig.Singleton().FriendGameServerAdress = socialServerInterface.TargetGameServerAddress;
 			ApplicationConfig.Singleton().FriendGameSessionId = customGameSessionMessage.sessionId;

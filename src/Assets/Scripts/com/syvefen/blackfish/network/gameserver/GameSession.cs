@@ -2065,8 +2065,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 			int textSize = 24;
 			Color initialColor = Color.white;
 
-			bool amIFriend = SocialServerInterface.Singleton().Data().IsAlreadyFriendWith(client.PlayerId);
-			if (amIFriend) {
+			bool isFriend = SocialServerInterface.Singleton().Data().IsAlreadyFriendWith(client.PlayerId);
+			if (isFriend) {
 				textSize = 28;
 				initialColor = Color.red;
 			}
