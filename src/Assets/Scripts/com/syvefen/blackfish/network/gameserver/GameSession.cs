@@ -976,7 +976,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 
             /* Still in game of some sort */
             if (!HasGameSessionEnded()) {
-                CheckIfGhostShouldSpawnShip();
+                CheckIfShouldSpawnGhostShip();
                 CheckIfShouldSpawnCloudStorm();
                 CheckIfShouldSpawnKraken();
                 CheckIfShouldSpawnMaelstrom();
@@ -1734,7 +1734,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 		}
 
 		// Pirate ship scripted event
-		private void CheckIfGhostShouldSpawnShip()
+		private void CheckIfShouldSpawnGhostShip()
 		{
 			// Each event spawns once per scheduled time. The flag is reset only when a new spawn
 			// time arrives.
@@ -2890,20 +2890,20 @@ namespace Assets.Scripts.com.syvefen.blackfish.network.gameserver
 				return;
 			}
 
-			int myPos = -1;
+			int startSlot = -1;
 
 			for (int w = 0; w < _shuffledStartingPositions.Count; w++) {
 				Client currClient = _shuffledStartingPositions [w];
 
 				if (currClient.Id == id) {
-					myPos = w;
+					startSlot = w;
 					break;
 				}
 			}
 
-			if (myPos >= 0 && myPos < _spawnPoints.Length) {
-				toApplyTransform.transform.position = _spawnPoints[myPos].transform.position;
-				toApplyTransform.transform.rotation = _spawnPoints[myPos].transform.rotation;
+			if (startSlot >= 0 && startSlot < _spawnPoints.Length) {
+				toApplyTransform.transform.position = _spawnPoints[startSlot].transform.position;
+				toApplyTransform.transform.rotation = _spawnPoints[startSlot].transform.rotation;
 			} else {
                 toApplyTransform.transform.position = Vector3.zero;
                 toApplyTransform.transform.rotation = Quaternion.identity;
