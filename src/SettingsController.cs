@@ -523,7 +523,7 @@ public class SettingsController : MonoBehaviour
 
         ApplicationConfig.Singleton().CreateNewUser = true;
         // Loads the scene at build index 1 after all session state is cleared.
-        Application.LoadLevel(1);
+        Application.LoadLevel(MenuScenes.MAIN_MENU);
     }
 	// ----------------------------------- Username ---------------
 	

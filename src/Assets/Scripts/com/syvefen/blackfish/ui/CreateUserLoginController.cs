@@ -265,7 +265,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui {
 				Debug.Log("Got device login data");
 				// The account prompt is only shown while scene index 1 is loaded; in any other
 				// scene a known device gets no prompt and is not logged in here.
-				if(Application.loadedLevel == 1) {
+				if(Application.loadedLevel == MenuScenes.MAIN_MENU) {
 					CustomOverlay.ShowWithTextAndActionAndNoChoice(
 						"Account found","Login as " + response.Username + "?",
 						GameObject.Find("Canvas UI").transform,
@@ -339,7 +339,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui {
 					// An alpha other than 1 means the create panel is hidden, i.e. this was the
 					// automatic first-time registration, so the player has no feedback text to
 					// see; the overlay offers a retry instead.
-					if(_createUserPanel.alpha != 1.0f && Application.loadedLevel == 1) {
+					if(_createUserPanel.alpha != 1.0f && Application.loadedLevel == MenuScenes.MAIN_MENU) {
 						CustomOverlay.ShowWithTextAndAction(
 							"No connection","Please check your network connection and try again",
 							GameObject.Find("Canvas UI").transform,

@@ -65,7 +65,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
         {
             // The panel only reacts in the scene with build index 1. Calls from any other scene do
             // nothing.
-            if (Application.loadedLevel != 1)
+            if (Application.loadedLevel != MenuScenes.MAIN_MENU)
             {
                 return;
             }

@@ -4,6 +4,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
     using UnityEngine;
     using UnityEngine.UI;
     using Assets.Scripts.com.syvefen.blackfish.config;
+    using Assets.Scripts.com.syvefen.blackfish.network.entrypoint;
     using Assets.Scripts.com.syvefen.blackfish.network.gameserver;
     using System.Collections.Generic;
 
@@ -115,7 +116,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                                     config.autoJoinGameServerAtMainMenuLoad = false;
                                     config.StartGameOnboarding = false;
                                     config.StartPostLobbyOnboarding = false;
-                                    Application.LoadLevel(1);
+                                    Application.LoadLevel(MenuScenes.MAIN_MENU);
                                 }
                             );
                         }

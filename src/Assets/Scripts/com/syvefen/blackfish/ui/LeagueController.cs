@@ -1134,7 +1134,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
         private void HidePlayOneGameToBePlaced()
         {
             // Application.loadedLevel is the legacy scene-index API.
-            if (Application.loadedLevel != 1)
+            if (Application.loadedLevel != MenuScenes.MAIN_MENU)
             {
                 return;
             }

@@ -786,7 +786,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 			}
 			// Onboarding ends here. Level 1 is loaded with the flags set above.
 			ApplicationConfig.Singleton().StartPostLobbyOnboarding = false;
-			Application.LoadLevel(1);
+			Application.LoadLevel(MenuScenes.MAIN_MENU);
 		}
 	}
 }

@@ -132,7 +132,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                     appConfig.ShownFriendsOnlineDropdown = true;
 
                     int numberOfFriendsOnline = SocialServerInterface.Singleton().Data().NumberOfFriendsOnline();
-                    if (Application.loadedLevel == 1 && numberOfFriendsOnline > 0)
+                    if (Application.loadedLevel == MenuScenes.MAIN_MENU && numberOfFriendsOnline > 0)
                     {
                         DropdownHelper.Singleton().ShowFriendsOnline(numberOfFriendsOnline, GameObject.Find("Canvas UI").transform);
                     }
@@ -229,7 +229,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             // Each notice flag is cleared before its overlay is shown. Without that, ShowMainMenu,
             // which calls this method again, would show the same notice every time the user
             // returns.
-            if (Application.loadedLevel == 1 && config.showWasKickedFromFriendGameAtMainMenuLoad)
+            if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.showWasKickedFromFriendGameAtMainMenuLoad)
             {
                 config.showWasKickedFromFriendGameAtMainMenuLoad = false;
 
@@ -237,7 +237,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 CustomOverlay.ShowWithText("KICKED", "You were kicked from this game", GameObject.Find("Canvas UI").transform);
             }
-            else if (Application.loadedLevel == 1 && config.displayDisconnectedMessage)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.displayDisconnectedMessage)
             {
                 config.displayDisconnectedMessage = false;
 
@@ -245,13 +245,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 CustomOverlay.ShowWithText("DISCONNECTED", "Lost connection with Server", GameObject.Find("Canvas UI").transform);
             }
-            else if (Application.loadedLevel == 1 && config.autoOpenFriendsMenuAtMainMenuLoad)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.autoOpenFriendsMenuAtMainMenuLoad)
             {
                 config.autoOpenFriendsMenuAtMainMenuLoad = false;
 
                 ShowFriendsMenu();
             }
-            else if (Application.loadedLevel == 1 && config.showHostLeftAtMainMenuLoad)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.showHostLeftAtMainMenuLoad)
             {
                 config.showHostLeftAtMainMenuLoad = false;
 
@@ -259,7 +259,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 CustomOverlay.ShowWithText("HOST LEFT", "Party Host left the game", GameObject.Find("Canvas UI").transform);
             }
-            else if (Application.loadedLevel == 1 && config.suspendDisconnectedMessage)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.suspendDisconnectedMessage)
             {
                 config.suspendDisconnectedMessage = false;
 
@@ -271,7 +271,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                                             GameObject.Find("Canvas UI").transform
                                             );
             }
-            else if (Application.loadedLevel == 1 && config.showGameIsFullAtMainMenuLoad)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.showGameIsFullAtMainMenuLoad)
             {
                 config.showGameIsFullAtMainMenuLoad = false;
 
@@ -279,7 +279,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 CustomOverlay.ShowWithText("PARTY FULL", "Party is full, max 4 players per party", GameObject.Find("Canvas UI").transform);
             }
-            else if (Application.loadedLevel == 1 && config.showGameAlreadyStartedAtMainMenuLoad)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.showGameAlreadyStartedAtMainMenuLoad)
             {
                 config.showGameAlreadyStartedAtMainMenuLoad = false;
 
@@ -287,7 +287,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 CustomOverlay.ShowWithText("GAME STARTED", "The Party has already started the game", GameObject.Find("Canvas UI").transform);
             }
-            else if (Application.loadedLevel == 1 && config.showGameUnavailableAtMainMenuLoad)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.showGameUnavailableAtMainMenuLoad)
             {
                 config.showGameUnavailableAtMainMenuLoad = false;
 
@@ -295,7 +295,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 CustomOverlay.ShowWithText("UNAVAILABLE", "The Party was unavailable, please try again", GameObject.Find("Canvas UI").transform);
             }
-            else if (Application.loadedLevel == 1 && config.autoFriendPlayMenuAsGuestAtMainMenuLoad)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.autoFriendPlayMenuAsGuestAtMainMenuLoad)
             {
                 // If the inviter is unknown or offline, both invite flags are cleared and the
                 // method returns. That return also skips the ForceStart checks below.
@@ -316,7 +316,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 ShowFriendLobbyAsGuest();
             }
-            else if (Application.loadedLevel == 1 && config.showFriendPlayHostMenuAtMainMenuLoad)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.showFriendPlayHostMenuAtMainMenuLoad)
             {
                 ShowFriendLobbyAsHost();
 
@@ -338,7 +338,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                     }
                 }
             }
-            else if (Application.loadedLevel == 1 && config.autoJoinGameServerAtMainMenuLoad)
+            else if (Application.loadedLevel == MenuScenes.MAIN_MENU && config.autoJoinGameServerAtMainMenuLoad)
             {
                 config.autoJoinGameServerAtMainMenuLoad = false;
 
@@ -359,7 +359,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             if (ApplicationConfig.Singleton().ForceStartGameOnboarding)
             {
                 ApplicationConfig.Singleton().StartGameOnboarding = true;
-                Application.LoadLevel(2);
+                Application.LoadLevel(MenuScenes.ONBOARDING_GAME);
             }
             else if (ApplicationConfig.Singleton().ForceStartGame)
             {
@@ -367,7 +367,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             }
             else if (ApplicationConfig.Singleton().ForceStartPostLobby || ApplicationConfig.Singleton().ForceLottery)
             {
-                Application.LoadLevel(2);
+                Application.LoadLevel(MenuScenes.GAME_SCENE);
             }
 
         }

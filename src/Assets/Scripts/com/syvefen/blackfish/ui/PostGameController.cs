@@ -1569,7 +1569,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             }
             // Onboarding ends whenever the player leaves this screen.
             applicationConfig.StartPostLobbyOnboarding = false;
-            Application.LoadLevel(1);
+            Application.LoadLevel(MenuScenes.MAIN_MENU);
         }
 
         public void PressForwardButton()
@@ -1623,7 +1623,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             }
             StopCoroutine("AnimateOffers");
             applicationConfig.StartPostLobbyOnboarding = false;
-            Application.LoadLevel(1);
+            Application.LoadLevel(MenuScenes.MAIN_MENU);
             
         }
 
