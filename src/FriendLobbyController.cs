@@ -183,7 +183,7 @@ public class FriendLobbyController : MonoBehaviour
             FriendsController friendsController = friendsUi.GetComponent<FriendsController>();
             if (friendsController != null)
             {
-                friendsController.GameServerConnectionIsUp = svrIf.TargetGameType == 3 && gameServerModule.IsConnected();
+                friendsController.GameServerConnectionIsUp = svrIf.TargetGameType == GameTypes.CUSTOM && gameServerModule.IsConnected();
             }
         }
         Debug.Log("Client list size as we generate lobby scene: " + gameServerModule.GetHumanClients().Count);
@@ -315,9 +315,9 @@ public class FriendLobbyController : MonoBehaviour
         // the music switches, we're enforcing switch (and button press)
         // for entire room here
         GameServerModule _gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
-        // Message 29 asks the server to start the game for everyone in the room. The switch must
-        // not be local only.
-        _gameServerModule.SendStringToGameServer(GameServerMessageCreator.CreateBaseMessage(29)); // Host requests everyone start fiend game
+        // CustomGameReady asks the server to start the game for everyone in the room. The switch
+        // must not be local only.
+        _gameServerModule.SendStringToGameServer(GameServerMessageCreator.CreateBaseMessage((int)GameServerMessageId.CustomGameReady)); // Host requests everyone start fiend game
 
         GameObject.Find("Main Menu Controller").GetComponent<MainMenuController>().MoveToLoadingGame();
     }

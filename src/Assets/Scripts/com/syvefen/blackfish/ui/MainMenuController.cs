@@ -320,7 +320,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             {
                 ShowFriendLobbyAsHost();
 
-                if (SocialServerInterface.Singleton().TargetGameType == 3)
+                if (SocialServerInterface.Singleton().TargetGameType == GameTypes.CUSTOM)
                 {
                     GameObject gameServerModuleGameObject = GameObject.Find("Shared Modules/Game Server Module");
                     if (gameServerModuleGameObject != null)
@@ -333,7 +333,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                             {
                                 gameSession.ResetClientLists();
                             }
-                            gameServerModule.SendStringToGameServer(GameServerMessageCreator.CreateBaseMessage(67));
+                            gameServerModule.SendStringToGameServer(GameServerMessageCreator.CreateBaseMessage((int)GameServerMessageId.AdministratorRejoin));
                         }
                     }
                 }
