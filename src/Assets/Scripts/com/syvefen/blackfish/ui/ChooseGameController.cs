@@ -18,13 +18,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
         }
 
         /// <summary>
-        /// Flags the friend-host menu for the next main menu load, requests a quick game with
-        /// argument 10, then returns to the main menu and opens the friends overlay.
+        /// Flags the friend-host menu for the next main menu load, requests a custom game, then
+        /// returns to the main menu and opens the friends overlay.
         /// </summary>
         public void PressFriendGame()
         {
             ApplicationConfig.Singleton().showFriendPlayHostMenuAtMainMenuLoad = true;
-            SocialServerInterface.Singleton().QueueStringToEntryPoint(new GetQuickGameRequest(10).Serialize());
+            SocialServerInterface.Singleton().QueueStringToEntryPoint(new GetQuickGameRequest((int)SocialServerMessageId.RequestCustomGame).Serialize());
             GameObject.Find("Main Menu Controller").GetComponent<MainMenuController>().ShowMainMenu();
             GameObject.Find("Canvas UI/FriendLobby UI").GetComponent<FriendLobbyController>().ShowFriendsOverlayAfterEntry();
         }

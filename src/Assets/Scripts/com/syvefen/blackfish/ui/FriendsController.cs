@@ -271,13 +271,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 else
                 {
                     // This player is neither guest nor host yet, so they become host. The queue is
-                    // reset so it holds only this friend, a quick game request with argument 10 is
-                    // queued, and the main menu is shown. The invite goes out once the connection
+                    // reset so it holds only this friend, a custom game request is queued, and the
+                    // main menu is shown. The invite goes out once the connection
                     // is reported live.
                     ApplicationConfig.Singleton().showFriendPlayHostMenuAtMainMenuLoad = true;
                     _playersToInviteToGame.Clear();
                     _playersToInviteToGame.Add(entryData.PlayerId);
-                    SocialServerInterface.Singleton().QueueStringToEntryPoint(new GetQuickGameRequest(10).Serialize());
+                    SocialServerInterface.Singleton().QueueStringToEntryPoint(new GetQuickGameRequest((int)SocialServerMessageId.RequestCustomGame).Serialize());
                     GameObject.Find("Main Menu Controller").GetComponent<MainMenuController>().ShowMainMenu();
                     inviteButton.transform.Find("Icon").GetComponent<Image>().sprite = _checkIcon;
                 }
@@ -876,7 +876,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                                 ApplicationConfig.Singleton().showFriendPlayHostMenuAtMainMenuLoad = true;
                                 _playersToInviteToGame.Clear();
                                 _playersToInviteToGame.Add(friend.PlayerId);
-                                SocialServerInterface.Singleton().QueueStringToEntryPoint(new GetQuickGameRequest(10).Serialize());
+                                SocialServerInterface.Singleton().QueueStringToEntryPoint(new GetQuickGameRequest((int)SocialServerMessageId.RequestCustomGame).Serialize());
                                 GameObject.Find("Main Menu Controller").GetComponent<MainMenuController>().ShowMainMenu();
                                 friendButton.transform.Find("Icon").GetComponent<Image>().sprite = _checkIcon;
                             }
