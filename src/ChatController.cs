@@ -124,7 +124,7 @@ public class ChatController : MonoBehaviour
     /// </summary>
     private void AddNewMessageEntry(string message, ChatMessageType type)
     {
-        GameObject messageEntryObject = (GameObject)Instantiate(_chatMessagePrefab);
+        GameObject messageEntryObject = Instantiate(_chatMessagePrefab);
         Text messageEntryTextComponent = messageEntryObject.GetComponent<Text>();
         messageEntryTextComponent.text = message;
         SetTextComponentColor(messageEntryTextComponent, type);
@@ -134,7 +134,7 @@ public class ChatController : MonoBehaviour
 
     private void AddNewNameEntry(string playerName)
     {
-        GameObject nameEntryObject = (GameObject)Instantiate(_chatNamePrefab);
+        GameObject nameEntryObject = Instantiate(_chatNamePrefab);
         nameEntryObject.GetComponent<Text>().text = playerName;
         SetNameEntryColor(nameEntryObject.GetComponent<Text>());
 

@@ -281,7 +281,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui {
 			// Resetting to MinValue lifts the throttle at once, so a failed login can be retried
 			// without waiting the full 8 seconds.
 			_sentLoginRequestToServer = System.DateTime.MinValue;
-			if(message.ErrorCode != 0) {
+			if(message.ErrorCode != ErrorCodes.SUCCESS) {
 				loginFeedbackText.text = "Wrong email or password".ToUpper();
 			}
 			else {
@@ -303,7 +303,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui {
 			showCreateUserTimeout = false;
 			// Same as login: any reply, success or error, reopens the create button right away.
 			_sentCreateUserToServer = System.DateTime.MinValue;
-			if(message.ErrorCode != 0) {
+			if(message.ErrorCode != ErrorCodes.SUCCESS) {
 				createUserFeedbackText.text = "Invalid username".ToUpper();
 			}
 			else {

@@ -175,7 +175,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 }
             }
 
-            GameObject onboardingArrowGo = (GameObject) Instantiate(Resources.Load<GameObject>("Prefabs/UI/Onboarding/OnboardingArrow"));
+            GameObject onboardingArrowGo = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Onboarding/OnboardingArrow"));
             onboardingArrowGo.transform.SetParent(_ingameUIObject.transform);
             onboardingArrowGo.transform.localPosition = Vector3.zero;
             onboardingArrowGo.transform.localScale = Vector3.one;
@@ -742,7 +742,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
         private void CreateAimHelper()
         {
-            aimHelper = (GameObject) Instantiate(Resources.Load<GameObject>("Prefabs/UI/Ingame/ShootOnBoard"));
+            aimHelper = Instantiate(Resources.Load<GameObject>("Prefabs/UI/Ingame/ShootOnBoard"));
             aimHelper.transform.position =
                 MyPlayerObject.GetComponent<Ship>().transform.position + new Vector3(-3, -1, 0);
         }

@@ -779,7 +779,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                     return;
                 }
                 // instantiate 
-                var animObject = (GameObject) Instantiate(_trophyFromGameGameObject);
+                var animObject = Instantiate(_trophyFromGameGameObject);
                 _spawnedTrophies.Add(animObject);
                 animObject.transform.SetParent(_postLobbyUi, false);
 
@@ -815,7 +815,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                     return;
                 }
                 // instantiate 
-                var animObject = (GameObject) Instantiate(_trophyFromPositionGameObject);
+                var animObject = Instantiate(_trophyFromPositionGameObject);
                 _spawnedTrophies.Add(animObject);
                 animObject.transform.SetParent(_postLobbyUi, false);
 
@@ -1027,7 +1027,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             for (var i = 0; i < _players.Count; i++)
             {
                 var player = _players[i];
-                var player1 = (GameObject) Instantiate(_previewShipPrefab);
+                var player1 = Instantiate(_previewShipPrefab);
                 _playerObjects.Add(player1);
                 player1.transform.SetParent(_shipList.transform);
 
@@ -1642,17 +1642,17 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
         {
             _sentUsernameToServer = DateTime.MinValue;
             _showUsernameTimeout = false;
-            if (message.ErrorCode != 0)
+            if (message.ErrorCode != ServerError.SUCCESS)
             {
-                if (message.ErrorCode == (int) ServerError.NotEnoughGems)
+                if (message.ErrorCode == ServerError.NotEnoughGems)
                 {
                     _usernameInfoFeedbackText.text = Localization.Singleton().GetTextOnKey("CANTAFFORDNAME");
                 }
-                else if (message.ErrorCode == (int) ServerError.ThisIsNotANewUsername)
+                else if (message.ErrorCode == ServerError.ThisIsNotANewUsername)
                 {
                     _usernameInfoFeedbackText.text = Localization.Singleton().GetTextOnKey("NOTANEWNAME");
                 }
-                else if (message.ErrorCode == (int)ServerError.UsernameBanned)
+                else if (message.ErrorCode == ServerError.UsernameBanned)
                 {
                     _usernameInfoFeedbackText.text = Localization.Singleton().GetTextOnKey("NEWNAMEBANNED");
                 }
