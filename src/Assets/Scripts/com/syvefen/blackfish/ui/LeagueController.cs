@@ -275,12 +275,12 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
             var storeConfig = StoreConfig.Singleton();
             // The badge index runs the other way from tier naming: 0 is Elite and 5 is Wood.
-            _leagueBadgeWood = storeConfig.GetLeagueBadgeSprite(5);
-            _leagueBadgeBronze = storeConfig.GetLeagueBadgeSprite(4);
-            _leagueBadgeSilver = storeConfig.GetLeagueBadgeSprite(3);
-            _leagueBadgeGold = storeConfig.GetLeagueBadgeSprite(2);
-            _leagueBadgeDiamond = storeConfig.GetLeagueBadgeSprite(1);
-            _leagueBadgeElite = storeConfig.GetLeagueBadgeSprite(0);
+            _leagueBadgeWood = storeConfig.GetLeagueBadgeSprite((int)League.Wood);
+            _leagueBadgeBronze = storeConfig.GetLeagueBadgeSprite((int)League.Bronze);
+            _leagueBadgeSilver = storeConfig.GetLeagueBadgeSprite((int)League.Silver);
+            _leagueBadgeGold = storeConfig.GetLeagueBadgeSprite((int)League.Gold);
+            _leagueBadgeDiamond = storeConfig.GetLeagueBadgeSprite((int)League.Diamond);
+            _leagueBadgeElite = storeConfig.GetLeagueBadgeSprite((int)League.Elite);
             _coinSprite = Resources.Load<Sprite>("Images/UI/Common/icn_coins");
             _shipSprite = Resources.Load<Sprite>("Images/UI/Shop/icn_ships");
         }

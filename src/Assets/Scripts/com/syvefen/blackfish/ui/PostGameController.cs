@@ -1207,12 +1207,12 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 }
                 
                 // Shows at most one pending league event per armed check. The bar is hidden for
-                // league 0 and for Diamond.
+                // Elite and for Diamond.
                 if (_checkIfHasPromotionToShow && data != null && data.HasLeagueEventToShow())
                 {
                     data.ShowLeagueEvent();
                     League newLeague = data.GetMyLeagueState().League;
-                    if ((int)newLeague == 0 || newLeague == League.Diamond)
+                    if (newLeague == League.Elite || newLeague == League.Diamond)
                     {
                         _barFill.enabled = false;
                         _barGrey.enabled = false;
