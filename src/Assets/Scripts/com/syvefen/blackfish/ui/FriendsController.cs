@@ -232,9 +232,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             SetGameConnectionLive();
             // Every queued id gets the current server address and session id. The queue is then
             // emptied so nobody is invited twice.
-            foreach (string p in _playersToInviteToGame)
+            foreach (string playerId in _playersToInviteToGame)
             {
-                SocialServerInterface.Singleton().SendGameInviteMessage(p, ApplicationConfig.Singleton().FriendGameServerAdress, ApplicationConfig.Singleton().FriendGameSessionId);
+                SocialServerInterface.Singleton().SendGameInviteMessage(playerId, ApplicationConfig.Singleton().FriendGameServerAdress, ApplicationConfig.Singleton().FriendGameSessionId);
             }
             _playersToInviteToGame.Clear();
         }
@@ -432,9 +432,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             SortAndSetTransformParent();
         }
 
-        private void CreateFriendListElementAndAdd(List<FriendData> searchResults)
+        private void CreateFriendListElementAndAdd(List<FriendData> friends)
         {
-            if (searchResults == null || searchResults.Count <= 0)
+            if (friends == null || friends.Count <= 0)
             {
                 return;
             }
@@ -442,24 +442,24 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             {
                 return;
             }
-            foreach (var searchResult in searchResults)
+            foreach (var friend in friends)
             {
-                searchResult.friendListEntryObject = CreateFriendEntry(searchResult);
-                if (searchResult.OnlineState == PlayerState.Offline)
+                friend.friendListEntryObject = CreateFriendEntry(friend);
+                if (friend.OnlineState == PlayerState.Offline)
                 {
-                    _offlineFriendsList.Add(searchResult.friendListEntryObject);   
+                    _offlineFriendsList.Add(friend.friendListEntryObject);   
                 }
                 else
                 {
-                    _onlineFriendsList.Add(searchResult.friendListEntryObject);
+                    _onlineFriendsList.Add(friend.friendListEntryObject);
                 }
-                SetFriendOnlineIcon(searchResult);
+                SetFriendOnlineIcon(friend);
             }
         }
 
-        private void CreateFriendRequestListElementAndAdd(List<FriendData> searchResults)
+        private void CreateFriendRequestListElementAndAdd(List<FriendData> friendRequests)
         {
-            if (searchResults == null || searchResults.Count <= 0)
+            if (friendRequests == null || friendRequests.Count <= 0)
             {
                 return;
             }
@@ -467,10 +467,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             {
                 return;
             }
-            foreach (var searchResult in searchResults)
+            foreach (var friendRequest in friendRequests)
             {
-                searchResult.friendRequestListEntryObject = CreateRequestEntry(searchResult);
-                _friendRequestsList.Add(searchResult.friendRequestListEntryObject);
+                friendRequest.friendRequestListEntryObject = CreateRequestEntry(friendRequest);
+                _friendRequestsList.Add(friendRequest.friendRequestListEntryObject);
             }
         }
 
@@ -641,35 +641,35 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             SortAndSetTransformParent();
         }
 
-        private void OnNewGameInvite(FriendData obj)
+        private void OnNewGameInvite(FriendData friend)
         {
             // A null prefab means the lists were never initialised, so the event is ignored.
             if (_gameInviteEntryPrefab == null)
             {
                 return;
             }
-            obj.gameInviteObject = CreateGameInviteEntry(obj);
-            _gameInvitesList.Add(obj.gameInviteObject);            
+            friend.gameInviteObject = CreateGameInviteEntry(friend);
+            _gameInvitesList.Add(friend.gameInviteObject);            
             
             SortAndSetTransformParent();
         }
 
-        private void OnNewFriendRequest(FriendData obj)
+        private void OnNewFriendRequest(FriendData friend)
         {
             if (_friendListRequestEntryPrefab == null)
             {
                 return;
             }
 
-            obj.friendRequestListEntryObject = CreateRequestEntry(obj);
-            _friendRequestsList.Add(obj.friendRequestListEntryObject);
+            friend.friendRequestListEntryObject = CreateRequestEntry(friend);
+            _friendRequestsList.Add(friend.friendRequestListEntryObject);
             
             SortAndSetTransformParent();
             if (_friendSreachInfo)
                 _friendSreachInfo.text = string.Empty;
         }
 
-        private void OnNewFriend(FriendData obj)
+        private void OnNewFriend(FriendData friend)
         {  
             if (_friendEntryPrefab == null)
             {
@@ -681,25 +681,25 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             // below.
             for (int i = 0; i < _friendRequestsList.Count; i++)
             {
-                if (_friendRequestsList[i].Equals(obj.friendRequestListEntryObject))
+                if (_friendRequestsList[i].Equals(friend.friendRequestListEntryObject))
                 {
                     _friendRequestsList.RemoveAt(i);
                     break;
                 }
             }
 
-            obj.friendListEntryObject = CreateFriendEntry(obj);
-            if (obj.OnlineState == PlayerState.Offline)
+            friend.friendListEntryObject = CreateFriendEntry(friend);
+            if (friend.OnlineState == PlayerState.Offline)
             {
                 // This sorts the friend the same way as in CreateFriendListElementAndAdd: any
                 // non-offline state goes to the online list.
-                _offlineFriendsList.Add(obj.friendListEntryObject);   
+                _offlineFriendsList.Add(friend.friendListEntryObject);   
             }
             else
             {
-                _onlineFriendsList.Add(obj.friendListEntryObject);
+                _onlineFriendsList.Add(friend.friendListEntryObject);
             }
-            SetFriendOnlineIcon(obj);
+            SetFriendOnlineIcon(friend);
             
             SortAndSetTransformParent();
             if (_friendSreachInfo)
@@ -898,8 +898,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             // keeps its turn-on handler.
             if (SocialServerInterface.Singleton().Data().GetFriends().Count <= 0)
             {
-                var friendsController = GameObject.Find("Canvas UI").transform;
-                CustomOverlay.ShowWithText("No Friends", "You have no friends to delete yet!", friendsController);
+                var canvasTransform = GameObject.Find("Canvas UI").transform;
+                CustomOverlay.ShowWithText("No Friends", "You have no friends to delete yet!", canvasTransform);
                 return;
             }
 
