@@ -142,7 +142,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             // The preview boat joins the idle wave on every load of the full menu.
             if (_loadFullMainMenu)
             {
-                IdleWaveSpawner();
+                SetPreviewShipAsIdleWaveBoat();
             }
         }
 
@@ -679,14 +679,14 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
             HandleMessagesAndAutoChangeSceneLogic();
 
-            IdleWaveSpawner();
+            SetPreviewShipAsIdleWaveBoat();
         }
 
         /// <summary>
         /// Only the preview boat is handed to the idle wave spawner. If no spawner was found in
         /// Start, this does nothing.
         /// </summary>
-        private void IdleWaveSpawner()
+        private void SetPreviewShipAsIdleWaveBoat()
         {
             if(_idleWaveSpawner)
             {
@@ -894,10 +894,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 SoundPlayer.Play("UI/Button");
 
-                FriendsController f = _friendsCanvasGroup.GetComponent<FriendsController>();
-                if (f)
+                FriendsController friendsController = _friendsCanvasGroup.GetComponent<FriendsController>();
+                if (friendsController)
                 {
-                    f.ShowFriendsList();
+                    friendsController.ShowFriendsList();
                 }
                 else
                 {
