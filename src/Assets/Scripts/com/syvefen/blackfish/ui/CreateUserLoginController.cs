@@ -288,14 +288,14 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui {
 				HideAll();
 				CanvasGroupUtils.ShowCanvasGroup(_loadingOverlay);
 				_loadingOverlay.GetComponentInChildren<Text>().text = "Logging into account...".ToUpper();
-				SocialServerInterface ssi = SocialServerInterface.Singleton();
+				SocialServerInterface socialServerInterface = SocialServerInterface.Singleton();
 				// The cast relies on a success reply for this type always being a
 				// LogInCredentialsResponse.
-				LogInCredentialsResponse lcr = (LogInCredentialsResponse) message;
+				LogInCredentialsResponse credentialsResponse = (LogInCredentialsResponse) message;
 				// Credentials must be stored before Connect so the connection can authenticate
 				// with them.
-				ssi.StoreAuthenticationCredentials(lcr.playerId,lcr.authToken);
-				ssi.Connect();
+				socialServerInterface.StoreAuthenticationCredentials(credentialsResponse.playerId,credentialsResponse.authToken);
+				socialServerInterface.Connect();
 			}
 		}
 		
@@ -313,11 +313,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui {
 				HideAll();
 				CanvasGroupUtils.ShowCanvasGroup(_loadingOverlay);
 				_loadingOverlay.GetComponentInChildren<Text>().text = "Loading tutorial...".ToUpper();
-				RegisterResponse rcr = (RegisterResponse) message;
+				RegisterResponse registerResponse = (RegisterResponse) message;
 
-				SocialServerInterface ssi = SocialServerInterface.Singleton();
-				ssi.StoreAuthenticationCredentials(rcr.playerId,rcr.authToken);
-				ssi.Connect();
+				SocialServerInterface socialServerInterface = SocialServerInterface.Singleton();
+				socialServerInterface.StoreAuthenticationCredentials(registerResponse.playerId,registerResponse.authToken);
+				socialServerInterface.Connect();
 			}
 		}
 		
