@@ -623,9 +623,9 @@ public class SettingsController : MonoBehaviour
         {
             usernameInfoFeedbackText.text = Localization.Singleton().GetTextOnKey("USERNAMEUPDATED");
             
-            ChangeUsernameResponse cur = (ChangeUsernameResponse)message;
+            ChangeUsernameResponse usernameResponse = (ChangeUsernameResponse)message;
             
-            SocialServerInterface.Singleton().Data().SetNewUsername(cur.Username, cur.UsernameCode);
+            SocialServerInterface.Singleton().Data().SetNewUsername(usernameResponse.Username, usernameResponse.UsernameCode);
             // The name price of 1000 is deducted on the client after success; for example, a
             // balance of 1500 becomes 500.
             SocialServerInterface.Singleton().Data().AddSoftCurrency(-1000);
