@@ -740,8 +740,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             if (ApplicationConfig.Singleton().StartPostLobbyOnboarding)
             {
                 BlackfishAnalytics.TrackOnboardingStagesPostGame(5);
-                var file = "Here you can claim challenges, watch ads and more to get coins. Lets claim one now!";
-                CustomOverlay.ShowWithText("Get rewards", file, GameObject.Find("Canvas UI").transform);
+                var overlayText = "Here you can claim challenges, watch ads and more to get coins. Lets claim one now!";
+                CustomOverlay.ShowWithText("Get rewards", overlayText, GameObject.Find("Canvas UI").transform);
             }
         }
 
@@ -756,8 +756,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             BlackfishAnalytics.TrackOnboardingStagesPostGame(6);
             claimedDummyChallenge = true;
 
-            var file = "You got some coins, lets spend them!";
-            CustomOverlay.ShowWithText("YAY", file, GameObject.Find("Canvas UI").transform);
+            var overlayText = "You got some coins, lets spend them!";
+            CustomOverlay.ShowWithText("YAY", overlayText, GameObject.Find("Canvas UI").transform);
             _primaryOffer = OfferType.SpendCoins;
             AnimateOffer(_primaryOfferPanel, "1");
             ShowOffer();
@@ -1027,25 +1027,25 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             for (var i = 0; i < _players.Count; i++)
             {
                 var player = _players[i];
-                var player1 = Instantiate(_previewShipPrefab);
-                _playerObjects.Add(player1);
-                player1.transform.SetParent(_shipList.transform);
+                var previewShip = Instantiate(_previewShipPrefab);
+                _playerObjects.Add(previewShip);
+                previewShip.transform.SetParent(_shipList.transform);
 
 
                 // move so local pos is 0 x z
-                var playerPos = player1.transform.position;
-                player1.transform.localPosition = new Vector3(playerPos.x, 0, playerPos.z);
+                var playerPos = previewShip.transform.position;
+                previewShip.transform.localPosition = new Vector3(playerPos.x, 0, playerPos.z);
 
                 // move so all ships are in the distance
-                player1.transform.localPosition += new Vector3(i*_boatDistance, 0, 0);
+                previewShip.transform.localPosition += new Vector3(i*_boatDistance, 0, 0);
 
                 // Layer 17 on the ship and its first child puts them into the layer the post-lobby
                 // camera renders. The hat copies the ship's layer below.
-                player1.layer = 17;
+                previewShip.layer = 17;
 
-                player1.transform.GetChild(0).gameObject.layer = 17;
+                previewShip.transform.GetChild(0).gameObject.layer = 17;
 
-                var playerAnimator = player1.GetComponentsInChildren<Animator>();
+                var playerAnimator = previewShip.GetComponentsInChildren<Animator>();
                 if (playerAnimator != null && playerAnimator.Length > 0)
                 {
                     // A random start time for each boat's idle animation keeps the boats from
@@ -1060,7 +1060,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                     _myPlacement = i;
                 }
 
-                var shipMeshFilter = player1.GetComponentInChildren<MeshFilter>();
+                var shipMeshFilter = previewShip.GetComponentInChildren<MeshFilter>();
                 if (shipMeshFilter != null)
                 {
                     shipMeshFilter.mesh = storeConfig.GetMeshForShipId(player.boatId);
@@ -1069,10 +1069,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 if (player.HatId > 0)
                 {
                     var hatMeshFilter =
-                        player1.transform.Find("Mesh/Hat").GetComponentInChildren<MeshFilter>();
+                        previewShip.transform.Find("Mesh/Hat").GetComponentInChildren<MeshFilter>();
                     if (hatMeshFilter != null)
                     {
-                        hatMeshFilter.transform.gameObject.layer = player1.layer;
+                        hatMeshFilter.transform.gameObject.layer = previewShip.layer;
                         hatMeshFilter.mesh = storeConfig.GetMeshForHatId(player.HatId);
                         hatMeshFilter.transform.localPosition = storeConfig.GetShipHatPosition(player.boatId);
                     }
@@ -1189,8 +1189,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 {
                     shownLeague = true;
                     BlackfishAnalytics.TrackOnboardingStagesPostGame(4);
-                    var file = "Trophies you earn adds to your ranking score. Fill the bar to advance to a higher league and earn prizes";
-                    CustomOverlay.ShowWithText("League", file, GameObject.Find("Canvas UI").transform);
+                    var overlayText = "Trophies you earn adds to your ranking score. Fill the bar to advance to a higher league and earn prizes";
+                    CustomOverlay.ShowWithText("League", overlayText, GameObject.Find("Canvas UI").transform);
                 }
 
                 if (Application.platform == RuntimePlatform.Android || Application.isEditor)
@@ -1930,9 +1930,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                         // The key must be greater than 0 here, because IsOfferReady checks this
                         // before the offer is chosen.
                         var key = SocialServerInterface.Singleton().Data().GetDailyChallengeOfferKey();
-                        var title1 = AwardsConfig.Singleton().GetAwardTitle(key);
+                        var challengeTitle = AwardsConfig.Singleton().GetAwardTitle(key);
                         var reward = AwardsConfig.Singleton().GetAwardSoftCurrencyPrize(key);
-                        offerText.text = "CLAIM '" + title1.ToUpper() + "' CHALLENGE";
+                        offerText.text = "CLAIM '" + challengeTitle.ToUpper() + "' CHALLENGE";
                         if (reward > 0)
                         {
                             offerText.text += " - EARN " + reward + " COINS";
