@@ -607,11 +607,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             int shipId = 1001;
 
             MyBotGameObject.GetComponent<NameTextLabel>().SetText(name, 28, Color.white);
-            MeshFilter componentInChildren = MyBotObject.GetComponentInChildren<MeshFilter>();
+            MeshFilter shipMeshFilter = MyBotObject.GetComponentInChildren<MeshFilter>();
 
-            if (componentInChildren != null)
+            if (shipMeshFilter != null)
             {
-                componentInChildren.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
+                shipMeshFilter.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
                 int shipAmmoType = StoreConfig.Singleton().GetShipAmmoType(shipId);
                 MyBotGameObject.GetComponent<Ship>().SetShipShootSounds(shipAmmoType);
             }
@@ -648,10 +648,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             Bot enemyBotScript = enemyBot.GetComponent<Bot>();
 
             enemyBot.GetComponent<NameTextLabel>().SetText(name, 28, Color.white);
-            MeshFilter componentInChildren = enemyBotScript.GetComponentInChildren<MeshFilter>();
-            if (componentInChildren != null)
+            MeshFilter shipMeshFilter = enemyBotScript.GetComponentInChildren<MeshFilter>();
+            if (shipMeshFilter != null)
             {
-                componentInChildren.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
+                shipMeshFilter.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
                 int shipAmmoType = StoreConfig.Singleton().GetShipAmmoType(shipId);
                 enemyBot.GetComponent<Ship>().SetShipShootSounds(shipAmmoType);
             }
@@ -685,19 +685,19 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             return enemyBotScript;
         }
 
-        private Bot CreateEnemyFinalBattleBot(Transform transform, int id, string name, int shipId)
+        private Bot CreateEnemyFinalBattleBot(Transform spawnPoint, int id, string name, int shipId)
         {
             GameObject enemyBot = Instantiate(GameSession.BotPrefab, Vector3.zero, Quaternion.identity) as GameObject;
-            enemyBot.transform.position = transform.position;
-            enemyBot.transform.rotation = transform.rotation;
+            enemyBot.transform.position = spawnPoint.position;
+            enemyBot.transform.rotation = spawnPoint.rotation;
             Bot enemyBotScript = enemyBot.GetComponent<Bot>();
 
             enemyBot.GetComponent<NameTextLabel>().SetText(name, 28, Color.white);
 
-            MeshFilter componentInChildren = enemyBotScript.GetComponentInChildren<MeshFilter>();
-            if (componentInChildren != null)
+            MeshFilter shipMeshFilter = enemyBotScript.GetComponentInChildren<MeshFilter>();
+            if (shipMeshFilter != null)
             {
-                componentInChildren.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
+                shipMeshFilter.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
                 int shipAmmoType = StoreConfig.Singleton().GetShipAmmoType(shipId);
                 enemyBot.GetComponent<Ship>().SetShipShootSounds(shipAmmoType);
             }
@@ -754,10 +754,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             MyPlayerObject.SetShootCallback(SendMyShootMessage);
             MyPlayerGameObject.transform.position = new Vector3(0f, 0f, 15f);
 
-            MeshFilter componentInChildren = MyPlayerGameObject.GetComponentInChildren<MeshFilter>();
-            if (componentInChildren != null)
+            MeshFilter shipMeshFilter = MyPlayerGameObject.GetComponentInChildren<MeshFilter>();
+            if (shipMeshFilter != null)
             {
-                componentInChildren.mesh = StoreConfig.Singleton().GetMeshForShipId(1009);
+                shipMeshFilter.mesh = StoreConfig.Singleton().GetMeshForShipId(1009);
                 int shipAmmoType = StoreConfig.Singleton().GetShipAmmoType(1009);
                 MyPlayerObject.Ship.SetShipShootSounds(shipAmmoType);
             }
@@ -1236,10 +1236,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 // amplitude. The phase is taken from wall-clock time, so it keeps moving while
                 // timeScale is 0.
                 float runTime = (float) (DateTime.UtcNow - _onboardingArrowAnimationStart).TotalSeconds;
-                float speed = 1.25f;
-                float td = runTime / speed;
-                float td2 = td - (int) td;
-                float amount = Mathf.Sin(2 * Mathf.PI * td2);
+                float period = 1.25f;
+                float cycles = runTime / period;
+                float cyclePhase = cycles - (int) cycles;
+                float amount = Mathf.Sin(2 * Mathf.PI * cyclePhase);
                 _onboardingArrow.transform.localPosition = _onboardingArrowOffset + amount * 35 * new Vector3(-1, 1, 0);
             }
 
@@ -1461,7 +1461,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
         #endregion
 
-        private void ApplyRandomSpawnPoint(GameObject toApplyTransform)
+        private void ApplyRandomSpawnPoint(GameObject respawningShip)
         {
             if (_spawnPoints != null && _spawnPoints.Length > 0)
             {
@@ -1496,8 +1496,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 if (bestSpot != null)
                 {
-                    toApplyTransform.transform.position = bestSpot.transform.position;
-                    toApplyTransform.transform.rotation = bestSpot.transform.rotation;
+                    respawningShip.transform.position = bestSpot.transform.position;
+                    respawningShip.transform.rotation = bestSpot.transform.rotation;
                     return;
                 }
 
@@ -1529,8 +1529,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 if (bestSpot != null)
                 {
-                    toApplyTransform.transform.position = bestSpot.transform.position;
-                    toApplyTransform.transform.rotation = bestSpot.transform.rotation;
+                    respawningShip.transform.position = bestSpot.transform.position;
+                    respawningShip.transform.rotation = bestSpot.transform.rotation;
                 }
             }
         }
