@@ -211,23 +211,23 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
 				_toggleButtonImage.sprite = _boatIcon;
 				
-				Transform gameObjectTransform = _previewHatList.transform;
-				if (gameObjectTransform.childCount > 0)
+				Transform hatListTransform = _previewHatList.transform;
+				if (hatListTransform.childCount > 0)
 				{
-					for (int i = 0; i < gameObjectTransform.childCount; i++)
+					for (int i = 0; i < hatListTransform.childCount; i++)
 					{
-						var o = gameObjectTransform.GetChild(i).gameObject;
-						if (o != null)
+						var hatPreview = hatListTransform.GetChild(i).gameObject;
+						if (hatPreview != null)
 						{
-							SetCorrectHatBoat(o);
+							SetCorrectHatBoat(hatPreview);
 
 							// Find returns null if the prefab lacks Mesh/Hat, so this line would
-							// throw before the null check on mf is reached.
-							MeshFilter mf = gameObjectTransform.GetChild(i).Find("Mesh/Hat").GetComponentInChildren<MeshFilter>();
+							// throw before the null check on hatMeshFilter is reached.
+							MeshFilter hatMeshFilter = hatListTransform.GetChild(i).Find("Mesh/Hat").GetComponentInChildren<MeshFilter>();
 
-							if (mf != null)
+							if (hatMeshFilter != null)
 							{
-								SetCorrectHatPosition(mf);
+								SetCorrectHatPosition(hatMeshFilter);
 							}
 						}
 					}
@@ -387,11 +387,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
 		private void SetCorrectHatBoat(GameObject previewShip)
 		{
-			MeshFilter hatarMf = previewShip.GetComponentInChildren<MeshFilter>();
+			MeshFilter shipMeshFilter = previewShip.GetComponentInChildren<MeshFilter>();
 
-			if (hatarMf != null)
+			if (shipMeshFilter != null)
 			{
-				hatarMf.mesh = StoreConfig.Singleton().GetMeshForShipId(_activeShipId);
+				shipMeshFilter.mesh = StoreConfig.Singleton().GetMeshForShipId(_activeShipId);
 			}
 		}
 
@@ -427,11 +427,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 		{
 			int ownHatID = SocialServerInterface.Singleton().Data().GetActiveHatId();
 
-			MeshFilter mf = shipPreview.GetComponentInChildren<MeshFilter>();
-			if (mf != null)
+			MeshFilter shipMeshFilter = shipPreview.GetComponentInChildren<MeshFilter>();
+			if (shipMeshFilter != null)
 			{
 				string meshFile = _availableShips[shipIndex].mesh;
-				mf.mesh = (Mesh) Resources.Load("Mesh/Ships/" + meshFile);
+				shipMeshFilter.mesh = (Mesh) Resources.Load("Mesh/Ships/" + meshFile);
 			}
 
 			// Only the equipped hat is drawn on ship previews.
