@@ -353,10 +353,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             }
             else if (_myLeague.PreviousHighlightedRankedPlayer != null)
             {
-                RankedPlayer item = GetCachedPlayer(_myLeague, _myLeague.PreviousHighlightedRankedPlayer.PlayerId);
-                if (item != null)
+                RankedPlayer cachedPlayer = GetCachedPlayer(_myLeague, _myLeague.PreviousHighlightedRankedPlayer.PlayerId);
+                if (cachedPlayer != null)
                 {
-                    ShowPlayerStats(item);
+                    ShowPlayerStats(cachedPlayer);
                 }
             }
 
@@ -805,10 +805,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 }
                 else if (_myLeague.PreviousHighlightedRankedPlayer != null)
                 {
-                    RankedPlayer item = GetCachedPlayer(_myLeague, _myLeague.PreviousHighlightedRankedPlayer.PlayerId);
-                    if (item != null)
+                    RankedPlayer cachedPlayer = GetCachedPlayer(_myLeague, _myLeague.PreviousHighlightedRankedPlayer.PlayerId);
+                    if (cachedPlayer != null)
                     {
-                        ShowPlayerStats(item);
+                        ShowPlayerStats(cachedPlayer);
                     }
                 }
 
@@ -830,10 +830,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 }
                 else if (_eliteLeague.PreviousHighlightedRankedPlayer != null)
                 {
-                    RankedPlayer item = GetCachedPlayer(_eliteLeague, _eliteLeague.PreviousHighlightedRankedPlayer.PlayerId);
-                    if (item != null)
+                    RankedPlayer cachedPlayer = GetCachedPlayer(_eliteLeague, _eliteLeague.PreviousHighlightedRankedPlayer.PlayerId);
+                    if (cachedPlayer != null)
                     {
-                        ShowPlayerStats(item);
+                        ShowPlayerStats(cachedPlayer);
                     }
                 }
 
@@ -859,10 +859,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 }
                 else if (_friendLeague.PreviousHighlightedRankedPlayer != null)
                 {
-                    RankedPlayer item = GetCachedPlayer(_friendLeague, _friendLeague.PreviousHighlightedRankedPlayer.PlayerId);
-                    if (item != null)
+                    RankedPlayer cachedPlayer = GetCachedPlayer(_friendLeague, _friendLeague.PreviousHighlightedRankedPlayer.PlayerId);
+                    if (cachedPlayer != null)
                     {
-                        ShowPlayerStats(item);
+                        ShowPlayerStats(cachedPlayer);
                     }
                 }
 
@@ -884,10 +884,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 }
                 else if (_hallOfFame.PreviousHighlightedRankedPlayer != null)
                 {
-                    RankedPlayer item = GetCachedPlayer(_hallOfFame, _hallOfFame.PreviousHighlightedRankedPlayer.PlayerId);
-                    if (item != null)
+                    RankedPlayer cachedPlayer = GetCachedPlayer(_hallOfFame, _hallOfFame.PreviousHighlightedRankedPlayer.PlayerId);
+                    if (cachedPlayer != null)
                     {
-                        ShowPlayerStats(item);
+                        ShowPlayerStats(cachedPlayer);
                     }
                 }
 
@@ -924,10 +924,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 }
                 else if (_prizes.PreviousHighlightedRankedPlayer != null)
                 {
-                    RankedPlayer item = GetCachedPlayer(_prizes, _prizes.PreviousHighlightedRankedPlayer.PlayerId);
-                    if (item != null)
+                    RankedPlayer cachedPlayer = GetCachedPlayer(_prizes, _prizes.PreviousHighlightedRankedPlayer.PlayerId);
+                    if (cachedPlayer != null)
                     {
-                        ShowPlayerStats(item);
+                        ShowPlayerStats(cachedPlayer);
                     }
                 }
 
@@ -1139,13 +1139,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                 return;
             }
 
-            Transform t = transform.Find("Hide My League");
-            if (!t)
+            Transform hideMyLeagueCover = transform.Find("Hide My League");
+            if (!hideMyLeagueCover)
             {
                 return;
             }
 
-            CanvasGroup canvasGroup = t.GetComponent<CanvasGroup>();
+            CanvasGroup canvasGroup = hideMyLeagueCover.GetComponent<CanvasGroup>();
             CanvasGroupUtils.HideCanvasGroup(canvasGroup);
 
             // The badge is restored only if the player is placed and My League is showing.
@@ -1417,10 +1417,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 if (modeToMatch == _activeLeagueMode)
                 {
-                    RankedPlayer item = GetCachedPlayer(list, entryToSetActive.PlayerId);
-                    if (item != null)
+                    RankedPlayer cachedPlayer = GetCachedPlayer(list, entryToSetActive.PlayerId);
+                    if (cachedPlayer != null)
                     {
-                        ShowPlayerStats(item);
+                        ShowPlayerStats(cachedPlayer);
                     }
                     else
                     {
