@@ -126,13 +126,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
             }
         }
 
-        private GameObject CreateScoreObject(PlayerScore playerScore, int i)
+        private GameObject CreateScoreObject(PlayerScore playerScore, int placementIndex)
         {
             var scoreResultObject = Instantiate(_playerScoreEntry);
 
             scoreResultObject.transform.FindChild("Player Name Entry").GetComponent<Text>().text = playerScore.Username;
             // Placement is shown one-based, so index 0 becomes "1.".
-            scoreResultObject.transform.FindChild("Player Placement Entry").GetComponent<Text>().text = (i + 1) + ".";
+            scoreResultObject.transform.FindChild("Player Placement Entry").GetComponent<Text>().text = (placementIndex + 1) + ".";
             scoreResultObject.transform.FindChild("Kills Stat").GetComponent<Text>().text = playerScore.Kills.ToString();
 
             var timeText = "-";
