@@ -112,16 +112,16 @@ public class FriendLobbyController : MonoBehaviour
 
             SocialServerData data = SocialServerInterface.Singleton().Data();
 
-            int curShip = data.GetActiveShipId();
-            int curShipPrestige = data.GetShipPrestige(curShip);
+            int activeShipId = data.GetActiveShipId();
+            int activeShipPrestige = data.GetShipPrestige(activeShipId);
 
             // Plate 0 always belongs to the local player, and its kick button stays hidden. Joined
             // players take plates 1 and up.
             UpdateNamePlate(
                 0,
-                curShip,
+                activeShipId,
                 data.GetPlayerName(),
-                curShipPrestige,
+                activeShipPrestige,
                 false,
                 0,
                 (int) data.GetMyLeagueState().League);
@@ -141,23 +141,23 @@ public class FriendLobbyController : MonoBehaviour
     {
         if (ApplicationConfig.Singleton().autoFriendPlayMenuAsGuestAtMainMenuLoad)
         {
-            GameServerModule _gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>(); ;
-            if (_gameServerModule != null)
+            GameServerModule gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
+            if (gameServerModule != null)
             {
                 // Disconnect before the target address and game type change, so Connect uses the
                 // friend server settings.
-                if (_gameServerModule.IsConnected())
+                if (gameServerModule.IsConnected())
                 {
-                    _gameServerModule.Disconnect();
+                    gameServerModule.Disconnect();
                 }
                 
-                SocialServerInterface svrIf = SocialServerInterface.Singleton();
-                svrIf.TargetGameServerAddress = ApplicationConfig.Singleton().FriendGameServerAdress;
+                SocialServerInterface socialServerInterface = SocialServerInterface.Singleton();
+                socialServerInterface.TargetGameServerAddress = ApplicationConfig.Singleton().FriendGameServerAdress;
                 // Game type 4 is set here, while LoadScene tests for type 3. These are separate
                 // cases taken as they stand.
-                svrIf.TargetGameType = 4;
+                socialServerInterface.TargetGameType = 4;
 
-                _gameServerModule.Connect();
+                gameServerModule.Connect();
             }
             else
             {
@@ -174,7 +174,7 @@ public class FriendLobbyController : MonoBehaviour
         ShowPlayerShips();
         GameServerModule gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
         gameServerModule.CatchUpClientsConnectedBeforeMe();
-        SocialServerInterface svrIf = SocialServerInterface.Singleton();
+        SocialServerInterface socialServerInterface = SocialServerInterface.Singleton();
         // Only a game type 3 connection that is still up tells the friends UI that the game
         // connection is live; otherwise invites wait for this lobby's session id.
         GameObject friendsUi = GameObject.Find("Canvas UI/Friends UI");
@@ -183,7 +183,7 @@ public class FriendLobbyController : MonoBehaviour
             FriendsController friendsController = friendsUi.GetComponent<FriendsController>();
             if (friendsController != null)
             {
-                friendsController.GameServerConnectionIsUp = svrIf.TargetGameType == GameTypes.CUSTOM && gameServerModule.IsConnected();
+                friendsController.GameServerConnectionIsUp = socialServerInterface.TargetGameType == GameTypes.CUSTOM && gameServerModule.IsConnected();
             }
         }
         Debug.Log("Client list size as we generate lobby scene: " + gameServerModule.GetHumanClients().Count);
@@ -314,10 +314,10 @@ public class FriendLobbyController : MonoBehaviour
         // start hearing game mix and move from the lobby to game when
         // the music switches, we're enforcing switch (and button press)
         // for entire room here
-        GameServerModule _gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
+        GameServerModule gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
         // CustomGameReady asks the server to start the game for everyone in the room. The switch
         // must not be local only.
-        _gameServerModule.SendStringToGameServer(GameServerMessageCreator.CreateBaseMessage((int)GameServerMessageId.CustomGameReady)); // Host requests everyone start fiend game
+        gameServerModule.SendStringToGameServer(GameServerMessageCreator.CreateBaseMessage((int)GameServerMessageId.CustomGameReady)); // Host requests everyone start fiend game
 
         GameObject.Find("Main Menu Controller").GetComponent<MainMenuController>().MoveToLoadingGame();
     }
@@ -343,8 +343,8 @@ public class FriendLobbyController : MonoBehaviour
         ApplicationConfig.Singleton().autoFriendPlayMenuAsGuestAtMainMenuLoad = false;
         ApplicationConfig.Singleton().autoJoinGameServerAtMainMenuLoad = false;
 
-        GameServerModule _gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
-        _gameServerModule.Disconnect();
+        GameServerModule gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
+        gameServerModule.Disconnect();
 
         GameObject.Find("Main Menu Controller").GetComponent<MainMenuController>().ShowMainMenu();
     }
@@ -354,28 +354,28 @@ public class FriendLobbyController : MonoBehaviour
         // Only plates 0 to 3 exist, so ship slots past index 2 get a boat but no plate.
         if (plateNumber < 4)
         {
-            Transform plateGo = _namePlatesGameObject.transform.GetChild(plateNumber);
+            Transform plate = _namePlatesGameObject.transform.GetChild(plateNumber);
 
-            Button kickButton = plateGo.Find("KickButton").GetComponent<Button>();
+            Button kickButton = plate.Find("KickButton").GetComponent<Button>();
 
             if (hide)
             {
-                CanvasGroupUtils.HideCanvasGroup( plateGo.GetComponent<CanvasGroup>() );
+                CanvasGroupUtils.HideCanvasGroup( plate.GetComponent<CanvasGroup>() );
                 // Listeners are removed on hide so a reused plate never kicks the previous player.
                 kickButton.onClick.RemoveAllListeners();
             }
             else
             {
-                CanvasGroupUtils.ShowCanvasGroup(plateGo.GetComponent<CanvasGroup>());
+                CanvasGroupUtils.ShowCanvasGroup(plate.GetComponent<CanvasGroup>());
 
-                Image shipNamePlate = plateGo.GetComponent<Image>();
+                Image shipNamePlate = plate.GetComponent<Image>();
 
-                Text shipName = plateGo.Find("Ship Name").GetComponent<Text>();
+                Text shipName = plate.Find("Ship Name").GetComponent<Text>();
                 shipName.text = username;
-                Image shipStar = plateGo.Find("Star").GetComponent<Image>();
-                CanvasGroup shipStarGroup = plateGo.Find("Star").GetComponent<CanvasGroup>();
+                Image shipStar = plate.Find("Star").GetComponent<Image>();
+                CanvasGroup shipStarGroup = plate.Find("Star").GetComponent<CanvasGroup>();
 
-                Text starText = plateGo.Find("Star/Star text").GetComponent<Text>();
+                Text starText = plate.Find("Star/Star text").GetComponent<Text>();
 
                 int shipTierNumber = StoreConfig.Singleton().GetShipTier(shipId);
 
@@ -388,17 +388,17 @@ public class FriendLobbyController : MonoBehaviour
                 // plate.
                 if (ApplicationConfig.Singleton().showFriendPlayHostMenuAtMainMenuLoad && plateNumber > 0) // only host can kick player
                 {
-                    CanvasGroupUtils.ShowCanvasGroup(plateGo.Find("KickButton").GetComponent<CanvasGroup>());
+                    CanvasGroupUtils.ShowCanvasGroup(plate.Find("KickButton").GetComponent<CanvasGroup>());
                     // Each call adds another listener. The hide path is what removes them.
                     kickButton.onClick.AddListener(() =>
                     {
-                        GameServerModule _gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
-                        _gameServerModule.SendStringToGameServer(GameServerMessageCreator.CreateKickMessage(gameSessionPlayerId));
+                        GameServerModule gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
+                        gameServerModule.SendStringToGameServer(GameServerMessageCreator.CreateKickMessage(gameSessionPlayerId));
                     });
                 }
                 else
                 {
-                    CanvasGroupUtils.HideCanvasGroup(plateGo.Find("KickButton").GetComponent<CanvasGroup>());
+                    CanvasGroupUtils.HideCanvasGroup(plate.Find("KickButton").GetComponent<CanvasGroup>());
                 }
 
                 // Prestige 0 hides the star rather than showing "0".
@@ -413,7 +413,7 @@ public class FriendLobbyController : MonoBehaviour
                 }
 
                 // badges
-                Transform leagueBadgeTransform = plateGo.Find("LeagueBadge");
+                Transform leagueBadgeTransform = plate.Find("LeagueBadge");
                 if (leagueBadgeTransform)
                 {
                     Image leagueBadgeImage = leagueBadgeTransform.GetComponent<Image>();
@@ -465,7 +465,7 @@ public class FriendLobbyController : MonoBehaviour
             return;
         }
 
-        GameObject toActive = null;
+        GameObject freeSlot = null;
         int plateNum = 0;
 
         // Ship child i maps to plate i + 1, because plate 0 is reserved for the local player.
@@ -473,27 +473,27 @@ public class FriendLobbyController : MonoBehaviour
         {
             if (!_playerShipList.transform.GetChild(i).gameObject.activeSelf)
             {
-                toActive = _playerShipList.transform.GetChild(i).gameObject;
+                freeSlot = _playerShipList.transform.GetChild(i).gameObject;
                 plateNum = i + 1;
                 break;
             }
         }
 
         // When every slot is already active, the player is silently not shown.
-        if (toActive)
+        if (freeSlot)
         {
-            toActive.SetActive(true);
+            freeSlot.SetActive(true);
 
 
             // ship mesh
-            MeshFilter shipMesh = toActive.GetComponentInChildren<MeshFilter>();
+            MeshFilter shipMesh = freeSlot.GetComponentInChildren<MeshFilter>();
             if (shipMesh != null)
             {
                 shipMesh.mesh = StoreConfig.Singleton().GetMeshForShipId(shipId);
             }
 
             // hat mesh
-            MeshFilter hatMesh = toActive.transform.Find("Mesh/Hat").GetComponentInChildren<MeshFilter>();
+            MeshFilter hatMesh = freeSlot.transform.Find("Mesh/Hat").GetComponentInChildren<MeshFilter>();
             if (hatMesh != null)
             {
                 // A hat id of 0 or less clears the mesh, so a reused slot does not keep the
@@ -514,25 +514,25 @@ public class FriendLobbyController : MonoBehaviour
             }
 
 
-            Animator shipBoatAnimator = toActive.GetComponentInChildren<Animator>();
+            Animator shipBoatAnimator = freeSlot.GetComponentInChildren<Animator>();
             // Normalized time 0 restarts the join animation even if this slot played it before.
             shipBoatAnimator.Play("PlayerJoin", 0, 0.0f);
 
-            toActive.GetComponent<ShipPreviewData>().PlayerId = playerId;
+            freeSlot.GetComponent<ShipPreviewData>().PlayerId = playerId;
 
-            SoundPlayer.Play("Sfx/Watersplash", toActive);
+            SoundPlayer.Play("Sfx/Watersplash", freeSlot);
 
             UpdateNamePlate(plateNum, shipId, username, shipPrestige, false, gameSessionPlayerId, league);
 
             GameObject splashPrefab = PoolObject.Singleton().GetShipSplashPrefabAndActivate();
             if (splashPrefab)
             {
-                splashPrefab.transform.position = toActive.transform.position;
+                splashPrefab.transform.position = freeSlot.transform.position;
             }
 
             if (_idleWaveSpawner)
             {
-                _idleWaveSpawner.AddBoatToIdleWave(toActive);
+                _idleWaveSpawner.AddBoatToIdleWave(freeSlot);
             }
 
             
