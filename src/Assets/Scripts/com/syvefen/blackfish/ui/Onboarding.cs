@@ -1469,7 +1469,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
 
                 // The first pass picks the spawn point whose nearest ship is the closest but still
                 // at least 20 units away.
-                const float bestDist = 20;
+                const float minSpawnDistance = 20;
                 float bestDistFound = float.MaxValue;
                 GameObject bestSpot = null;
 
@@ -1487,7 +1487,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.ui
                         }
                     }
 
-                    if (smallestDist < bestDistFound && smallestDist >= bestDist)
+                    if (smallestDist < bestDistFound && smallestDist >= minSpawnDistance)
                     {
                         bestDistFound = smallestDist;
                         bestSpot = spawnObj;
