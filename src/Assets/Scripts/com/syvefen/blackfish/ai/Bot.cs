@@ -71,15 +71,15 @@ namespace Assets.Scripts.com.syvefen.blackfish.ai
 
         private bool TurnOnEdgeOfTheWorld()
         {
-            float single = Vector3.Distance(this._ship.transform.position, Vector3.zero);
+            float distanceFromCenter = Vector3.Distance(this._ship.transform.position, Vector3.zero);
             // True only while within 3 units of EDGE_OF_THE_WORLD and still moving outward. The
             // distance is stored on every call for the next comparison.
-            if (single > (float)(Ship.EDGE_OF_THE_WORLD - 3) && single > this._lastDistanceFromEdgeOfTheWorld)
+            if (distanceFromCenter > Ship.EDGE_OF_THE_WORLD - 3 && distanceFromCenter > this._lastDistanceFromEdgeOfTheWorld)
             {
-                this._lastDistanceFromEdgeOfTheWorld = single;
+                this._lastDistanceFromEdgeOfTheWorld = distanceFromCenter;
                 return true;
             }
-            this._lastDistanceFromEdgeOfTheWorld = single;
+            this._lastDistanceFromEdgeOfTheWorld = distanceFromCenter;
             return false;
         }
 
@@ -90,38 +90,38 @@ namespace Assets.Scripts.com.syvefen.blackfish.ai
             {
                 return;
             }
-            Vector3 vector3 = this.RadarSearch();
+            Vector3 radarResult = this.RadarSearch();
             this._lastRadarSearch = Time.time;
-            bool flag = false;
+            bool turned = false;
             // x of 1 or -1 means a ship on that side, or the first clear side after the bow was
             // blocked.
-            if ((int)vector3.x == 1)
+            if ((int)radarResult.x == 1)
             {
-                flag = this._ship.TurnRight();
+                turned = this._ship.TurnRight();
             }
-            else if ((int)vector3.x == -1)
+            else if ((int)radarResult.x == -1)
             {
-                flag = this._ship.TurnLeft();
+                turned = this._ship.TurnLeft();
             }
-            else if (vector3 == Vector3.back)
+            else if (radarResult == Vector3.back)
             {
-                flag = this._ship.TurnLeft();
+                turned = this._ship.TurnLeft();
             }
             else if (this.TurnOnEdgeOfTheWorld())
             {
-                flag = this._ship.TurnLeft();
+                turned = this._ship.TurnLeft();
             }
-            else if (vector3 != Vector3.forward && Time.time > this._lastTurn + this._turnDelay && UnityEngine.Random.Range(0f, 1f) > 0.6f)
+            else if (radarResult != Vector3.forward && Time.time > this._lastTurn + this._turnDelay && UnityEngine.Random.Range(0f, 1f) > 0.6f)
             {
                 // Bearing of the world origin relative to the heading. For example, heading 0 with
                 // the origin due east gives 90, so the bot turns right. From 50 to 180 the origin
                 // is on the right, from 180 to 310 on the left, and within 50 degrees of the bow
                 // there is no turn.
-                Quaternion quaternion = Quaternion.AngleAxis(-base.transform.rotation.eulerAngles.y, Vector3.up);
-                Quaternion quaternion1 = Quaternion.LookRotation(-base.transform.position, Vector3.up);
-                Quaternion quaternion2 = quaternion * quaternion1;
-                float single = quaternion2.eulerAngles.y;
-                if (single > 50f && single < 180f && !this._badTurnRight)
+                Quaternion toShipSpace = Quaternion.AngleAxis(-base.transform.rotation.eulerAngles.y, Vector3.up);
+                Quaternion lookAtOrigin = Quaternion.LookRotation(-base.transform.position, Vector3.up);
+                Quaternion headingToOrigin = toShipSpace * lookAtOrigin;
+                float originBearing = headingToOrigin.eulerAngles.y;
+                if (originBearing > 50f && originBearing < 180f && !this._badTurnRight)
                 {
                     if (this._willDoBarrelRoll && UnityEngine.Random.Range(0f, 1f) > 0.6f)
                     {
@@ -129,10 +129,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.ai
                     }
                     else
                     {
-                        flag = this._ship.TurnRight();
+                        turned = this._ship.TurnRight();
                     }
                 }
-                else if (single < 310f && single > 180f && !this._badTurnLeft)
+                else if (originBearing < 310f && originBearing > 180f && !this._badTurnLeft)
                 {
                     if (this._willDoBarrelRoll && UnityEngine.Random.Range(0f, 1f) > 0.6f)
                     {
@@ -140,11 +140,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.ai
                     }
                     else
                     {
-                        flag = this._ship.TurnLeft();
+                        turned = this._ship.TurnLeft();
                     }
                 }
             }
-            if (flag)
+            if (turned)
             {
                 // UpdateCallback must be set before the game starts, or this call throws. Only
                 // successful turns are reported.
@@ -169,26 +169,26 @@ namespace Assets.Scripts.com.syvefen.blackfish.ai
         {
             // Integer Range excludes the max, so the spread is -30..29 degrees, or -60..59 while
             // the local player has played fewer than 4 games.
-            float single = (float)UnityEngine.Random.Range(-30, 30);
+            float spreadAngle = UnityEngine.Random.Range(-30, 30);
             if (SocialServerInterface.Singleton().Data().GetNumberOfGamesPlayed() < 4)
             {
-                single = (float)UnityEngine.Random.Range(-60, 60);
+                spreadAngle = UnityEngine.Random.Range(-60, 60);
             }
-            baseDir = Quaternion.AngleAxis(single, Vector3.up) * baseDir;
+            baseDir = Quaternion.AngleAxis(spreadAngle, Vector3.up) * baseDir;
             // The cannon count runs from 1 to 2 + ExtraCannons inclusive. For example,
             // ExtraCannons 1 gives 1..3.
-            int num = UnityEngine.Random.Range(1, 2 + this._ship.ExtraCannons + 1);
-            int num1 = UnityEngine.Random.Range(0, 10000);
-            if (this._ship.Shoot(num, num1, base.transform.position, baseDir, 0f, this.BotClient.LifeId, true))
+            int cannonCount = UnityEngine.Random.Range(1, 2 + this._ship.ExtraCannons + 1);
+            int randomSeed = UnityEngine.Random.Range(0, 10000);
+            if (this._ship.Shoot(cannonCount, randomSeed, base.transform.position, baseDir, 0f, this.BotClient.LifeId, true))
             {
                 // Broadcast only if the local ship accepted the shot. The same random value goes
                 // to both.
-                this.ShootCallback(new int[] { this.BotClient.Id, num, num1, this.BotClient.LifeId }, base.transform.position, baseDir.normalized);
+                this.ShootCallback(new int[] { this.BotClient.Id, cannonCount, randomSeed, this.BotClient.LifeId }, base.transform.position, baseDir.normalized);
                 // A 20% chance (8 or 9 out of 0..9) to roll away afterwards: right for a positive
                 // spread, otherwise left.
                 if (this._willDoBarrelRoll && UnityEngine.Random.Range(0, 10) > 7)
                 {
-                    if (single > 0f)
+                    if (spreadAngle > 0f)
                     {
                         this._ship.StartBarrelRoll(true);
                         return;
@@ -201,9 +201,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.ai
         private Vector3 RadarSearch()
         {
             this._startPos = base.transform.position;
-            float single = base.transform.rotation.eulerAngles.y;
+            float heading = base.transform.rotation.eulerAngles.y;
             RaycastHit raycastHit;
-            bool flag = false;
+            bool pathBlocked = false;
             this._badTurnLeft = false;
             this._badTurnRight = false;
             // The first ship hit (layers 11–13) ends the scan: within 6 units it returns zero,
@@ -212,36 +212,36 @@ namespace Assets.Scripts.com.syvefen.blackfish.ai
             // 8 between 1 and 5 on a diagonal only forbids turning that way.
             for (int i = 0; i < Bot._dirList.Count; i++)
             {
-                Vector3 vector3 = Bot._dirList[i];
-                Vector3 vector31 = (Quaternion.Euler(0f, single, 0f) * vector3).normalized;
-                if (Physics.Raycast(this._startPos, vector31, out raycastHit, (float)this._rayLength))
+                Vector3 probeDirection = Bot._dirList[i];
+                Vector3 worldDirection = (Quaternion.Euler(0f, heading, 0f) * probeDirection).normalized;
+                if (Physics.Raycast(this._startPos, worldDirection, out raycastHit, this._rayLength))
                 {
                     int layer = raycastHit.collider.gameObject.layer;
                     if (layer == 11 || layer == 12 || layer == 13)
                     {
                         // Fires only along forward-facing probes.
-                        if (vector3.z > 0f)
+                        if (probeDirection.z > 0f)
                         {
                             // During onboarding state 14 the bot fires only at a player ship with
                             // more than one heart left.
                             if (this._ship.OnboardingState <= 0 || this._ship.OnboardingState != 14)
                             {
-                                this.ShootTowardsPlayer(vector31);
+                                this.ShootTowardsPlayer(worldDirection);
                             }
                             else if (raycastHit.collider.gameObject.GetComponent<Player>() != null && raycastHit.collider.gameObject.GetComponent<Ship>().Hearts > 1)
                             {
-                                this.ShootTowardsPlayer(vector31);
+                                this.ShootTowardsPlayer(worldDirection);
                             }
                         }
                         if (raycastHit.distance < 6f)
                         {
                             return Vector3.zero;
                         }
-                        return vector3;
+                        return probeDirection;
                     }
                     else if (layer == 8 && i == 0 && raycastHit.distance < 4f)
                     {
-                        flag = true;
+                        pathBlocked = true;
                     }
                     else if (layer != 8 || (i != 1 && i != 2) || raycastHit.distance >= 1f)
                     {
@@ -259,12 +259,12 @@ namespace Assets.Scripts.com.syvefen.blackfish.ai
                     }
                     else
                     {
-                        flag = true;
+                        pathBlocked = true;
                     }
                 }
-                else if (flag)
+                else if (pathBlocked)
                 {
-                    return vector3;
+                    return probeDirection;
                 }
             }
             return Vector3.zero;
