@@ -71,11 +71,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.ai
             baseDir = Quaternion.AngleAxis (angle, Vector3.up) * baseDir;
             // Picks cannon 1 up to 2 + ExtraCannons; the upper bound is exclusive.
             int cannonNumber = UnityEngine.Random.Range (1, 2 + _ship.ExtraCannons+1);
-            int ballNumber = UnityEngine.Random.Range (0, 10000);
-            bool success = _ship.Shoot (cannonNumber, ballNumber, transform.position, baseDir, 0, 0, true);
+            int randomSeed = UnityEngine.Random.Range (0, 10000);
+            bool success = _ship.Shoot (cannonNumber, randomSeed, transform.position, baseDir, 0, 0, true);
             if (success) {
                 // The trailing 0 fills the last slot of the shot payload.
-                int[] pirateData = new int[]{ PirateHunterId, cannonNumber, ballNumber, 0 };
+                int[] pirateData = new int[]{ PirateHunterId, cannonNumber, randomSeed, 0 };
                 ShootCallback.Invoke (pirateData, transform.position, baseDir.normalized);
             }
         }
