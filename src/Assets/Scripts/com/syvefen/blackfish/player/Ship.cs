@@ -116,7 +116,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 
 		private DateTime _cooldownStart = DateTime.MinValue;
 		private int _cooldownDuration = 500;
-		private int _baseCooldownDurtation = 1000;
+		private int _baseCooldownDuration = 1000;
 
 		private string _shootSingleSound;
 		private string _shootMultipleSound;
@@ -620,7 +620,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
             
 			// The spread grows 5 degrees per extra cannon. Example: 3 cannons give plus or minus
 			// 10 degrees; 1 cannon gives 0.
-			float spreadWithin = (((float)numberOfCannons)-1f) * 5f;
+			float spreadWithin = (numberOfCannons - 1f) * 5f;
 			int ammoType = SocialServerInterface.Singleton().Data().GetAmmoTypeFromShipPrestige(ShipPrestige);
 
 			ProjectileSalvo projectileSalvo = null;
@@ -677,7 +677,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 			// Fewer cannons than the maximum give a shorter cooldown, 125 ms less per unused
 			// cannon. Example: max 4, firing 2, gives 1000 - 125*2 = 750 ms. The blink-time
 			// constant serves here as the per-cannon step.
-			_cooldownDuration = _baseCooldownDurtation - SHIP_DAMAGE_ANIMATION_BLINK_TIME_MS * missingCannons;
+			_cooldownDuration = _baseCooldownDuration - SHIP_DAMAGE_ANIMATION_BLINK_TIME_MS * missingCannons;
 
 			StartCountdownToTopSpeed();
 
@@ -715,7 +715,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 		{
 			Random.seed = randomSeed;
             
-			float spreadWithin = (((float)numberOfCannons) - 1f) * 5f;
+			float spreadWithin = (numberOfCannons - 1f) * 5f;
 			int ammoType = SocialServerInterface.Singleton().Data().GetAmmoTypeFromShipPrestige(ShipPrestige);
 
             ProjectileSalvo projectileSalvo = null;
@@ -935,7 +935,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 					_bulletBounceStartPosition = transform.position;
 					// The bounce goes 4 units along bulletDirection. The value is not normalised
 					// here, so its length scales the distance.
-					_bulletBounceStopPosition = bulletDirection * 4f + transform.position;
+					_bulletBounceStopPosition = bulletDirection * SHIP_BULLET_BOUNCE_DISTANCE + transform.position;
 					_startedBulletBounce = DateTime.UtcNow;
 				}
 				else {
@@ -1184,13 +1184,13 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
             {
                 shipAnimator.Play("BarrelRollRight", 0, 0);
                 _barrelRollBounceStopPosition = transform.position + transform.right
-                    * 5f;
+                    * SHIP_BARRELROLL_BOUNCE_DISTANCE;
             }
             else
             {
                 shipAnimator.Play("BarrelRollLeft", 0, 0);
                 _barrelRollBounceStopPosition = transform.position + transform.right * -1
-                    * 5f;
+                    * SHIP_BARRELROLL_BOUNCE_DISTANCE;
             }
 
             if (_player)
@@ -1332,7 +1332,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 		}
 
 		/// <summary>
-		/// Used in MyCamera to check if the position should be hard set or continued the old position
+		/// Used in PlayerCamera to check if the position should be hard set or continued the old position
 		/// </summary>
 		public bool HardSetCameraPosition()
 		{
@@ -1345,7 +1345,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
             return false;
 		}
 		/// <summary>
-		/// Used in MyCamera to check if the camera rotation should be kept as static as possible
+		/// Used in PlayerCamera to check if the camera rotation should be kept as static as possible
 		/// </summary>
 		public bool FollowCameraWithoutRotation()
 		{
@@ -1357,7 +1357,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 			return false;
 		}
 		/// <summary>
-		/// USed in MyCamera to check if the camera rotation should be straight and fast
+		/// Used in PlayerCamera to check if the camera rotation should be straight and fast
 		/// </summary>
 		public bool AlignCamera()
 		{
@@ -1369,7 +1369,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 			return false;
 		}
 		/// <summary>
-		/// USed in MyCamera to get a floating point number where 0 = ship has just started turning, 1 = ship has finished turning
+		/// Used in PlayerCamera to get a floating point number where 0 = ship has just started turning, 1 = ship has finished turning
 		/// </summary>
 		public double AlignCameraFactor()
 		{
@@ -1531,9 +1531,9 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 				float distance = Vector3.Distance(transform.position, Vector3.zero);
 				if (distance > EDGE_OF_THE_WORLD)
 				{
-					// Deals the full starting hearts with killer id 0, the end-of-world id, so the
+					// Deals the full starting hearts with the end-of-world killer id, so the
 					// ship falls off instead of exploding.
-					Damage(SHIP_STARTING_HEARTS, 0, UnityEngine.Vector3.zero, 0, 0);
+					Damage(SHIP_STARTING_HEARTS, ID_END_OF_THE_WORLD, UnityEngine.Vector3.zero, 0, 0);
 				}
 			}
 		}
@@ -1639,16 +1639,16 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 		{
 			float ownAngle = transform.rotation.eulerAngles.y;
 			float angleToPosition = Quaternion.LookRotation(position - transform.position).eulerAngles.y;
-			float angleDifferense = (ownAngle - angleToPosition + 540f) % 360f - 180f;
+			float angleDifference = (ownAngle - angleToPosition + 540f) % 360f - 180f;
 			
 			// Target must lie within 55 degrees either side of the bow. The difference is wrapped
 			// to -180..180, so a heading of 350 and a target at 10 gives -20 and is in view.
-			return (Mathf.Abs(angleDifferense) < 90f - 35f);
+			return (Mathf.Abs(angleDifference) < 90f - 35f);
 		}
         
-		public void UpdateAutoCannons(Ship[] _allShipScripts)
+		public void UpdateAutoCannons(Ship[] allShips)
 		{
-			if (_allShipScripts == null || _allShipScripts.Length <= 1)
+			if (allShips == null || allShips.Length <= 1)
 			{
                 return;
 			}
@@ -1701,28 +1701,28 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 
 			// Ships at equal distance resolve to the one found first, which is the highest index
 			// because the loop runs backwards.
-			for (int i = _allShipScripts.Length - 1; i >= 0; i--)
+			for (int i = allShips.Length - 1; i >= 0; i--)
             {
-				Ship epsilonScript = _allShipScripts[i];
+				Ship otherShip = allShips[i];
                 
 				// Compare as objects so Unity's overloaded equality is bypassed and only the exact
 				// same instance is skipped.
-				if ((object)this == (object)epsilonScript)
+				if ((object)this == (object)otherShip)
 				{
 					continue;
 				}
 
-                if (epsilonScript.Hearts <= 0)
+                if (otherShip.Hearts <= 0)
                 {
                     continue;
                 }
 
-				float distance = (transform.position - epsilonScript.transform.position).magnitude;
+				float distance = (transform.position - otherShip.transform.position).magnitude;
 
                 if (distance <= ShipAutoShootMaxDistance && distance < shortestDistance) {
-                    if (InAutoShootView(epsilonScript.transform.position)) {
+                    if (InAutoShootView(otherShip.transform.position)) {
                         shortestDistance = distance;
-                        closestTarget = epsilonScript;
+                        closestTarget = otherShip;
                     }
                 }
             }
@@ -1740,8 +1740,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 
 				if (OnAutoShoot != null)
 				{
-					int[] shippies = {ShipClient.Id, 1, 0, ShipClient.LifeId};
-                    OnAutoShoot(shippies, transform.position, newDirection);
+					int[] autoShotData = {ShipClient.Id, 1, 0, ShipClient.LifeId};
+                    OnAutoShoot(autoShotData, transform.position, newDirection);
 				}
 
 				// The auto-shot clock is separate from _cooldownStart, so auto fire never shortens
