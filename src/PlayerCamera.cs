@@ -47,7 +47,7 @@ public class PlayerCamera : MonoBehaviour
         // still runs without them.
         if (cameraTransform != null && baseTransform != null && shipObject != null && playerObject != null)
         {
-            var tempAngle = playerObject.GetCameraYRotation();
+            var cameraYaw = playerObject.GetCameraYRotation();
 
             Vector3 cameraLocation;
             if (playerObject.IsAiming())
@@ -55,14 +55,14 @@ public class PlayerCamera : MonoBehaviour
                 var chargePercent = playerObject.GetAimChargePercent();
 
                 // Handle screen shake onto the next target (which is the current active facing, because camera is still spinning)
-                var msec = (float)playerObject.MillisecondsSinceLastTriedShot();
+                var msec = playerObject.MillisecondsSinceLastTriedShot();
                 // For the first 175 ms after a shot, blend from the angle the shot was fired at
                 // back toward the current charge angle.
-                if (msec < 175)
+                if (msec < Ship.CAMERA_SNAP_BACK_AFTER_SHOT_MS)
                 {
-                    var shakePercent = msec / 175f;
+                    var shakePercent = msec / Ship.CAMERA_SNAP_BACK_AFTER_SHOT_MS;
 
-                    var chargeAngle = Quaternion.Lerp(baseTransform.transform.rotation, Quaternion.AngleAxis(tempAngle, Vector3.up), chargePercent);
+                    var chargeAngle = Quaternion.Lerp(baseTransform.transform.rotation, Quaternion.AngleAxis(cameraYaw, Vector3.up), chargePercent);
                     
                     var snapLocation = Quaternion.Lerp(Quaternion.AngleAxis(playerObject.shootAngleToSnapBackFrom, Vector3.up), baseTransform.transform.rotation, shakePercent);
 
@@ -73,30 +73,30 @@ public class PlayerCamera : MonoBehaviour
                     // Remaps charge 0.35..1 to 0..1, so the camera starts turning only past 35%
                     // charge: 0.675 gives 0.5.
                     chargePercent = (chargePercent - 0.35f) / 0.65f;
-                    cameraLocation = baseTransform.transform.position + Quaternion.Lerp(baseTransform.transform.rotation, Quaternion.AngleAxis(tempAngle, Vector3.up), chargePercent) * offset;
+                    cameraLocation = baseTransform.transform.position + Quaternion.Lerp(baseTransform.transform.rotation, Quaternion.AngleAxis(cameraYaw, Vector3.up), chargePercent) * offset;
                 }
                 else
                 {
                     // Below 35% charge the camera stays behind the ship's own facing, not the aim
                     // angle.
-                    tempAngle = playerObject.transform.rotation.eulerAngles.y;
-                    cameraLocation = baseTransform.transform.position + Quaternion.AngleAxis(tempAngle, Vector3.up) * offset;
+                    cameraYaw = playerObject.transform.rotation.eulerAngles.y;
+                    cameraLocation = baseTransform.transform.position + Quaternion.AngleAxis(cameraYaw, Vector3.up) * offset;
                 }
             }
             else
             {
                 double msec = playerObject.MillisecondsSinceLastTriedShot();
-                var doPanning = msec <= 175;
+                var doPanning = msec <= Ship.CAMERA_SNAP_BACK_AFTER_SHOT_MS;
                 if (doPanning)
                 {
                     // Eases from the aim angle back to the ship's rotation over 175 ms: 0 ms gives
                     // 1, 87.5 ms gives 0.5 and 175 ms gives 0.
-                    var progress = 1f - (float)(msec / 175d);
-                    cameraLocation = baseTransform.transform.position + Quaternion.Lerp(baseTransform.transform.rotation, Quaternion.AngleAxis(tempAngle, Vector3.up), progress) * offset;
+                    var progress = 1f - (float)(msec / Ship.CAMERA_SNAP_BACK_AFTER_SHOT_MS);
+                    cameraLocation = baseTransform.transform.position + Quaternion.Lerp(baseTransform.transform.rotation, Quaternion.AngleAxis(cameraYaw, Vector3.up), progress) * offset;
                 }
                 else
                 {
-                    cameraLocation = baseTransform.transform.position + Quaternion.AngleAxis(tempAngle, Vector3.up) * offset;
+                    cameraLocation = baseTransform.transform.position + Quaternion.AngleAxis(cameraYaw, Vector3.up) * offset;
                 }
             }
 
