@@ -32,19 +32,19 @@ public class SpinTrail : MonoBehaviour {
             }
 
             // Maps the 0..1 timer to 0..2π, e.g. timer 0.25 gives a quarter turn.
-            float angle = timer * (float)Mathf.PI * 2;
+            float angle = timer * Mathf.PI * 2;
 
-            float y1 = Mathf.Sin(angle);
-            float x1 = Mathf.Cos(angle);
+            float sine = Mathf.Sin(angle);
+            float cosine = Mathf.Cos(angle);
 
-            Vector3 posi = transform.localPosition;
-            posi.x = y1 * _spinRadiusScale;
-            posi.z = 0;
-            posi.y = x1 * _spinRadiusScale;
+            Vector3 localOffset = transform.localPosition;
+            localOffset.x = sine * _spinRadiusScale;
+            localOffset.z = 0;
+            localOffset.y = cosine * _spinRadiusScale;
 
             // Turns the offset by the object's world yaw so the circle stays upright relative to
             // its heading.
-            transform.localPosition = Quaternion.AngleAxis(transform.rotation.eulerAngles.y, Vector3.up) * posi;
+            transform.localPosition = Quaternion.AngleAxis(transform.rotation.eulerAngles.y, Vector3.up) * localOffset;
         }
         else if (Mode == 2)
         {
@@ -55,16 +55,16 @@ public class SpinTrail : MonoBehaviour {
             }
 
             // Only the sine is used, so the offset swings along x between -0.2 and 0.2.
-            float angle = timer * (float)Mathf.PI * 2;
+            float angle = timer * Mathf.PI * 2;
 
-            float y1 = Mathf.Sin(angle);
+            float sine = Mathf.Sin(angle);
 
-            Vector3 posi = transform.localPosition;
-            posi.x = y1 * _spinRadiusScale;
-            posi.z = 0;
-            posi.y = 0;
+            Vector3 localOffset = transform.localPosition;
+            localOffset.x = sine * _spinRadiusScale;
+            localOffset.z = 0;
+            localOffset.y = 0;
 
-            transform.localPosition = Quaternion.AngleAxis(transform.rotation.eulerAngles.y, Vector3.up) * posi;
+            transform.localPosition = Quaternion.AngleAxis(transform.rotation.eulerAngles.y, Vector3.up) * localOffset;
         }
 	}
 
