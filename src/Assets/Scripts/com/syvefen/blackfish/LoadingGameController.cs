@@ -29,7 +29,7 @@ namespace Assets.Scripts.com.syvefen.blackfish
 
 		private GameObject _playerShipList = null;
 
-		private CanvasGroup _LoadingUI = null;
+		private CanvasGroup _loadingUI = null;
 		private Text _infoText = null;
 
 		private IdleWaveSpawner _idleWaveSpawner = null;
@@ -57,7 +57,7 @@ namespace Assets.Scripts.com.syvefen.blackfish
 		public bool IsInLoading()
 		{
 			// Loading is taken to be active whenever the Loading UI canvas group is interactable.
-			return _LoadingUI.interactable;
+			return _loadingUI.interactable;
 		}
         
 		// Use this for initialization
@@ -65,7 +65,7 @@ namespace Assets.Scripts.com.syvefen.blackfish
 		{
 			_mainCamera = GameObject.FindGameObjectWithTag("MainCamera").GetComponent<Transform>();
 			_playerShipList = GameObject.Find("PlayerShips");
-			_LoadingUI = GameObject.Find("Canvas UI/Loading UI").GetComponent<CanvasGroup>(); ;
+			_loadingUI = GameObject.Find("Canvas UI/Loading UI").GetComponent<CanvasGroup>();
 			_infoText = GameObject.Find("Canvas UI/Loading UI/InfoBackground/Text").GetComponent<Text>();
 		}
 
@@ -94,16 +94,16 @@ namespace Assets.Scripts.com.syvefen.blackfish
 		private void LerpCameraToFinalPosition()
 		{
 			//check camera lerp
-			double lerpDiff = (DateTime.UtcNow - _mainCameraStartTime).TotalMilliseconds;
-			// lerpPic is the elapsed fraction of the 2000 ms glide. For example, 500 ms gives
+			double elapsedMs = (DateTime.UtcNow - _mainCameraStartTime).TotalMilliseconds;
+			// lerpProgress is the elapsed fraction of the 2000 ms glide. For example, 500 ms gives
 			// 0.25, a quarter of the way from the start pose to the target.
-			if (lerpDiff <= _mainCameraStartLerpTimeInMS)
+			if (elapsedMs <= _mainCameraStartLerpTimeInMS)
 			{
-				float lerpPic = (float)(lerpDiff / _mainCameraStartLerpTimeInMS);
+				float lerpProgress = (float)(elapsedMs / _mainCameraStartLerpTimeInMS);
 
 				//Move & Rotate to target position & rotation
-				Camera.main.transform.position = Vector3.Lerp(_mainCameraStartPosition, _mainCameraTargetPosition, lerpPic);
-				Camera.main.transform.rotation = Quaternion.Lerp(_mainCameraStartRotation, _mainCameraTargetRotation, lerpPic);
+				Camera.main.transform.position = Vector3.Lerp(_mainCameraStartPosition, _mainCameraTargetPosition, lerpProgress);
+				Camera.main.transform.rotation = Quaternion.Lerp(_mainCameraStartRotation, _mainCameraTargetRotation, lerpProgress);
 			}
 			else if (Camera.main.transform.position != _mainCameraTargetPosition)
 			{
@@ -133,12 +133,12 @@ namespace Assets.Scripts.com.syvefen.blackfish
 				LerpCameraToFinalPosition();
 
 				//disconnect after 8 seconds if we do not get any update the game server
-				if (DateTime.UtcNow > _lastPacketGotAt.AddSeconds(8))
+				if (DateTime.UtcNow > _lastPacketGotAt.AddSeconds(ApplicationConfig.SERVER_TIMEOUT))
 				{
 					var gameServerModule = GameObject.Find("Shared Modules/Game Server Module").GetComponent<GameServerModule>();
 					gameServerModule.Disconnect();
 					ApplicationConfig.Singleton().displayDisconnectedMessage = true;
-					Application.LoadLevel(1);
+					Application.LoadLevel(ApplicationConfig.MAIN_MENU_SCENE);
 				}
 			}
 		}
