@@ -37,7 +37,7 @@ namespace Assets.Scripts.com.syvefen.blackfish
             LoadApplicationConfig();
             new Assets.Scripts.com.syvefen.blackfish.config.Notifications();
 
-            Screen.sleepTimeout = unchecked((int)SleepTimeout.NeverSleep);
+            Screen.sleepTimeout = SleepTimeout.NeverSleep;
 
             // Order matters: the bar values rise from 0 to 0.8 in this order, and Update runs
             // exactly one step per frame.
@@ -111,12 +111,12 @@ namespace Assets.Scripts.com.syvefen.blackfish
         {
             _loadingText.text = "Cranking up the Wind";
             _loadingBarFillImage.fillAmount = 0.6f;
-            GameObject _pooledObjects = Resources.Load<GameObject>("Prefabs/Ingame/FX/PooledObjects");
+            GameObject pooledObjectsPrefab = Resources.Load<GameObject>("Prefabs/Ingame/FX/PooledObjects");
             // The pool is given the instance, not the prefab asset.
-            GameObject _instantiated = Instantiate(_pooledObjects); 
-            DontDestroyOnLoad(_instantiated);
-            PoolObject m_Pool = PoolObject.Singleton();
-            m_Pool.Init(_instantiated);
+            GameObject pooledObjects = Instantiate(pooledObjectsPrefab); 
+            DontDestroyOnLoad(pooledObjects);
+            PoolObject pool = PoolObject.Singleton();
+            pool.Init(pooledObjects);
         }
 
         private void ConnectToSocialServer()
