@@ -1,4 +1,5 @@
 using System;
+using Assets.Scripts.com.syvefen.blackfish.config;
 using UnityEngine;
 
 namespace Assets.Scripts.com.syvefen.blackfish.player
@@ -31,7 +32,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 
         public void Update()
         {
-            if (Application.loadedLevel != 2 || (_started && (DateTime.UtcNow - _spawnedAt).TotalMilliseconds > LifeTimeMs))
+            if (Application.loadedLevel != ApplicationConfig.INGAME_SCENE || (_started && (DateTime.UtcNow - _spawnedAt).TotalMilliseconds > LifeTimeMs))
             {
                 _started = false;
                 PlayerWhoSummoned = string.Empty;
@@ -47,7 +48,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
             Ship ship = other.gameObject.GetComponent<Ship>();
             if (_started && ship != null)
             {
-                ship.Damage(1, -1, Vector3.zero, 0, 0);
+                ship.Damage(1, Ship.ID_MAELSTROM, Vector3.zero, 0, 0);
             }
         }
     }

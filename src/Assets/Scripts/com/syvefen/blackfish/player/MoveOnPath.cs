@@ -1,3 +1,4 @@
+using Assets.Scripts.com.syvefen.blackfish.config;
 using Assets.Scripts.com.syvefen.blackfish.utils;
 using System;
 using UnityEngine;
@@ -63,7 +64,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player {
 		}
 
 		public void Update() {
-			if (Application.loadedLevel != 2) {
+			if (Application.loadedLevel != ApplicationConfig.INGAME_SCENE) {
 				gameObject.SetActive(false);
 				PlayerWhoSummoned = string.Empty;
 				return;
@@ -104,7 +105,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player {
 						= other.gameObject.transform.position + new Vector3(0, -1.6f, 0);
 				}
 
-				ship.Damage(3, -2, Vector3.zero, 0, 0);
+				ship.Damage(3, Ship.ID_KRAKEN, Vector3.zero, 0, 0);
 			}
 		}
 
@@ -116,7 +117,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player {
 			// With 3 cannons each shot gets a random yaw within ±10 degrees of direction.
 			float yawRange = (numberOfCannons - 1) * 5f;
 			for (int i = 0; i < numberOfCannons; i++) {
-				float shootPosition = UnityEngine.Random.Range(-yawRange, yawRange);
+				float spreadAngle = UnityEngine.Random.Range(-yawRange, yawRange);
 
 				GameObject projectileObject = PoolObject.Singleton().GetEnemyProjectilePrefabAndActivate();
 				projectileObject.transform.position = startPosition;
@@ -128,12 +129,12 @@ namespace Assets.Scripts.com.syvefen.blackfish.player {
 				rigidBody.angularVelocity = Vector3.zero;
 
 				direction.y = 0;
-				projectile.TargetingDirection = Quaternion.AngleAxis(shootPosition, Vector3.up) * direction.normalized;
+				projectile.TargetingDirection = Quaternion.AngleAxis(spreadAngle, Vector3.up) * direction.normalized;
 				projectile.SetMeshRotation();
-				projectile.OwnerIdentity = -5;
+				projectile.OwnerIdentity = Ship.ID_GHOST_SHIP;
 				projectile.OwnerLifeId = 0;
 
-				projectile.SetAmmoType(5);
+				projectile.SetAmmoType((int)ProjectileType.TypeHomingBounce);
 				projectile.AddTrailAndSetProjectileMesh(6);
 				projectile.SecondsLived = 0;
 			}

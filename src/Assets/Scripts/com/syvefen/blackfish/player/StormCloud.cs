@@ -64,10 +64,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
         {
             // Lifts the bolt 1.35 units above the ship position.
             position += new Vector3(0, 1.35f, 0);
-            GameObject go = Instantiate(LightningPrefab, position, Quaternion.identity) as GameObject;
+            GameObject lightning = Instantiate(LightningPrefab, position, Quaternion.identity) as GameObject;
             Camera cam = Camera.main;
             // Billboards the bolt to face the main camera; needs a camera tagged MainCamera.
-            go.transform.LookAt(go.transform.position + cam.transform.rotation * Vector3.forward, cam.transform.rotation * Vector3.up);
+            lightning.transform.LookAt(lightning.transform.position + cam.transform.rotation * Vector3.forward, cam.transform.rotation * Vector3.up);
         }
 
         public void OnTriggerEnter(Collider other)
@@ -78,7 +78,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
                 FlashLightning(ship.transform.position);
                 // Each trigger entry deals one strike, so a ship lingering inside is not hit again
                 // until it re-enters.
-                ship.Damage(1, -4, Vector3.zero, 0, 0);
+                ship.Damage(1, Ship.ID_STORM_CLOUD, Vector3.zero, 0, 0);
             }
         }
     }
