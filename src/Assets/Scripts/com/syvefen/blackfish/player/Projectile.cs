@@ -125,8 +125,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
             }
             else if (_ammoType == (int)ProjectileType.TypeSpacific)
             {
-                var go = _meshContainer.gameObject;
-                var spinTrail = go.GetComponent<SpinTrail>();
+                var spinTrail = _meshContainer.GetComponent<SpinTrail>();
                 if (spinTrail == null)
                 {
                     spinTrail = _meshContainer.AddComponent<SpinTrail>();
