@@ -155,7 +155,7 @@ public class CustomOverlay {
 				// then opens the next prize, which replaces this overlay.
 				if (hasMorePrizesToShow)
 				{
-					Image confirmImage = (Image)confirmButton.transform.Find ("Image").GetComponent<Image> ();
+					Image confirmImage = confirmButton.transform.Find ("Image").GetComponent<Image> ();
 					confirmImage.sprite = Resources.Load<Sprite> ("Images/UI/Postgame/icn_forward");
 				}
 		
@@ -220,22 +220,22 @@ public class CustomOverlay {
 		int shipId = leaguePrize.ItemId;
 		coinIcon.enabled = wonCoins;
 		
-		GameObject PreviewMesh;
+		GameObject previewMeshObject;
 		// Only scene 1 (menu) and scene 2 (game lobby) have a preview mesh; in any other scene the
 		// method returns after the overlay was created but before it is filled or parented.
-		if (Application.loadedLevel == 1) {
+		if (Application.loadedLevel == ApplicationConfig.MAIN_MENU_SCENE) {
 			//IN MENU
-			PreviewMesh = GameObject.Find ("LeagueShipPreview/PreviewMesh");
-		} else if (Application.loadedLevel == 2) {
+			previewMeshObject = GameObject.Find ("LeagueShipPreview/PreviewMesh");
+		} else if (Application.loadedLevel == ApplicationConfig.INGAME_SCENE) {
 			//IN GAMELOBBY
-			PreviewMesh = GameObject.Find ("PostLobby/ShipPreview/Mesh");
+			previewMeshObject = GameObject.Find ("PostLobby/ShipPreview/Mesh");
 		} else {
 			return;
 		}
 		
 		MeshFilter meshFilter = null;
-		if (PreviewMesh != null) {
-			meshFilter = PreviewMesh.GetComponent<MeshFilter> ();
+		if (previewMeshObject != null) {
+			meshFilter = previewMeshObject.GetComponent<MeshFilter> ();
 		}		
 		
 		// Coins keep a zero offset so the camera sits at the plain menu position for the chest
@@ -245,25 +245,25 @@ public class CustomOverlay {
 			shipCameraOffset = StoreConfig.Singleton().GetShipCameraOffset(shipId);
 		}
 		
-		GameObject PreviewCamera;
-		if (Application.loadedLevel == 1) {
+		GameObject previewCameraObject;
+		if (Application.loadedLevel == ApplicationConfig.MAIN_MENU_SCENE) {
 			//IN MENU
-			PreviewCamera = GameObject.Find ("LeagueShipPreview/PreviewCamera");
-		} else if (Application.loadedLevel == 2) {
+			previewCameraObject = GameObject.Find ("LeagueShipPreview/PreviewCamera");
+		} else if (Application.loadedLevel == ApplicationConfig.INGAME_SCENE) {
 			//IN GAMELOBBY
-			PreviewCamera = GameObject.Find ("PostLobby/ShipPreview Camera");
+			previewCameraObject = GameObject.Find ("PostLobby/ShipPreview Camera");
 		} else {
 			return;
 		}
 		
-		if (PreviewCamera != null) {
-			Camera previewCamera = PreviewCamera.GetComponent<Camera>();
+		if (previewCameraObject != null) {
+			Camera previewCamera = previewCameraObject.GetComponent<Camera>();
 			if (previewCamera != null) {
 				// Only the menu camera is moved; the lobby camera keeps its own position.
-				if (Application.loadedLevel == 1) {
+				if (Application.loadedLevel == ApplicationConfig.MAIN_MENU_SCENE) {
 					//IN MENU
 					previewCamera.transform.localPosition = ApplicationConfig.MainMenuPreviewCameraPosition + shipCameraOffset;
-				} else if (Application.loadedLevel == 2) {
+				} else if (Application.loadedLevel == ApplicationConfig.INGAME_SCENE) {
 					//IN GAMELOBBY
 				}
 			}
@@ -290,7 +290,7 @@ public class CustomOverlay {
 		Button confirmButton = (_activeOverlay.transform.Find ("Background/Confirm Button").GetComponent<Button> ());
 		if (hasMorePrizesToShow)
 		{
-			Image confirmImage = (Image)confirmButton.transform.Find ("Image").GetComponent<Image> ();
+			Image confirmImage = confirmButton.transform.Find ("Image").GetComponent<Image> ();
 			confirmImage.sprite = Resources.Load<Sprite> ("Images/UI/Postgame/icn_forward");
 		}
 		
@@ -342,10 +342,10 @@ public class CustomOverlay {
 		
 		// Looks only for the menu preview objects; elsewhere the mesh and camera are left alone
 		// because Find returns null.
-		GameObject PreviewMesh = GameObject.Find ("LeagueShipPreview/PreviewMesh");
+		GameObject previewMeshObject = GameObject.Find ("LeagueShipPreview/PreviewMesh");
 		MeshFilter meshFilter = null;
-		if (PreviewMesh != null) {
-			meshFilter = PreviewMesh.GetComponent<MeshFilter> ();
+		if (previewMeshObject != null) {
+			meshFilter = previewMeshObject.GetComponent<MeshFilter> ();
 		}		
 		
 		Vector3 shipCameraOffset = Vector3.zero;
@@ -353,9 +353,9 @@ public class CustomOverlay {
 			shipCameraOffset = StoreConfig.Singleton().GetShipCameraOffset(shipId);
 		}
 		
-		GameObject PreviewCamera = GameObject.Find ("LeagueShipPreview/PreviewCamera");
-		if (PreviewCamera != null) {
-			Camera previewCamera = PreviewCamera.GetComponent<Camera>();
+		GameObject previewCameraObject = GameObject.Find ("LeagueShipPreview/PreviewCamera");
+		if (previewCameraObject != null) {
+			Camera previewCamera = previewCameraObject.GetComponent<Camera>();
 			if (previewCamera != null)
 			{
 				previewCamera.transform.localPosition = ApplicationConfig.MainMenuPreviewCameraPosition + shipCameraOffset;

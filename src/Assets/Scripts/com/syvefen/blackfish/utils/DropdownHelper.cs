@@ -41,7 +41,7 @@ public class DropdownHelper
 	}
 	void ShowFriendMenu(GameObject dropdownHelperGameObject){
 		// Outside the menu scene only the counter drops and the dropdown closes.
-		if (Application.loadedLevel == 1) {
+		if (Application.loadedLevel == ApplicationConfig.MAIN_MENU_SCENE) {
 			// Set before ShowMainMenu so the menu opens straight onto the friends list.
 			ApplicationConfig.Singleton().autoOpenFriendsMenuAtMainMenuLoad = true;
 			GameObject mainMenuControllerGameObject = GameObject.FindGameObjectWithTag ("Main Menu Controller");
@@ -61,7 +61,7 @@ public class DropdownHelper
 	/// sound.
 	/// </summary>
 	public void ShowFriendRequest(string name, Transform canvasTransform){
-		if (Application.loadedLevel == 1) {
+		if (Application.loadedLevel == ApplicationConfig.MAIN_MENU_SCENE) {
 			GameObject dropdown = GameObject.Instantiate (DropdownPrefab) as GameObject;
 			SoundPlayer.Play ("UI/Notification");
 			(dropdown.transform.Find ("Background/InfoText").GetComponent<Text> ()).text = "Friend request from: " + name;
@@ -76,7 +76,7 @@ public class DropdownHelper
 	void JoinGame(string serveradress, int gameId, GameObject dropdownGameObject) {
 		// Leaving a running game needs confirmation; the join details are stored and scene 1 is
 		// reloaded, where the main menu reads the flags.
-		if (Application.loadedLevel == 2 && GameSession.CurrentlyInGame) {
+		if (Application.loadedLevel == ApplicationConfig.INGAME_SCENE && GameSession.CurrentlyInGame) {
 			CustomOverlay.ShowWithTextAndActionAndNoChoice("LEAVE THIS GAME?", "LEAVING A GAME WILL RESULT IN LOSS OFF RATING", GameObject.Find("Canvas UI").transform, delegate {
 				GameServerModule gameServerModule = GameObject.Find ("Shared Modules/Game Server Module").GetComponent<GameServerModule> ();
 				gameServerModule.Disconnect ();
@@ -90,7 +90,7 @@ public class DropdownHelper
 				ApplicationConfig.Singleton().FriendGameServerAdress = serveradress;
 				ApplicationConfig.Singleton().FriendGameSessionId = gameId;
 				
-				Application.LoadLevel(1);
+				Application.LoadLevel(ApplicationConfig.MAIN_MENU_SCENE);
 			});
 		}
 		else {
@@ -98,11 +98,11 @@ public class DropdownHelper
 			// before the new address is stored.
 			GameObject friendLobbyUIGameObject = GameObject.Find ("Canvas UI/FriendLobby UI");
 			if (friendLobbyUIGameObject != null) {
-				 FriendLobbyController flc = friendLobbyUIGameObject.GetComponent<FriendLobbyController>();
-				if (flc != null) {
-					flc.RemoveAllPreviewShips();
-					if (flc.isInFriendLobby()) {
-						flc.ExitFriendGame();
+				 FriendLobbyController friendLobbyController = friendLobbyUIGameObject.GetComponent<FriendLobbyController>();
+				if (friendLobbyController != null) {
+					friendLobbyController.RemoveAllPreviewShips();
+					if (friendLobbyController.isInFriendLobby()) {
+						friendLobbyController.ExitFriendGame();
 					}
 				}
 			}
@@ -154,7 +154,7 @@ public class DropdownHelper
 
 	public void ShowFriendsOnline(int numberOfFriendsOnline, Transform canvasTransform){
 		// No dropdown for zero or negative counts, or outside the main menu scene.
-		if (numberOfFriendsOnline <= 0 || Application.loadedLevel != 1) {
+		if (numberOfFriendsOnline <= 0 || Application.loadedLevel != ApplicationConfig.MAIN_MENU_SCENE) {
 				return;
 		}
 
