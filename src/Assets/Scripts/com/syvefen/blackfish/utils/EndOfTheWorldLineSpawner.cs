@@ -83,10 +83,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.utils
 
         private void TryReloadingShoreLineSpawnerGameObject()
         {
-            GameObject temp = GameObject.Find("EndOfTheWorldLineSpawner");
-            if (temp != null)
+            GameObject spawnerObject = GameObject.Find("EndOfTheWorldLineSpawner");
+            if (spawnerObject != null)
             {
-                _shoreLineSpawner = temp.GetComponent<ParticleSystem>( );
+                _shoreLineSpawner = spawnerObject.GetComponent<ParticleSystem>( );
             }
         }
 
@@ -119,11 +119,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.utils
                     // stays inside the array; an empty mesh gives 0 and the read below throws.
                     int randomIndex = UnityEngine.Random.Range( 0, upperLimit );
                     Vector3 position = _meshVertices[randomIndex];
-                    Vector3 screenSpaceOfVertext = Camera.main.WorldToScreenPoint( position );
+                    Vector3 vertexOnScreen = Camera.main.WorldToScreenPoint( position );
                     // Inside the screen rectangle with positive depth, so points behind the
                     // camera, which can still project into the rectangle, are rejected.
-                    if ( screenSpaceOfVertext.x >= 0 && screenSpaceOfVertext.x <= Screen.width && screenSpaceOfVertext.y >= 0 &&
-                         screenSpaceOfVertext.y <= Screen.height && screenSpaceOfVertext.z > 0 )
+                    if ( vertexOnScreen.x >= 0 && vertexOnScreen.x <= Screen.width && vertexOnScreen.y >= 0 &&
+                         vertexOnScreen.y <= Screen.height && vertexOnScreen.z > 0 )
                     {
                         _lastSpawn = currentTime;
                         // Faces the particle along the direction from the world origin to the

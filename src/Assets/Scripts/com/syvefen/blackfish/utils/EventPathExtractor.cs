@@ -39,8 +39,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.utils
                 // Levels are keyed by their number as a string, for example "1" and "2".
                 levelInfo["" + levelNumber] = thisLevelInfo;
 
-                JArray singleLevelObject = new JArray();
-                thisLevelInfo["eventNodes"] = singleLevelObject;
+                JArray eventNodeArray = new JArray();
+                thisLevelInfo["eventNodes"] = eventNodeArray;
                 thisLevelInfo["numberOfHearts"] = level.transform.Find("Heart Pickups").childCount;
                 thisLevelInfo["numberOfCoins"] = level.transform.Find("Coin Pickups").childCount;
 
@@ -59,7 +59,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.utils
                     jVector["y"] = transform.position.y;
                     jVector["z"] = transform.position.z;
 
-                    singleLevelObject.Add(jVector);
+                    eventNodeArray.Add(jVector);
                 }
 
 

@@ -78,8 +78,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.utils
                     GameObject objectToSpawnFrom = _transformsToSpawnIdleWavesFrom[i];
                     // Throws if a boat reaches the list without an entry in the dictionary, for
                     // example one added before SetBoatsToIdleWave.
-                    float lastTimeIParticleSpawned = _transformLastSpawned[objectToSpawnFrom.transform];
-                    if (( currentTime - lastTimeIParticleSpawned ) * 1000 > MillisecondDelayBetweenEachParticleSpawned)
+                    float lastSpawnTime = _transformLastSpawned[objectToSpawnFrom.transform];
+                    if (( currentTime - lastSpawnTime ) * 1000 > MillisecondDelayBetweenEachParticleSpawned)
                     {
                         SpawnParticle(objectToSpawnFrom);
                         _transformLastSpawned[objectToSpawnFrom.transform] = currentTime;
@@ -121,10 +121,10 @@ namespace Assets.Scripts.com.syvefen.blackfish.utils
             }
         }
 
-        private void SpawnParticle(GameObject obj)
+        private void SpawnParticle(GameObject boat)
         {
             // Moving the one shared system and emitting at once places each particle at its boat.
-            _shoreLineSpawner.transform.position = obj.transform.position;
+            _shoreLineSpawner.transform.position = boat.transform.position;
             _shoreLineSpawner.Emit(1);
         }
 
