@@ -27,7 +27,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.config
 
         public bool updateAvailable;
 
-        private readonly bool _isATestBuid = false;
+        private readonly bool _isATestBuild = false;
         public bool CreateNewUser = false;
         public bool FirstTimeUser = true;
         public bool StartGameOnboarding = false;
@@ -111,15 +111,15 @@ namespace Assets.Scripts.com.syvefen.blackfish.config
 
         public bool IsATestBuild()
         {
-            return _isATestBuid;
+            return _isATestBuild;
         }
 
         public string GetRandomTipText()
         {
-            // Random.Range with int arguments excludes the upper bound, so cid is always between 0
+            // Random.Range with int arguments excludes the upper bound, so tipIndex is always between 0
             // and Count - 1. The list always holds 13 tips after construction.
-            var cid = UnityEngine.Random.Range(0, _tipList.Count);
-            return _tipList[cid].ToUpper();
+            var tipIndex = UnityEngine.Random.Range(0, _tipList.Count);
+            return _tipList[tipIndex].ToUpper();
         }
 
         private void DidClick()
@@ -203,7 +203,7 @@ namespace Assets.Scripts.com.syvefen.blackfish.config
         /// </summary>
         private void RunTestCode()
         {
-            if (_isATestBuid)
+            if (_isATestBuild)
             {
                 Debug.LogError("WARNING: TEST BUILD, DO NOT UPLOAD");
                 LogIAP = false;

@@ -31,8 +31,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.config
             {
                 // Resources.Load returns null when the asset is missing, and reading .text then
                 // throws.
-                var sonAsset = Resources.Load<TextAsset>("Config/awards");
-                singletonInstance = JsonConvert.DeserializeObject<AwardsConfig>(sonAsset.text);
+                var jsonAsset = Resources.Load<TextAsset>("Config/awards");
+                singletonInstance = JsonConvert.DeserializeObject<AwardsConfig>(jsonAsset.text);
             }
             return singletonInstance;
         }

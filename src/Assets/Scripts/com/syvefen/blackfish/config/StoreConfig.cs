@@ -67,19 +67,19 @@ namespace Assets.Scripts.com.syvefen.blackfish.config
 
 
                 singletonInstance.HatMeshes = new Dictionary<int, Mesh>();
-                foreach (int HatNum in singletonInstance.Hats.Keys)
+                foreach (int hatNum in singletonInstance.Hats.Keys)
                 {
-                    HatProduct HatProduct = singletonInstance.Hats[HatNum];
+                    HatProduct hatProduct = singletonInstance.Hats[hatNum];
 
-                    HatProduct.id = HatNum;
+                    hatProduct.id = hatNum;
 
-                    if (!string.IsNullOrEmpty(HatProduct.mesh))
+                    if (!string.IsNullOrEmpty(hatProduct.mesh))
                     {
-                        singletonInstance.HatMeshes[HatNum] = Resources.Load<Mesh>("Mesh/Hats/" + HatProduct.mesh);
+                        singletonInstance.HatMeshes[hatNum] = Resources.Load<Mesh>("Mesh/Hats/" + hatProduct.mesh);
                     }
                     else
                     {
-                        Debug.LogError("Ship has no mesh: " + HatProduct.title + " " + HatNum);
+                        Debug.LogError("Ship has no mesh: " + hatProduct.title + " " + hatNum);
                     }
                 }
 
