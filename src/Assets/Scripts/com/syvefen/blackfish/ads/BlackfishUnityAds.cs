@@ -60,19 +60,18 @@ namespace Assets.Scripts.com.syvefen.blackfish.ads
 
         private void HandleShowResult(ShowResult result)
         {
-            ShowResult showResult = result;
             // Only a finished video notifies the server. Skipped or failed views are just logged.
-            if (showResult == ShowResult.Finished)
+            if (result == ShowResult.Finished)
             {
                 UnityEngine.Debug.Log("The ad was successfully shown.");
                 SocialServerInterface socialServerInterface = SocialServerInterface.Singleton();
                 socialServerInterface.SendSeenVideoMessage();
             }
-            else if (showResult == ShowResult.Skipped)
+            else if (result == ShowResult.Skipped)
             {
                 UnityEngine.Debug.Log("The ad was skipped before reaching the end.");
             }
-            else if (showResult == ShowResult.Failed)
+            else if (result == ShowResult.Failed)
             {
                 UnityEngine.Debug.LogError("The ad failed to be shown.");
             }
