@@ -307,8 +307,8 @@ namespace Assets.Scripts.com.syvefen.blackfish.player {
 			// Yaw round trip rebuilds a flat unit vector from the heading; no clamping to a range
 			// happens here.
 			float yRotDegrees = Quaternion.LookRotation(directionToTouch).eulerAngles.y;
-			Vector3 clampedBetweenPorts = Quaternion.AngleAxis(yRotDegrees, Vector3.up) * Vector3.forward;
-			return clampedBetweenPorts.normalized;
+			Vector3 flatDirection = Quaternion.AngleAxis(yRotDegrees, Vector3.up) * Vector3.forward;
+			return flatDirection.normalized;
 		}
 
 		public void LateUpdate() {

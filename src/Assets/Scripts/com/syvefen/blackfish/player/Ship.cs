@@ -500,11 +500,11 @@ namespace Assets.Scripts.com.syvefen.blackfish.player
 			}
 			else if ((currentTime - _takenDamageStart).TotalMilliseconds <= SHIP_DAMAGE_ANIMATION_TIME_MS)
 			{
-				int t = (int)(currentTime - _takenDamageStart).TotalMilliseconds;
+				int msSinceDamage = (int)(currentTime - _takenDamageStart).TotalMilliseconds;
 
 				// Visibility toggles every 125 ms and starts hidden: 0-124 ms hidden, 125-249 ms
 				// shown, and so on for 1000 ms.
-				bool visible = ((t / SHIP_DAMAGE_ANIMATION_BLINK_TIME_MS) % 2) == 1;
+				bool visible = ((msSinceDamage / SHIP_DAMAGE_ANIMATION_BLINK_TIME_MS) % 2) == 1;
 
 				for (int i = 0; i < _meshRenderers.Length; i ++)
 				{
