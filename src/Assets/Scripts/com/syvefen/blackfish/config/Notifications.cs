@@ -55,15 +55,15 @@ namespace Assets.Scripts.com.syvefen.blackfish.config
             }
         }
 
-        private void OnNotificationsReceived(IList<ReceivedNotification> receivednotifications)
+        private void OnNotificationsReceived(IList<ReceivedNotification> receivedNotifications)
         {
-            if (receivednotifications.Count > 0)
+            if (receivedNotifications.Count > 0)
             {
-                foreach (var receivednotification in receivednotifications)
+                foreach (var receivedNotification in receivedNotifications)
                 {
-                    if (receivednotification.userData != null)
+                    if (receivedNotification.userData != null)
                     {
-                        var data = receivednotification.userData["custom"];
+                        var data = receivedNotification.userData["custom"];
                         var jsonData = JObject.Parse(data);
 
                         // The "m" field selects the action. 1 is a friend-game invite and 2 opens
